@@ -1,0 +1,24 @@
+using System.IO;
+using Xunit;
+
+namespace RalreLin.AutoUpdater.Tests
+{
+    public class AutoUpdaterTests
+    {
+        [Theory]
+        [InlineData("999.1.0.0", true)]
+        [InlineData("1.0.0.0", false)]
+        public void CheckUpdatesRaisesUpdateAvailableOnlyForNewerVersion(string version, bool raised)
+        {
+            var xml = Path.GetTempFileName();
+            File.WriteAllText(xml, $"<item><version>{version}</version><url>{xml}</url></item>");
+            var updater = new AutoUpdater();
+            string seen = null;
+            updater.UpdateAvailable += u => seen = u.CurrentVersion;
+
+            updater.CheckUpdates(xml);
+
+            Assert.Equal(raised ? version : null, seen);
+        }
+    }
+}
