@@ -1,0 +1,163 @@
+// Stand-in for Word and the NetOffice wrappers (not served here): NetOffice's add-in tools - the
+// COMAddin base class Word loads an add-in through, its task pane collection and the task pane
+// interface. The host hands the add-in its task pane factory through CTPFactoryAvailable.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using NetOffice.OfficeApi;
+using NetOffice.OfficeApi.Enums;
+using NetOffice.OfficeApi.Tools;
+
+namespace NetOffice.WordApi.Tools
+{
+    public abstract class COMAddin
+    {
+        public CustomTaskPaneCollection TaskPanes { get; } = new CustomTaskPaneCollection();
+
+        /// <summary>The host's task pane factory, once the host has handed it over.</summary>
+        public ICTPFactory TaskPaneFactory { get; private set; }
+
+        public List<ITaskPane> TaskPaneInstances { get; } = new List<ITaskPane>();
+
+        /// <summary>The ribbon XML; the base add-in declares no ribbon.</summary>
+        public virtual string GetCustomUI(string RibbonID)
+        {
+            return string.Empty;
+        }
+
+        /// <summary>Called by the host with its task pane factory.</summary>
+        public void CTPFactoryAvailable(object CTPFactoryInst)
+        {
+            TaskPaneFactory = CTPFactoryInst as ICTPFactory;
+        }
+
+        public virtual void OnAddInsUpdate(ref Array custom)
+        {
+        }
+
+        public virtual void OnStartupComplete(ref Array custom)
+        {
+        }
+
+        public virtual void OnBeginShutdown(ref Array custom)
+        {
+        }
+    }
+
+    public interface ITaskPane
+    {
+        void OnConnection(Application application, _CustomTaskPane parentPane, object[] customArguments);
+        void OnDisconnection();
+        void OnDockPositionChanged(MsoCTPDockPosition position);
+        void OnVisibleStateChanged(bool visible);
+    }
+}
+
+namespace NetOffice.OfficeApi.Tools
+{
+    public class CustomTaskPaneCollection : IEnumerable<TaskPaneInfo>
+    {
+        private List<TaskPaneInfo> InnerList { get; } = new List<TaskPaneInfo>();
+
+        public int Count => InnerList.Count;
+
+        public TaskPaneInfo this[int index] => InnerList[index];
+
+        public TaskPaneInfo Add(Type taskPaneType, string title)
+        {
+            var info = new TaskPaneInfo(taskPaneType, title);
+            InnerList.Add(info);
+            return info;
+        }
+
+        public IEnumerator<TaskPaneInfo> GetEnumerator() => InnerList.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>A task pane the add-in declares; its settings pass to the pane once it exists.</summary>
+    public class TaskPaneInfo
+    {
+        private bool _visible;
+        private int _width = 400;
+        private int _height = 200;
+        private MsoCTPDockPosition _dockPosition = MsoCTPDockPosition.msoCTPDockPositionRight;
+        private MsoCTPDockPositionRestrict _dockPositionRestrict;
+
+        internal TaskPaneInfo(Type type, string title)
+        {
+            Type = type;
+            Title = title;
+        }
+
+        public Type Type { get; }
+
+        public string Title { get; set; }
+
+        public CustomTaskPane Pane { get; set; }
+
+        public bool IsLoaded { get; set; }
+
+        public bool Visible
+        {
+            get => Pane?.Visible ?? _visible;
+            set
+            {
+                _visible = value;
+                if (Pane != null) Pane.Visible = value;
+            }
+        }
+
+        public int Width
+        {
+            get => Pane?.Width ?? _width;
+            set
+            {
+                _width = value;
+                if (Pane != null) Pane.Width = value;
+            }
+        }
+
+        public int Height
+        {
+            get => Pane?.Height ?? _height;
+            set
+            {
+                _height = value;
+                if (Pane != null) Pane.Height = value;
+            }
+        }
+
+        public MsoCTPDockPosition DockPosition
+        {
+            get => Pane?.DockPosition ?? _dockPosition;
+            set
+            {
+                _dockPosition = value;
+                if (Pane != null) Pane.DockPosition = value;
+            }
+        }
+
+        public MsoCTPDockPositionRestrict DockPositionRestrict
+        {
+            get => Pane?.DockPositionRestrict ?? _dockPositionRestrict;
+            set
+            {
+                _dockPositionRestrict = value;
+                if (Pane != null) Pane.DockPositionRestrict = value;
+            }
+        }
+
+        /// <summary>Passes the pane's visibility and dock changes on to its control when that is an ITaskPane.</summary>
+        public void AssignEvents()
+        {
+            if (Pane == null)
+            {
+                return;
+            }
+
+            Pane.VisibleStateChangeEvent += pane => (pane.ContentControl as WordApi.Tools.ITaskPane)?.OnVisibleStateChanged(pane.Visible);
+            Pane.DockPositionStateChangeEvent += pane => (pane.ContentControl as WordApi.Tools.ITaskPane)?.OnDockPositionChanged(pane.DockPosition);
+        }
+    }
+}
