@@ -33,6 +33,12 @@ namespace RalreLin.Common.Properties {
             }
         }
         
+        internal static string Authentication_BrowserPage {
+            get {
+                return ResourceManager.GetString("Authentication_BrowserPage", resourceCulture);
+            }
+        }
+        
         internal static string Authentication_ErrorMessage_CommunicationError {
             get {
                 return ResourceManager.GetString("Authentication_ErrorMessage_CommunicationError", resourceCulture);
@@ -140,6 +146,12 @@ namespace RalreLin.Common.Properties {
         internal static string LinkAdapter_LinkFormattedChanges {
             get {
                 return ResourceManager.GetString("LinkAdapter_LinkFormattedChanges", resourceCulture);
+            }
+        }
+        
+        internal static string LinkAdapter_LinkShortQuote {
+            get {
+                return ResourceManager.GetString("LinkAdapter_LinkShortQuote", resourceCulture);
             }
         }
         

@@ -1,0 +1,14 @@
+namespace RalreLin.Common.Statistics
+{
+    /// <summary>
+    /// Usage statistics: which screens are shown and which actions are taken.
+    /// </summary>
+    public interface IStatisticsService
+    {
+        void PageView(string pageName);
+
+        void ActionMade(string category, string action);
+
+        void ActionMade(StatisticsAttribute attribute);
+    }
+}
