@@ -7,7 +7,7 @@ using Enums = NetOffice.WordApi.Enums;
 using OfficeOpenXml = DocumentFormat.OpenXml.Wordprocessing;
 using log4net;
 using RalreLin.Common.Logging;
-using RalreLin.Word.Logic.LinksStyleLogic;
+using static RalreLin.Word.Logic.LinksStyleLogic;
 using RalreLin.Word.Utils;
 using Color = DocumentFormat.OpenXml.Office2013.Word.Color;
 

@@ -26,7 +26,7 @@ namespace RalreLin.Word.Utils
 
 			var wordProcessingDocumentFactory = new WordProcessingDocumentFactory(wordApplication);
 			_range = _document.Range();
-			ActiveDocument = wordProcessingDocumentFactory.CreateDocument(_range, isReadOnly: false, createSnapshot: true);
+			ActiveDocument = wordProcessingDocumentFactory.CreateDocument(_range, readOnly: false, trimRange: true);
 		}
 
 		public void Complete()

@@ -6,12 +6,6 @@ using DocumentFormat.OpenXml.Wordprocessing;
 
 namespace RalreLin.Word.Logic.Autonumbering
 {
-    public enum AutonumberingTreeAlgorithmType
-    {
-        Insert,
-        Delete
-    }
-
     public class AutonumberingTree : IAutonumberingTree, IRalreLinSublogic
     {
         /// <summary>

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using Range = NetOffice.WordApi.Range;
 using Table = DocumentFormat.OpenXml.Wordprocessing.Table;
 using TableRow = DocumentFormat.OpenXml.Wordprocessing.TableRow;
+using TableCell = DocumentFormat.OpenXml.Wordprocessing.TableCell;
 using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 
 namespace RalreLin.Word.Logic.ContentFormatter
@@ -38,7 +39,7 @@ namespace RalreLin.Word.Logic.ContentFormatter
 
         public ContentBuilder(IWordProcessingDocumentFactory factory, Range range)
         {
-            _document = factory.CreateDocument(range, move: false, needSave: true);
+            _document = factory.CreateDocument(range, readOnly: false, trimRange: false);
             _body = _document.Content.Body;
             _activeElement = _body;
         }
