@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Autofac;
 using RalreLin.UI.Messages;
-using RalreLin.UI.RibbonBackstage;
 using RalreLin.Word;
 
 namespace RalreLin.UI.CreateDocumentFromTemplate

@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Messaging;
 using RalreLin.Common.EditorialUnits;
 using RalreLin.Common.Helpers;
 using RalreLin.Common.Services;
-using RalreLin.UI.AddAttachment;
 using RalreLin.UI.Helpers;
 using RalreLin.UI.InsertAttachment;
 using RalreLin.UI.Messages;

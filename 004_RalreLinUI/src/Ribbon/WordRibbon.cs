@@ -42,9 +42,10 @@ namespace RalreLin.UI.Ribbon
             public  DocumentDateGroup DocumentDate { get; private set; }
             public AppGroup App { get; private set; }
             public TestRibbonGroup Test { get; private set; }
+            public AddressGroup Address { get; private set; }
 
             public WordRibbon(IComponentContext componentContext, ILexApiService lexApiService, IAuthenticationContext authenticationContext, IRalreLinWindow leWindow, IRalreLinDocument leDocument,
-                              RibbonIcons icons, DocumentGroup document, EditorialUnitsGroup editorialUnits, LinksGroup links, OthersGroup others, SipLexGroup sipLex, DocumentDateGroup docDate, AppGroup app, TestRibbonGroup test)
+                              RibbonIcons icons, DocumentGroup document, EditorialUnitsGroup editorialUnits, LinksGroup links, OthersGroup others, SipLexGroup sipLex, DocumentDateGroup docDate, AppGroup app, TestRibbonGroup test, AddressGroup address)
             {
                 _componentContext = componentContext;
                 _authenticationContext = authenticationContext;
@@ -60,6 +61,7 @@ namespace RalreLin.UI.Ribbon
                 DocumentDate = docDate;
                 App = app;
                 Test = test;
+                Address = address;
 
                 Document.PropertyChanged += Refresh;
                 EditorialUnits.PropertyChanged += Refresh;
@@ -69,6 +71,7 @@ namespace RalreLin.UI.Ribbon
                 DocumentDate.PropertyChanged += Refresh;
                 App.PropertyChanged += Refresh;
                 Test.PropertyChanged += Refresh;
+                Address.PropertyChanged += Refresh;
                 Others.PropertyChanged += Refresh;
                 RegisterGlobalMessageHandlers();
             }

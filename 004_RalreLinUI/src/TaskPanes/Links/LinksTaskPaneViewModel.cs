@@ -6,7 +6,6 @@ using RalreLin.Common.Links;
 using RalreLin.Common.Logic.SendDocumentByEmail;
 using RalreLin.Common.Services;
 using RalreLin.Common.Services.LexApi;
-using RalreLin.UI.AuthenticationRequiredWindow;
 using RalreLin.UI.LinkOpenError;
 using RalreLin.UI.Messages;
 using RalreLin.UI.Properties;
