@@ -419,8 +419,8 @@ namespace RalreLin.UI.TaskPanes
 
                 if (paneAttr == null)
                 {
-                    tpi.DockPosition = NetOffice.OfficeApi.Enums.MsoCTPDockPosition.MsoCTPDockPositionRight;
-                    tpi.DockPositionRestrict = NetOffice.OfficeApi.Enums.MsoCTPDockPositionRestrict.MsoCTPDockPositionRestrictNone;
+                    tpi.DockPosition = NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionRight;
+                    tpi.DockPositionRestrict = NetOffice.OfficeApi.Enums.MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNone;
                     tpi.Width = 400; // default value
                 }
                 else
@@ -429,17 +429,17 @@ namespace RalreLin.UI.TaskPanes
                     tpi.DockPositionRestrict = paneAttr.PositionRestrict;
 
                     // apply width only if defined and if are on left, right or floating position; if top/bottom, width isn't applied
-                    if (paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.MsoCTPDockPositionTop
-                        && paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.MsoCTPDockPositionBottom
-                        || paneAttr.Position == NetOffice.OfficeApi.Enums.MsoCTPDockPosition.MsoCTPDockPositionFloating)
+                    if (paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionTop
+                        && paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionBottom
+                        || paneAttr.Position == NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionFloating)
                     {
                         tpi.Width = paneAttr.Width;
                     }
 
                     // apply height only if defined and if are on top, bottom or floating position; if left or right, height isn't applied
-                    if (paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.MsoCTPDockPositionRight
-                        && paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.MsoCTPDockPositionLeft
-                        || paneAttr.Position == NetOffice.OfficeApi.Enums.MsoCTPDockPosition.MsoCTPDockPositionFloating)
+                    if (paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionRight
+                        && paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionLeft
+                        || paneAttr.Position == NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionFloating)
                     {
                         tpi.Height = paneAttr.Height;
                     }

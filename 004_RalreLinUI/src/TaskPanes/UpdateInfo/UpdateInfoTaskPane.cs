@@ -14,7 +14,7 @@ namespace RalreLin.UI.TaskPanes.UpdateInfo
     [ComVisible(true)]
     [ProgId("RalreLin.UpdateInfoTaskPane")]
     [Guid("4DA73E28-7D66-4FA3-BFC0-4F3AC2ACB61A")]
-    [CustomTaskPane(Position = MsoCTPDockPosition.MsoCTPDockPositionTop, PositionRestrict = MsoCTPDockPositionRestrict.MsoCTPDockPositionRestrictNoChange, Height = 75)]
+    [CustomTaskPane(Position = MsoCTPDockPosition.msoCTPDockPositionTop, PositionRestrict = MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNoChange, Height = 75)]
     public class UpdateInfoTaskPane : TaskPaneHost
     {
         /// <summary>
