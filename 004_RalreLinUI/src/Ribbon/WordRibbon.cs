@@ -30,7 +30,9 @@ namespace RalreLin.UI.Ribbon
             private readonly ILexApiService _lexApiService;
             private readonly IRalreLinWindow _window;
             private readonly IRalreLinDocument _document;
-            private WaitView _waitView;
+            // Held as dynamic so that this class, whose routing and authorization need no window,
+            // loads where WPF is missing.
+            private dynamic _waitView;
             private Dispatcher _waitViewDispatcher;
 
             public RibbonIcons Icons { get; private set; }

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Xml.Linq;
+using Castle.DynamicProxy;
+using NetOffice.OfficeApi;
+using RalreLin.Common.Authentication;
+using RalreLin.UI.Ribbon;
+using RalreLin.UI.Ribbon.Factory;
+using Xunit;
+
+namespace RalreLin.UI.Tests
+{
+    public class RibbonTests
+    {
+        /// <summary>
+        /// What a target must be for each callback of the ribbon XML: the arguments after the
+        /// control, and the result (null for none). Keyed by the callback name the XML gives.
+        /// </summary>
+        private static readonly Dictionary<string, (Type[] Arguments, Type Result)> Signatures = new Dictionary<string, (Type[], Type)>
+        {
+            ["OnAction"] = (new Type[0], null),
+            ["OnDynamicMenuAction"] = (new Type[0], null),
+            ["PressedOnAction"] = (new[] { typeof(bool) }, null),
+            ["SelectionOnAction"] = (new[] { typeof(string), typeof(int) }, null),
+            ["OnTextChanged"] = (new[] { typeof(string) }, null),
+            ["OnCommandAction"] = (new Type[0], typeof(bool?)),
+            ["OnCommandActionToggle"] = (new[] { typeof(bool) }, typeof(bool?)),
+            ["GetLabel"] = (new Type[0], typeof(string)),
+            ["GetSuperTip"] = (new Type[0], typeof(string)),
+            ["GetText"] = (new Type[0], typeof(string)),
+            ["GetContent"] = (new Type[0], typeof(string)),
+            ["GetEnabled"] = (new Type[0], typeof(bool)),
+            ["GetVisible"] = (new Type[0], typeof(bool)),
+            ["GetPressed"] = (new Type[0], typeof(bool)),
+            ["GetImage"] = (new Type[0], typeof(Bitmap)),
+            ["GetItemCount"] = (new Type[0], typeof(int)),
+            ["GetItemImage"] = (new[] { typeof(int) }, typeof(Bitmap)),
+            ["GetItemLabel"] = (new[] { typeof(int) }, typeof(string)),
+            ["GetItemID"] = (new[] { typeof(int) }, typeof(string)),
+        };
+
+        private static readonly string[] ActionAttributes = { "onAction", "onChange" };
+
+        [Fact]
+        public void EveryControlOfTheRibbonXmlNamesAGroupMemberWithItsCallbacksSignature()
+        {
+            var factory = new RibbonFactory(new FakeWordRibbon());
+            var customUi = XDocument.Parse(factory.GetCustomUi("Microsoft.Word.Document"));
+            var faults = new List<string>();
+            var routed = 0;
+
+            foreach (var element in customUi.Root.Descendants())
+            {
+                var control = new FakeRibbonControl(
+                    (string)element.Attribute("id") ?? (string)element.Attribute("idMso"), (string)element.Attribute("tag"));
+
+                foreach (var attribute in element.Attributes().Where(a => Signatures.ContainsKey(a.Value)))
+                {
+                    var name = attribute.Name.LocalName;
+                    var target = ActionAttributes.Contains(name)
+                        ? factory.GetActionMethodCallbackTarget(control)
+                        : factory.GetCallbackTarget(control, name);
+                    // Without an own member the enabled state is the ribbon's and a control is
+                    // visible.
+                    if (target == null && (name == "getEnabled" || name == "getVisible"))
+                    {
+                        continue;
+                    }
+
+                    routed++;
+                    if (target == null || !HasSignature(target, Signatures[attribute.Value]))
+                    {
+                        faults.Add($"{control.Id} {name}={attribute.Value} -> {control.Tag}");
+                    }
+                }
+            }
+
+            Assert.Empty(faults);
+            Assert.True(routed > 40);
+        }
+
+        private static bool HasSignature(CallbackTarget target, (Type[] Arguments, Type Result) signature)
+        {
+            var ownerType = target.ViewModel == null
+                ? typeof(WordRibbon)
+                : typeof(WordRibbon).GetProperty(target.ViewModel)?.PropertyType;
+            if (ownerType == null)
+            {
+                return false;
+            }
+
+            var property = ownerType.GetProperty(target.Method);
+            if (property != null)
+            {
+                return signature.Arguments.Length == 0 && signature.Result == property.PropertyType;
+            }
+
+            var method = ownerType.GetMethod(target.Method);
+            return method != null
+                   && method.GetParameters().Select(p => p.ParameterType)
+                       .SequenceEqual(new[] { typeof(IRibbonControl) }.Concat(signature.Arguments))
+                   && method.ReturnType == (signature.Result ?? typeof(void));
+        }
+
+        [Fact]
+        public void CallbacksReachTheTargetsNamedByTheTag()
+        {
+            var ribbon = new FakeWordRibbon();
+            var factory = new RibbonFactory(ribbon);
+            var ribbonUi = new FakeRibbonUi();
+            factory.Ribbon_Load(ribbonUi);
+            var gallery = new FakeRibbonControl("gallery", "Group.OnSelect;getItemCount=Group.Count;getLabel=Group.GetLabel");
+
+            factory.SelectionOnAction(gallery, "item2", 2);
+            ribbon.RaiseRefresh();
+
+            Assert.Equal("gallery item2 2", ribbon.Group.Calls.Single());
+            Assert.Equal(7, factory.GetItemCount(gallery));
+            Assert.Equal("label of gallery", factory.GetLabel(gallery));
+            Assert.False(factory.GetEnabled(gallery));
+            Assert.True(factory.GetVisible(gallery));
+            Assert.Equal(1, ribbonUi.Invalidated);
+        }
+
+        [Theory]
+        [InlineData("Document.Save", "Document", "Save")]
+        [InlineData("Save", null, "Save")]
+        [InlineData("A.B.C", "A", "B")]
+        [InlineData(".Save", null, ".Save")]
+        public void CallbackTargetSplitsGroupAndMethod(string name, string group, string method)
+        {
+            var target = new CallbackTarget(name);
+
+            Assert.Equal(group, target.ViewModel);
+            Assert.Equal(method, target.Method);
+        }
+
+        [Theory]
+        [InlineData("App.OnContact", false, true)]             // [Unauthenticated]
+        [InlineData("Links.OnCheckDocument", false, false)]    // no attribute: signed-in users only
+        [InlineData("Links.OnCheckDocument", true, true)]
+        [InlineData(null, false, false)]                       // no target
+        [InlineData(null, true, true)]
+        public void RibbonAuthorizationLetsThroughUnauthenticatedActionsAndSignedInUsers(string tag, bool authenticated, bool allowed)
+        {
+            var factory = new RibbonFactory(new FakeWordRibbon());
+            var authentication = new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IAuthenticationContext>(
+                new ReturnsInterceptor("get_Authenticated", authenticated));
+
+            var canExecute = new RibbonAuthorization(factory, authentication).CanExecute(new FakeRibbonControl("button", tag));
+
+            Assert.Equal(allowed, canExecute);
+        }
+
+        private class FakeRibbonControl : IRibbonControl
+        {
+            public FakeRibbonControl(string id, string tag)
+            {
+                Id = id;
+                Tag = tag;
+            }
+
+            public string Id { get; }
+            public string Tag { get; }
+            public object Context => null;
+        }
+
+        private class FakeRibbonUi : IRibbonUI
+        {
+            public int Invalidated { get; private set; }
+            public void Invalidate() => Invalidated++;
+        }
+
+        public class FakeGroup
+        {
+            public List<string> Calls { get; } = new List<string>();
+            public int Count => 7;
+            public void OnSelect(IRibbonControl control, string id, int index) => Calls.Add($"{control.Id} {id} {index}");
+            public string GetLabel(IRibbonControl control) => "label of " + control.Id;
+        }
+
+        private class FakeWordRibbon : IWordRibbon
+        {
+            public FakeGroup Group { get; } = new FakeGroup();
+            public event PropertyChangedEventHandler PropertyChanged;
+            public bool GetEnabled(IRibbonControl control) => false;
+            public void RaiseRefresh() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
+        }
+
+        private class ReturnsInterceptor : IInterceptor
+        {
+            private readonly string _method;
+            private readonly object _value;
+
+            public ReturnsInterceptor(string method, object value)
+            {
+                _method = method;
+                _value = value;
+            }
+
+            public void Intercept(IInvocation invocation)
+            {
+                invocation.ReturnValue = invocation.Method.Name == _method ? _value : null;
+            }
+        }
+    }
+}
