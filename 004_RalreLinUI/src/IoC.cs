@@ -1,6 +1,3 @@
-using System;
-using System.Linq;
-using System.Reflection;
 using Autofac;
 using RalreLin.UI.Interceptors;
 using RalreLin.UI.Ribbon;
@@ -17,7 +14,7 @@ namespace RalreLin.UI
         /// </summary>
         protected override void Load(ContainerBuilder builder)
         {
-            var accessedAssembly = Assembly.GetExecutingAssembly();
+            var accessedAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 
             builder.RegisterType<AuthenticatedInvoker>().As<IAuthenticatedInvoker>().SingleInstance();
             builder.RegisterType<DocumentProtectedInvoker>().As<IDocumentProtectedInvoker>().SingleInstance();

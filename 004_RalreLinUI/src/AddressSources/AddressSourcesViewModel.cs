@@ -1,6 +1,5 @@
 namespace RalreLin.UI.AddressSources
 {
-  using GalaSoft.MvvmLight;
   using GalaSoft.MvvmLight.Command;
   using GalaSoft.MvvmLight.Messaging;
   using RalreLin.Common.Properties;
