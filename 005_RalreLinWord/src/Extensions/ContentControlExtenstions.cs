@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DocumentFormat.OpenXml;
 using RalreLin.Common.Links;
-using Enums = NetOffice.WordApi.Enums;
 using OfficeOpenXml = DocumentFormat.OpenXml.Wordprocessing;
 using log4net;
 using RalreLin.Common.Logging;
@@ -13,6 +12,8 @@ using Color = DocumentFormat.OpenXml.Office2013.Word.Color;
 
 namespace RalreLin.Word.Extensions
 {
+    using Enums = NetOffice.WordApi.Enums;
+
     public static class ContentControlExtenstions
     {
         private static readonly ILog Logger = RalreLin.Common.Logging.Logger.GetLoggerInstance(typeof(ContentControlExtenstions));

@@ -18,6 +18,8 @@ using NetOffice.WordApi.Enums;
 using Document = NetOffice.WordApi.Document;
 using Selection = NetOffice.WordApi.Selection;
 using SdtElement = DocumentFormat.OpenXml.Wordprocessing.SdtElement;
+using ContentControl = NetOffice.WordApi.ContentControl;
+using ContentControls = RalreLin.Word.Utils.ContentControls;
 
 namespace RalreLin.Word.Logic
 {

@@ -20,6 +20,7 @@ using NetOffice.OfficeApi.Enums;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
 using Bookmark = NetOffice.WordApi.Bookmark;
+using ContentControl = NetOffice.WordApi.ContentControl;
 
 namespace RalreLin.Word.Logic
 {

@@ -18,6 +18,7 @@ namespace RalreLin.Word.Logic
     using RalreLin.Word.Utils;
 
     using ContentControl = RalreLin.Word.Logic.Data.ContentControl;
+    using ContentControls = RalreLin.Word.Utils.ContentControls;
 
     /// <summary>
     /// Reads the template fields of the active document and replaces them with the user's text in
@@ -121,7 +122,7 @@ namespace RalreLin.Word.Logic
  
                 // InsertXML takes a single XML string, so the package is flattened to Flat OPC
                 // first.
-                XDocument xDocument = wordprocessingDocument.Package.OpcToFlatOpc();
+                XDocument xDocument = wordprocessingDocument.ToFlatOpcDocument();
                 
                 Document newDoc = documents.Add();
                 InsertOpenXml(newDoc, xDocument);

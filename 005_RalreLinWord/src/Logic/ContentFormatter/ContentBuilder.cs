@@ -9,6 +9,7 @@ using Table = DocumentFormat.OpenXml.Wordprocessing.Table;
 using TableRow = DocumentFormat.OpenXml.Wordprocessing.TableRow;
 using TableCell = DocumentFormat.OpenXml.Wordprocessing.TableCell;
 using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
+using Paragraph = DocumentFormat.OpenXml.Wordprocessing.Paragraph;
 
 namespace RalreLin.Word.Logic.ContentFormatter
 {

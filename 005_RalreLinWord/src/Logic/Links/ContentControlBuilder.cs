@@ -9,7 +9,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using RalreLin.Word.Utils;
 using RalreLin.Common.Extensions;
-using RalreLin.Word.Utils.Word;
 
 namespace RalreLin.Word.Logic.Links
 {
