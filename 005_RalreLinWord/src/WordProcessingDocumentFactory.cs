@@ -1,3 +1,9 @@
+using System;
+using System.IO;
+using System.IO.Packaging;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using NetOffice.WordApi;
 using RalreLin.Word.Utils;
@@ -40,7 +46,7 @@ namespace RalreLin.Word
                 range = range.Document.Range(range.Start, range.End - 1);
             }
 
-            var package = WordprocessingDocument.FromFlatOpcString(range.WordOpenXML);
+            var package = Open(range.WordOpenXML);
             return new WordProcessingDocumentWrapper(package, range, readOnly, w => w.WordProcessingDocument.Dispose());
         }
 
@@ -55,13 +61,89 @@ namespace RalreLin.Word
             if (!document.Equals(_keptDocument) || xml != _keptXml)
             {
                 _keptPackage?.Dispose();
-                _keptPackage = WordprocessingDocument.FromFlatOpcString(xml);
+                _keptPackage = Open(xml);
                 _keptDocument = document;
                 _keptXml = xml;
             }
 
             return new WordProcessingDocumentWrapper(_keptPackage, document.Content, readOnly,
                 w => _keptXml = w.WordProcessingDocument == _keptPackage ? document.WordOpenXML : _keptXml);
+        }
+
+        /// <summary>
+        /// Reads a flat OPC package (pkg:package) into an editable package in memory. The SDK's own
+        /// reader takes every relationship target for an absolute URI, and so fails on a hyperlink
+        /// to a relative path, the form attachment links have in a saved document.
+        /// </summary>
+        private static WordprocessingDocument Open(string flatOpc)
+        {
+            XNamespace pkg = "http://schemas.microsoft.com/office/2006/xmlPackage";
+            XNamespace rel = "http://schemas.openxmlformats.org/package/2006/relationships";
+            var parts = XDocument.Parse(flatOpc).Root.Elements(pkg + "part").ToList();
+            var stream = new MemoryStream();
+
+            using (var package = Package.Open(stream, FileMode.Create, FileAccess.ReadWrite))
+            {
+                foreach (var part in parts.Where(p => !IsRelationships(p)))
+                {
+                    var packagePart = package.CreatePart(new Uri((string)part.Attribute(pkg + "name"), UriKind.Relative),
+                        (string)part.Attribute(pkg + "contentType"), CompressionOption.Normal);
+                    using (var partStream = packagePart.GetStream())
+                    {
+                        Write(part, pkg, partStream);
+                    }
+                }
+
+                // "/word/_rels/document.xml.rels" holds the relationships of "/word/document.xml",
+                // "/_rels/.rels" those of the package.
+                foreach (var part in parts.Where(IsRelationships))
+                {
+                    var name = ((string)part.Attribute(pkg + "name")).Replace("_rels/", string.Empty);
+                    var source = name == "/.rels" ? null : package.GetPart(new Uri(name.Substring(0, name.Length - ".rels".Length), UriKind.Relative));
+                    foreach (var relationship in part.Descendants(rel + "Relationship"))
+                    {
+                        var mode = (string)relationship.Attribute("TargetMode") == "External" ? TargetMode.External : TargetMode.Internal;
+                        var address = (string)relationship.Attribute("Target");
+                        // A path from the root ("/word/...", "/home/...") stays relative: Mono reads it
+                        // as a file URI otherwise.
+                        var target = new Uri(address, mode == TargetMode.Internal || address.StartsWith("/") ? UriKind.Relative : UriKind.RelativeOrAbsolute);
+                        var type = (string)relationship.Attribute("Type");
+                        var id = (string)relationship.Attribute("Id");
+                        if (source == null)
+                        {
+                            package.CreateRelationship(target, mode, type, id);
+                        }
+                        else
+                        {
+                            source.CreateRelationship(target, mode, type, id);
+                        }
+                    }
+                }
+            }
+
+            stream.Position = 0;
+            return WordprocessingDocument.Open(stream, true);
+        }
+
+        private static bool IsRelationships(XElement part)
+        {
+            return ((string)part.Attribute(XName.Get("name", "http://schemas.microsoft.com/office/2006/xmlPackage"))).EndsWith(".rels");
+        }
+
+        private static void Write(XElement part, XNamespace pkg, Stream stream)
+        {
+            var binary = part.Element(pkg + "binaryData");
+            if (binary != null)
+            {
+                var bytes = Convert.FromBase64String(binary.Value);
+                stream.Write(bytes, 0, bytes.Length);
+                return;
+            }
+
+            using (var writer = XmlWriter.Create(stream))
+            {
+                part.Element(pkg + "xmlData").Elements().First().WriteTo(writer);
+            }
         }
     }
 }

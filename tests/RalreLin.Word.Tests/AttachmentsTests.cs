@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using NetOffice.WordApi;
+using RalreLin.Word.Logic;
+using RalreLin.Word.Logic.Data;
+using Xunit;
+
+namespace RalreLin.Word.Tests
+{
+    /// <summary>
+    /// Attachments: links "Załącznik nr N: title" to files, relative to the saved document, and
+    /// attachment files kept inside the document.
+    /// </summary>
+    public class AttachmentsTests : WordTest
+    {
+        private string AttachmentFile(string name)
+        {
+            var path = Path.Combine(Folder, "zalaczniki", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, name);
+            return path;
+        }
+
+        private static string[] Links(Document document) =>
+            document.Hyperlinks.Select(h => h.TextToDisplay + " -> " + h.Address).ToArray();
+
+        [Fact]
+        public void AttachmentsAreNumberedAndLinkedRelativeToTheSavedDocument()
+        {
+            var document = NewDocument("Umowa ");
+            var logic = Resolve<IAttachmentsLogic>();
+            var first = AttachmentFile("pełnomocnictwo 1.pdf");
+
+            logic.InsertAttachment(logic.GetNextHyperlinkNumber(), "Pełnomocnictwo", first);
+            var unsaved = Links(document);
+            document.SaveAs2(Path.Combine(Folder, "umowa.docx"));
+            logic.UpdateAttachmentsPaths();
+            Word.Selection.TypeText(", ");
+            logic.InsertAttachment(logic.GetNextHyperlinkNumber(), "Wyciąg", AttachmentFile("wyciąg.pdf"));
+
+            Assert.Equal(new[] { "Załącznik nr 1: Pełnomocnictwo -> " + first }, unsaved);
+            Assert.Equal(new[]
+            {
+                "Załącznik nr 1: Pełnomocnictwo -> zalaczniki/pełnomocnictwo 1.pdf",
+                "Załącznik nr 2: Wyciąg -> zalaczniki/wyciąg.pdf"
+            }, Links(document));
+            Assert.Equal(3, logic.GetNextHyperlinkNumber());
+        }
+
+        [Fact]
+        public void AttachmentPathsBecomeAbsoluteForACopyOfTheDocument()
+        {
+            var document = NewDocument("Umowa ");
+            var logic = Resolve<IAttachmentsLogic>();
+            var file = AttachmentFile("a.pdf");
+            document.SaveAs2(Path.Combine(Folder, "umowa.docx"));
+            logic.InsertAttachment(1, "A", file);
+
+            logic.ConvertAllToAbsolutePaths(document, document.Path);
+
+            Assert.Equal(new[] { "Załącznik nr 1: A -> " + file }, Links(document));
+        }
+
+        [Fact]
+        public void ADocumentCannotBeAttachedToItselfNorAnEmptyPath()
+        {
+            var document = NewDocument("Umowa ");
+            document.SaveAs2(Path.Combine(Folder, "umowa.docx"));
+            var logic = Resolve<IAttachmentsLogic>();
+
+            Assert.Throws<InvalidOperationException>(() => logic.InsertAttachment(1, "Ja", document.FullName));
+            Assert.Throws<ArgumentException>(() => logic.InsertAttachment(1, "Nic", " "));
+            Assert.False(logic.DocumentContainsAttachments());
+        }
+
+        [Fact]
+        public void AttachmentFilesAreKeptInTheDocumentUntilDeleted()
+        {
+            var document = NewDocument("Umowa");
+            var logic = Resolve<ICustomXmlAttachmentsLogic>();
+            var attachment = new Attachment { Name = "skan", Extension = ".pdf" };
+
+            logic.Add(attachment, new AttachmentData { Data = new byte[] { 1, 2, 3 } });
+            document.SaveAs2(Path.Combine(Folder, "umowa.docx"));
+            document.Close();
+            Word.Documents.Open(Path.Combine(Folder, "umowa.docx"));
+            var kept = logic.GetAttachments().Single();
+            var data = logic.GetData(kept.DataId).Data;
+            logic.Delete(kept.Id);
+
+            Assert.Equal(new object[] { attachment.Id, "skan", new byte[] { 1, 2, 3 } }, new object[] { kept.Id, kept.Name, data });
+            Assert.Empty(logic.GetAttachments());
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using NetOffice.WordApi;
+using RalreLin.Common.EditorialUnits;
+using RalreLin.Word.Logic;
+using Xunit;
+
+namespace RalreLin.Word.Tests
+{
+    /// <summary>
+    /// Editorial units inserted from the ribbon or the units window, numbered by the
+    /// autonumbering and renumbered when one is deleted.
+    /// </summary>
+    public class AutonumberingTests : WordTest
+    {
+        private readonly EditorialUnits _units = new EditorialUnits();
+
+        private string[] Numbers(Document document) =>
+            document.ContentControls.Select(c => c.Range.Text).ToArray();
+
+        private void InsertUnit(string id, string text)
+        {
+            Resolve<IAutonumberingLogic>().InsertEditorialUnit(_units.GetUnit(id));
+            Word.Selection.TypeText(text);
+            Word.Selection.TypeParagraph();
+        }
+
+        [Fact]
+        public void UnitsAreNumberedWhenInsertedAndRenumberedAfterADeletion()
+        {
+            var document = NewDocument();
+            var logic = Resolve<IAutonumberingLogic>();
+            Resolve<IRalreLinDocument>().ContentControlBeforeDelete += (d, c) => logic.RefreshAutonumberingAfterControlsDeleted(c);
+
+            InsertUnit("artykul", " Pierwszy.");
+            InsertUnit("artykul", " Drugi.");
+            InsertUnit("ustep", " Ustęp drugiego.");
+            InsertUnit("ustep", " Drugi ustęp.");
+            InsertUnit("artykul", " Trzeci.");
+            var inserted = Numbers(document);
+
+            document.ContentControls[1].Delete();
+            document.Range(0, 0).Select();
+
+            Assert.Equal(new[] { "Art. 1.", "Art. 2.", "1.", "2.", "Art. 3." }, inserted);
+            Assert.Equal(new[] { "Art. 1.", "1.", "2.", "Art. 2." }, Numbers(document));
+        }
+    }
+}
