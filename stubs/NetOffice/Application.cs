@@ -41,7 +41,7 @@ namespace NetOffice.WordApi
         public WindowCore ActiveWindow;
         public string Version = "16.0";
         public string Build = "16.0.4266.1001";
-        public bool Visible = true;
+        public bool Visible;
         public bool ScreenUpdating = true;
         public bool PrintPreview;
         public bool BackgroundSave = true;
@@ -219,6 +219,7 @@ namespace NetOffice.WordApi
             set => Core.Build = value;
         }
 
+        /// <summary>False as for a Word started by automation; a host showing Word sets it.</summary>
         public bool Visible
         {
             get => Core.Visible;
@@ -529,6 +530,7 @@ namespace NetOffice.WordApi
 
         public int Hwnd => Core.Handle;
 
+        /// <summary>False as for a Word started by automation; a host showing Word sets it.</summary>
         public bool Visible
         {
             get => Core.Visible;

@@ -25,6 +25,7 @@ namespace NetOffice.WordApi
         {
             var source = story.Document.MainPart;
             bool main = story.Type == WdStoryType.wdMainTextStory;
+            story.Document.Package.Save();
             using (var stream = new MemoryStream())
             using (var package = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document, true))
             {
@@ -106,6 +107,7 @@ namespace NetOffice.WordApi
 
             MergeStyles(flat, document);
             MergeNumbering(flat, document);
+            ImportBookmarks(blocks, story);
 
             story.Delete(range.SpanStart, range.SpanEnd);
             int start = range.SpanStart;
@@ -119,6 +121,42 @@ namespace NetOffice.WordApi
             }
 
             RemoveUnusedRelationships(story);
+        }
+
+        /// <summary>Bookmark names stay unique: an inserted bookmark replaces one of the same name.</summary>
+        private static void ImportBookmarks(List<OpenXmlElement> blocks, Story story)
+        {
+            var inserted = blocks.SelectMany(b => b.Descendants<BookmarkStart>()).ToList();
+            if (inserted.Count == 0)
+            {
+                return;
+            }
+
+            var names = new HashSet<string>(inserted.Select(b => b.Name?.Value));
+            foreach (var old in story.Root.Descendants<BookmarkStart>().Where(b => names.Contains(b.Name?.Value)).ToList())
+            {
+                foreach (var oldEnd in story.Root.Descendants<BookmarkEnd>().Where(e => e.Id?.Value == old.Id?.Value).ToList())
+                {
+                    oldEnd.Remove();
+                }
+
+                old.Remove();
+            }
+
+            int id = story.Root.Descendants<BookmarkStart>().Select(b => int.TryParse(b.Id?.Value, out int i) ? i : 0).DefaultIfEmpty(0).Max();
+            var ends = blocks.SelectMany(b => b.Descendants<BookmarkEnd>()).ToList();
+            foreach (var bookmark in inserted)
+            {
+                var fresh = (++id).ToString();
+                foreach (var end in ends.Where(e => e.Id?.Value == bookmark.Id?.Value))
+                {
+                    end.Id = fresh;
+                }
+
+                bookmark.Id = fresh;
+            }
+
+            story.Invalidate();
         }
 
         private static void ImportHyperlinks(FlatPackage flat, List<OpenXmlElement> blocks, OpenXmlPart part)

@@ -530,8 +530,23 @@ namespace NetOffice.WordApi
             Gap(end);
             Gap(start);
             var removedFootnotes = new List<string>();
+            var bookmarks = Root.Descendants<BookmarkStart>().Where(b =>
+            {
+                var end2 = Root.Descendants<BookmarkEnd>().FirstOrDefault(x => x.Id?.Value == b.Id?.Value);
+                return end2 != null && SpanOf(b).Start >= start && SpanOf(end2).Start <= end;
+            }).ToList();
             Mutate(() =>
             {
+                foreach (var bookmark in bookmarks)
+                {
+                    foreach (var bookmarkEnd in Root.Descendants<BookmarkEnd>().Where(x => x.Id?.Value == bookmark.Id?.Value).ToList())
+                    {
+                        bookmarkEnd.Remove();
+                    }
+
+                    bookmark.Remove();
+                }
+
                 var marks = new List<W.Paragraph>();
                 RemoveWithin(Root, start, end, marks, removedFootnotes);
                 for (int i = marks.Count - 1; i >= 0; i--)
@@ -638,14 +653,15 @@ namespace NetOffice.WordApi
                 case SdtRow _:
                     return false;
                 default:
-                    return !Markup.IsProperties(element);
+                    return !Markup.IsProperties(element) && !Markup.IsSdtContent(element);
             }
         }
 
         /// <summary>
-        /// Puts block elements at a position, as Word's InsertXML does: the first paragraph's
-        /// content joins the text before the position, the last paragraph's content the text
-        /// after it; the paragraphs between come whole. Returns the positions added.
+        /// Puts block elements at a position, as Word's InsertXML does: like typing each
+        /// paragraph's text followed by Enter, so the first paragraph's content joins the text
+        /// before the position and every paragraph brings its mark (tables come whole). Returns
+        /// the positions added.
         /// </summary>
         public int InsertBlocks(int position, IList<OpenXmlElement> blocks)
         {
@@ -669,31 +685,12 @@ namespace NetOffice.WordApi
                     return;
                 }
 
-                if (blocks.Count == 1 && blocks[0] is W.Paragraph single)
-                {
-                    bool empty = !Markup.HasContent(paragraph);
-                    var place = gap;
-                    foreach (var child in single.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
-                    {
-                        child.Remove();
-                        Insert(place, child);
-                    }
-
-                    if (empty)
-                    {
-                        Markup.SetParagraphProperties(paragraph, single.ParagraphProperties);
-                    }
-
-                    return;
-                }
-
                 var left = SplitParagraph(gap.Parent, gap.Before);
-                int first = 0;
-                int last = blocks.Count - 1;
-                if (blocks[0] is W.Paragraph firstParagraph)
+                int next = 0;
+                if (blocks[0] is W.Paragraph first)
                 {
                     bool leftEmpty = !Markup.HasContent(left);
-                    foreach (var child in firstParagraph.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
+                    foreach (var child in first.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
                     {
                         child.Remove();
                         left.AppendChild(child);
@@ -701,42 +698,17 @@ namespace NetOffice.WordApi
 
                     if (leftEmpty)
                     {
-                        Markup.SetParagraphProperties(left, firstParagraph.ParagraphProperties);
+                        Markup.SetParagraphProperties(left, first.ParagraphProperties);
                     }
 
-                    first = 1;
+                    next = 1;
                 }
                 else if (!Markup.HasContent(left))
                 {
                     left.Remove();
                 }
 
-                if (last >= first && blocks[last] is W.Paragraph lastParagraph)
-                {
-                    bool rightEmpty = !Markup.HasContent(paragraph);
-                    var firstChild = paragraph.ChildElements.FirstOrDefault(c => !Markup.IsProperties(c));
-                    foreach (var child in lastParagraph.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
-                    {
-                        child.Remove();
-                        if (firstChild != null)
-                        {
-                            firstChild.InsertBeforeSelf(child);
-                        }
-                        else
-                        {
-                            paragraph.AppendChild(child);
-                        }
-                    }
-
-                    if (rightEmpty)
-                    {
-                        Markup.SetParagraphProperties(paragraph, lastParagraph.ParagraphProperties);
-                    }
-
-                    last--;
-                }
-
-                for (int i = first; i <= last; i++)
+                for (int i = next; i < blocks.Count; i++)
                 {
                     paragraph.InsertBeforeSelf(blocks[i]);
                 }
