@@ -206,6 +206,9 @@ namespace NetOffice.WordApi
 
         public Windows Windows => new Windows(Core.Windows.ToList());
 
+        /// <summary>The stand-in opens no document in Protected View, so there is never such a window.</summary>
+        public ProtectedViewWindow ActiveProtectedViewWindow => null;
+
         /// <summary>Word's version, "16.0" unless set (a test may set an older one).</summary>
         public string Version
         {
@@ -544,6 +547,22 @@ namespace NetOffice.WordApi
         {
             Core.Application.Activate(Core);
         }
+
+        /// <summary>Gives the window the focus: it becomes the active window.</summary>
+        public void SetFocus()
+        {
+            Core.Application.Activate(Core);
+        }
+    }
+
+    /// <summary>A Protected View window (the stand-in never has one).</summary>
+    public class ProtectedViewWindow : COMObject
+    {
+        private ProtectedViewWindow()
+        {
+        }
+
+        internal override object Underlying => this;
     }
 
     public class View : COMObject

@@ -158,6 +158,7 @@ namespace NetOffice.WordApi
         /// Saves as the user does: DocumentBeforeSave first (which may cancel), then the package is
         /// written to the file. A document never saved has no file: the stand-in has no Save As
         /// dialog, so Save of such a document fails after the event; SaveAs2 names the file.
+        /// Saving as PDF writes a copy (the document keeps its own file), as Word does.
         /// </summary>
         public void Save(string path, int? format)
         {
@@ -167,6 +168,12 @@ namespace NetOffice.WordApi
             ApplicationCore.Raise(Application.DocumentBeforeSave, h => ((Application_DocumentBeforeSaveEventHandler)h)(document, ref saveAsUi, ref cancel));
             if (cancel)
             {
+                return;
+            }
+
+            if (format == (int)WdSaveFormat.wdFormatPDF)
+            {
+                PlainPdf.Write(Path.GetFullPath(path ?? Path.ChangeExtension(FullName, ".pdf")), Main.Text(0, Main.Length).Split('\r'));
                 return;
             }
 

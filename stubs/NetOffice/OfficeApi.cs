@@ -113,11 +113,15 @@ namespace NetOffice.OfficeApi
             }
         }
 
+        /// <summary>Stores the XML as UTF-8 (whatever encoding its declaration named).</summary>
         internal static void Write(CustomXmlPart part, string xml)
         {
-            using (var writer = new StreamWriter(part.GetStream(FileMode.Create, FileAccess.Write), new UTF8Encoding(false)))
+            var document = XDocument.Parse(xml);
+            document.Declaration = new XDeclaration("1.0", "utf-8", null);
+            using (var stream = part.GetStream(FileMode.Create, FileAccess.Write))
+            using (var writer = System.Xml.XmlWriter.Create(stream, new System.Xml.XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
             {
-                writer.Write(xml);
+                document.Save(writer);
             }
         }
 
@@ -157,7 +161,6 @@ namespace NetOffice.OfficeApi
 
         public bool LoadXML(string XML)
         {
-            XDocument.Parse(XML);
             Write(Part, XML);
             _document.MarkChanged();
             return true;

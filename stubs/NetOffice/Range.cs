@@ -146,10 +146,10 @@ namespace NetOffice.WordApi
         public string WordOpenXML => Packages.RangeFlatOpc(Story, SpanStart, SpanEnd);
 
         /// <summary>
-        /// Replaces the range with the body of a flat OPC package (or a w:document), as typing
-        /// each paragraph followed by Enter would: the first paragraph joins the text before the
-        /// range and every paragraph brings its mark, so replacing a whole document leaves an
-        /// empty paragraph at its end, as in Word. The range then holds what was inserted.
+        /// Replaces the range with the body of a flat OPC package (or a w:document): the first
+        /// paragraph joins the text before the range, the last one the text after it (so
+        /// range.InsertXML(range.WordOpenXML) changes nothing). The range then holds what was
+        /// inserted.
         /// </summary>
         public void InsertXML(string XML)
         {

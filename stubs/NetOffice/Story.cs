@@ -658,10 +658,11 @@ namespace NetOffice.WordApi
         }
 
         /// <summary>
-        /// Puts block elements at a position, as Word's InsertXML does: like typing each
-        /// paragraph's text followed by Enter, so the first paragraph's content joins the text
-        /// before the position and every paragraph brings its mark (tables come whole). Returns
-        /// the positions added.
+        /// Puts block elements at a position, as Word's InsertXML does: the first paragraph's
+        /// content joins the text before the position, the last paragraph's content the text
+        /// after it (its mark is the one already there); the blocks between come whole. A
+        /// paragraph left empty takes the formatting of the one joining it. Returns the positions
+        /// added.
         /// </summary>
         public int InsertBlocks(int position, IList<OpenXmlElement> blocks)
         {
@@ -685,12 +686,30 @@ namespace NetOffice.WordApi
                     return;
                 }
 
+                if (blocks.Count == 1 && blocks[0] is W.Paragraph single)
+                {
+                    bool empty = !Markup.HasContent(paragraph);
+                    foreach (var child in single.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
+                    {
+                        child.Remove();
+                        Insert(gap, child);
+                    }
+
+                    if (empty)
+                    {
+                        Markup.SetParagraphProperties(paragraph, single.ParagraphProperties);
+                    }
+
+                    return;
+                }
+
                 var left = SplitParagraph(gap.Parent, gap.Before);
-                int next = 0;
-                if (blocks[0] is W.Paragraph first)
+                int first = 0;
+                int last = blocks.Count - 1;
+                if (blocks[0] is W.Paragraph firstParagraph)
                 {
                     bool leftEmpty = !Markup.HasContent(left);
-                    foreach (var child in first.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
+                    foreach (var child in firstParagraph.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
                     {
                         child.Remove();
                         left.AppendChild(child);
@@ -698,17 +717,42 @@ namespace NetOffice.WordApi
 
                     if (leftEmpty)
                     {
-                        Markup.SetParagraphProperties(left, first.ParagraphProperties);
+                        Markup.SetParagraphProperties(left, firstParagraph.ParagraphProperties);
                     }
 
-                    next = 1;
+                    first = 1;
                 }
                 else if (!Markup.HasContent(left))
                 {
                     left.Remove();
                 }
 
-                for (int i = next; i < blocks.Count; i++)
+                if (last >= first && blocks[last] is W.Paragraph lastParagraph)
+                {
+                    bool rightEmpty = !Markup.HasContent(paragraph);
+                    var firstChild = paragraph.ChildElements.FirstOrDefault(c => !Markup.IsProperties(c));
+                    foreach (var child in lastParagraph.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
+                    {
+                        child.Remove();
+                        if (firstChild != null)
+                        {
+                            firstChild.InsertBeforeSelf(child);
+                        }
+                        else
+                        {
+                            paragraph.AppendChild(child);
+                        }
+                    }
+
+                    if (rightEmpty)
+                    {
+                        Markup.SetParagraphProperties(paragraph, lastParagraph.ParagraphProperties);
+                    }
+
+                    last--;
+                }
+
+                for (int i = first; i <= last; i++)
                 {
                     paragraph.InsertBeforeSelf(blocks[i]);
                 }
