@@ -128,19 +128,18 @@ namespace NetOffice.WordApi
             }
         }
 
+        /// <summary>A closed document leaves; DocumentChange follows, and the next window activates.</summary>
         public void Closed(DocumentCore document)
         {
             Documents.Remove(document);
             if (ReferenceEquals(ActiveWindow, document.Window))
             {
-                ActiveWindow = null;
-                var next = Documents.LastOrDefault();
-                if (next != null)
-                {
-                    ActiveWindow = next.Window;
-                }
-
+                ActiveWindow = Documents.LastOrDefault()?.Window;
                 Activated(null, ActiveWindow);
+            }
+            else
+            {
+                Raise(DocumentChange, h => ((Application_DocumentChangeEventHandler)h)());
             }
         }
 

@@ -834,7 +834,7 @@ namespace NetOffice.WordApi
         private W.Footnote Element => _document.MainPart.FootnotesPart?.Footnotes?.Elements<W.Footnote>()
             .FirstOrDefault(f => f.Id?.Value == _reference.Id?.Value);
 
-        /// <summary>The footnote's text, after its mark.</summary>
+        /// <summary>The footnote's text, after its mark and the space that follows it.</summary>
         public Range Range
         {
             get
@@ -843,6 +843,11 @@ namespace NetOffice.WordApi
                 var story = _document.StoryOf(_document.MainPart.FootnotesPart, element, WdStoryType.wdFootnotesStory);
                 var atoms = story.Atoms;
                 int start = atoms.FindIndex(a => a.Element is FootnoteReferenceMark) + 1;
+                if (start < atoms.Count && atoms[start].Char == ' ')
+                {
+                    start++;
+                }
+
                 return new Range(story, start, Math.Max(start, story.Length - 1));
             }
         }

@@ -130,7 +130,10 @@ namespace NetOffice.WordApi
             }
         }
 
-        /// <summary>The formatting new text takes: that of the run before the place, else the run after it.</summary>
+        /// <summary>
+        /// The formatting new text takes: that of the run before the place, else the run after it
+        /// (without the Hyperlink style, which Word does not carry on).
+        /// </summary>
         public static RunProperties NeighbourRunProperties((OpenXmlElement Parent, OpenXmlElement Before) gap)
         {
             var paragraph = gap.Parent as W.Paragraph ?? gap.Parent.Ancestors<W.Paragraph>().FirstOrDefault();
@@ -155,7 +158,18 @@ namespace NetOffice.WordApi
             }
 
             var source = (previous ?? next)?.RunProperties;
-            return source == null ? null : (RunProperties)source.CloneNode(true);
+            if (source == null)
+            {
+                return null;
+            }
+
+            var properties = (RunProperties)source.CloneNode(true);
+            if (properties.RunStyle?.Val?.Value == "Hyperlink")
+            {
+                properties.RunStyle = null;
+            }
+
+            return properties;
         }
 
         private static bool IsBefore(OpenXmlElement element, (OpenXmlElement Parent, OpenXmlElement Before) gap)

@@ -165,10 +165,11 @@ namespace NetOffice.WordApi
         public void InsertAfter(string Text)
         {
             int start = SpanStart;
+            bool toEnd = SpanEnd >= Story.Length;
             int at = Math.Min(SpanEnd, Story.Length - 1);
             int added = Story.InsertText(at, Text);
             SpanStart = start;
-            SpanEnd = at + added;
+            SpanEnd = toEnd ? Story.Length : at + added;
         }
 
         /// <summary>Adds text before the range; the range grows to hold it.</summary>

@@ -923,6 +923,11 @@ namespace NetOffice.WordApi
         /// <summary>Elements of a kind that share a position with [start, end) (or hold a collapsed one).</summary>
         public List<T> Touching<T>(int start, int end) where T : OpenXmlElement
         {
+            if (start == end && start >= Length)
+            {
+                start = end = Length - 1;
+            }
+
             return Root.Descendants<T>().Where(e =>
             {
                 var (s, t) = SpanOf(e);
