@@ -109,11 +109,26 @@ namespace NetOffice.WordApi
             MergeNumbering(flat, document);
             ImportBookmarks(blocks, story);
 
+            // Ranges and the selection within the replaced range keep their positions (as Word
+            // keeps the selection's); those after it move by the change of length.
+            int replacedStart = range.SpanStart;
+            int replacedEnd = range.SpanEnd;
+            int oldLength = story.Length;
+            var spans = story.LiveSpans().Where(x => !ReferenceEquals(x, range)).Select(x => (Span: x, Start: x.SpanStart, End: x.SpanEnd)).ToList();
+
             story.Delete(range.SpanStart, range.SpanEnd);
             int start = range.SpanStart;
             int added = story.InsertBlocks(start, blocks);
             range.SpanStart = start;
             range.SpanEnd = start + added;
+
+            int delta = story.Length - oldLength;
+            int Map(int p) => p < replacedStart ? p : p <= replacedEnd ? Math.Min(p, replacedEnd + delta) : p + delta;
+            foreach (var (span, spanStart, spanEnd) in spans)
+            {
+                span.SpanStart = Map(spanStart);
+                span.SpanEnd = Math.Max(span.SpanStart, Map(spanEnd));
+            }
 
             if (replacesEnd && section != null)
             {

@@ -95,6 +95,11 @@ namespace NetOffice.WordApi
             _spans.Add(new WeakReference(span));
         }
 
+        public List<ISpan> LiveSpans()
+        {
+            return _spans.Select(w => w.Target as ISpan).Where(x => x != null).ToList();
+        }
+
         public void Untrack(ISpan span)
         {
             _spans.RemoveAll(w => !w.IsAlive || ReferenceEquals(w.Target, span));
