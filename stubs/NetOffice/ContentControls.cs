@@ -1,8 +1,9 @@
 // Stand-in for Word and the NetOffice wrappers (not served here): content controls (w:sdt).
-// A content control wrapper stays bound to its w:sdt element; once the element has left the
-// document (deleted, or replaced by InsertXML) its members fail as Word's do, with the COM error
-// "The object has been deleted." (0x800A16C1). Deleting one, by ContentControl.Delete or by
-// deleting a range that holds it whole, raises ContentControlBeforeDelete first.
+// A content control wrapper is bound to its w:sdt, and through the control's ID to the control
+// that InsertXML puts back in its place; once no control of that ID is left, its members fail as
+// Word's do, with the COM error "The object has been deleted." (0x800A16C1). Deleting one, by
+// ContentControl.Delete or by deleting a range that holds it whole, raises
+// ContentControlBeforeDelete first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -114,32 +115,62 @@ namespace NetOffice.WordApi
 
     public class ContentControl : COMObject
     {
-        private readonly SdtElement _sdt;
+        private readonly int? _id;
+        private SdtElement _sdt;
         private readonly Story _story;
 
         internal ContentControl(SdtElement sdt, Story story)
         {
             _sdt = sdt;
             _story = story;
+            _id = sdt.SdtProperties?.GetFirstChild<SdtId>()?.Val?.Value;
         }
 
-        internal override object Underlying => _sdt;
-
-        private SdtProperties Properties
+        /// <summary>
+        /// The control's w:sdt: the one it was made for, or, once that left the document (InsertXML
+        /// replaced it), the control with the same ID. None: the control was deleted.
+        /// </summary>
+        private SdtElement Element
         {
             get
             {
                 if (!_story.Contains(_sdt))
                 {
-                    throw new COMException("The object has been deleted.", unchecked((int)0x800A16C1));
+                    var same = _id == null ? null : _story.Root.Descendants<SdtElement>()
+                        .FirstOrDefault(s => s.SdtProperties?.GetFirstChild<SdtId>()?.Val?.Value == _id);
+                    _sdt = same ?? throw new COMException("The object has been deleted.", unchecked((int)0x800A16C1));
                 }
 
-                if (_sdt.SdtProperties == null)
+                return _sdt;
+            }
+        }
+
+        internal override object Underlying
+        {
+            get
+            {
+                try
                 {
-                    _sdt.PrependChild(new SdtProperties());
+                    return Element;
+                }
+                catch (COMException)
+                {
+                    return _sdt;
+                }
+            }
+        }
+
+        private SdtProperties Properties
+        {
+            get
+            {
+                var sdt = Element;
+                if (sdt.SdtProperties == null)
+                {
+                    sdt.PrependChild(new SdtProperties());
                 }
 
-                return _sdt.SdtProperties;
+                return sdt.SdtProperties;
             }
         }
 
@@ -150,7 +181,7 @@ namespace NetOffice.WordApi
 
         internal string IdOf()
         {
-            var id = _sdt.SdtProperties?.GetFirstChild<SdtId>()?.Val;
+            var id = Underlying is SdtElement sdt ? sdt.SdtProperties?.GetFirstChild<SdtId>()?.Val : null;
             return id == null ? string.Empty : unchecked((uint)id.Value).ToString();
         }
 
@@ -163,7 +194,7 @@ namespace NetOffice.WordApi
                 var properties = Properties;
                 if (properties.GetFirstChild<SdtId>() == null)
                 {
-                    Markup.NewSdtId(_sdt);
+                    Markup.NewSdtId(Element);
                 }
 
                 return IdOf();
@@ -332,8 +363,7 @@ namespace NetOffice.WordApi
         {
             get
             {
-                var _ = Properties;
-                var (s, e) = _story.SpanOf(_sdt);
+                var (s, e) = _story.SpanOf(Element);
                 return new Range(_story, s + 1, e - 1);
             }
         }
@@ -349,25 +379,25 @@ namespace NetOffice.WordApi
         /// </summary>
         public void Delete(object deleteContents)
         {
-            var _ = Properties;
+            var sdt = Element;
             if (LockContentControl)
             {
                 throw new COMException("This content control cannot be deleted.", unchecked((int)0x800A17EC));
             }
 
-            _story.Document?.OnContentControlBeforeDelete(_sdt, _story);
-            if (!_story.Contains(_sdt))
+            _story.Document?.OnContentControlBeforeDelete(sdt, _story);
+            if (!_story.Contains(sdt))
             {
                 return;
             }
 
             if (deleteContents is bool all && all)
             {
-                _story.Remove(_sdt);
+                _story.Remove(sdt);
             }
             else
             {
-                _story.Unwrap(_sdt, Markup.ContentOf(_sdt) ?? _sdt);
+                _story.Unwrap(sdt, Markup.ContentOf(sdt) ?? sdt);
             }
         }
     }

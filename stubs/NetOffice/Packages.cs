@@ -116,11 +116,18 @@ namespace NetOffice.WordApi
             int oldLength = story.Length;
             var spans = story.LiveSpans().Where(x => !ReferenceEquals(x, range)).Select(x => (Span: x, Start: x.SpanStart, End: x.SpanEnd)).ToList();
 
-            story.Delete(range.SpanStart, range.SpanEnd);
+            var controls = GiveIds(blocks);
+            story.Delete(range.SpanStart, range.SpanEnd, false);
             int start = range.SpanStart;
             int added = story.InsertBlocks(start, blocks);
             range.SpanStart = start;
             range.SpanEnd = start + added;
+            var outside = new HashSet<int>(story.Root.Descendants<SdtElement>().Except(controls)
+                .Select(c => c.SdtProperties?.GetFirstChild<SdtId>()?.Val?.Value ?? 0));
+            foreach (var control in controls.Where(c => outside.Contains(c.SdtProperties.GetFirstChild<SdtId>().Val.Value)))
+            {
+                Markup.NewSdtId(control);
+            }
 
             int delta = story.Length - oldLength;
             int Map(int p) => p < replacedStart ? p : p <= replacedEnd ? Math.Min(p, replacedEnd + delta) : p + delta;
@@ -136,6 +143,32 @@ namespace NetOffice.WordApi
             }
 
             RemoveUnusedRelationships(story);
+        }
+
+        /// <summary>
+        /// Inserted content controls keep their IDs unless another control left outside the
+        /// replaced range has it; those without an ID get one, as Word gives them.
+        /// </summary>
+        private static List<SdtElement> GiveIds(List<OpenXmlElement> blocks)
+        {
+            var inserted = blocks.SelectMany(b => b.Descendants<SdtElement>().Concat(b is SdtElement e ? new[] { e } : new SdtElement[0])).ToList();
+            var taken = new HashSet<int>();
+            foreach (var sdt in inserted)
+            {
+                var id = sdt.SdtProperties?.GetFirstChild<SdtId>()?.Val?.Value;
+                if (id == null || !taken.Add(id.Value))
+                {
+                    if (sdt.SdtProperties == null)
+                    {
+                        sdt.PrependChild(new SdtProperties());
+                    }
+
+                    Markup.NewSdtId(sdt);
+                    taken.Add(sdt.SdtProperties.GetFirstChild<SdtId>().Val.Value);
+                }
+            }
+
+            return inserted;
         }
 
         /// <summary>Bookmark names stay unique: an inserted bookmark replaces one of the same name.</summary>

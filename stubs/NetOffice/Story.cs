@@ -499,9 +499,9 @@ namespace NetOffice.WordApi
         /// Deletes the positions [start, end): runs and whole elements go, paragraph marks join
         /// their paragraph to the next one. The last paragraph mark of the story and a lone start
         /// or end of a content control stay. Content controls removed whole raise
-        /// ContentControlBeforeDelete first.
+        /// ContentControlBeforeDelete first (not when InsertXML replaces them).
         /// </summary>
-        public void Delete(int start, int end)
+        public void Delete(int start, int end, bool raiseEvents = true)
         {
             int last = Length - 1;
             end = Math.Min(end, last);
@@ -515,7 +515,7 @@ namespace NetOffice.WordApi
                 .Select(a => (SdtElement)a.Element)
                 .Where(sdt => SpanOf(sdt).End <= end)
                 .ToList();
-            if (deleted.Count > 0 && Document != null)
+            if (deleted.Count > 0 && Document != null && raiseEvents)
             {
                 var range = new Range(this, start, end);
                 foreach (var sdt in deleted)
