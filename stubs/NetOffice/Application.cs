@@ -431,12 +431,15 @@ namespace NetOffice.WordApi
             Selection.Move(story, start, end);
 
             var control = ControlAt(Selection.Story, Selection.SpanStart, Selection.SpanEnd);
-            if (!ReferenceEquals(control, _control))
+            if (!SameControl(control, _control))
             {
-                if (_control != null && Document.Main.Contains(_control))
+                var previous = _control == null ? null
+                    : Document.Main.Contains(_control) ? _control
+                    : Document.Main.Root.Descendants<DocumentFormat.OpenXml.Wordprocessing.SdtElement>().FirstOrDefault(c => SameControl(c, _control));
+                if (previous != null)
                 {
                     bool cancel = false;
-                    var left = new ContentControl(_control, Document.StoryOf(_control));
+                    var left = new ContentControl(previous, Document.StoryOf(previous));
                     ApplicationCore.Raise(Document.ContentControlOnExit, h => ((Document_ContentControlOnExitEventHandler)h)(left, ref cancel));
                     if (cancel)
                     {
@@ -457,6 +460,18 @@ namespace NetOffice.WordApi
             {
                 ApplicationCore.Raise(Application.WindowSelectionChange, h => ((Application_WindowSelectionChangeEventHandler)h)(new Selection(this)));
             }
+        }
+
+        /// <summary>The same control: the same w:sdt, or one InsertXML put back with the same ID.</summary>
+        private static bool SameControl(DocumentFormat.OpenXml.Wordprocessing.SdtElement a, DocumentFormat.OpenXml.Wordprocessing.SdtElement b)
+        {
+            if (ReferenceEquals(a, b))
+            {
+                return true;
+            }
+
+            var id = a?.SdtProperties?.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.SdtId>()?.Val?.Value;
+            return id != null && id == b?.SdtProperties?.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.SdtId>()?.Val?.Value;
         }
 
         /// <summary>The innermost content control whose content holds [start, end].</summary>
