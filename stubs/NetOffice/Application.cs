@@ -1,7 +1,7 @@
 // Stand-in for Word and the NetOffice wrappers (not served here): Word's application, its
 // documents and windows, and the events Word raises.
 // new Application() starts an in-memory Word with no document. Documents.Add / Documents.Open
-// (the user creating or opening a document), Window.Activate, Document.Save / SaveAs2 / Close,
+// (the user creating or opening a document), Document.Activate, Document.Save / SaveAs2 / Close,
 // selecting (Range.Select, Selection.SetRange and the like) and deleting content controls raise
 // the events Word raises for them. Exceptions thrown by event handlers do not reach the caller,
 // as with COM events; they go to the trace.
@@ -28,8 +28,6 @@ namespace NetOffice.WordApi
 
     public delegate void Application_WindowActivateEventHandler(Document doc, Window wn);
 
-    public delegate void Application_WindowDeactivateEventHandler(Document doc, Window wn);
-
     public delegate void Application_WindowSelectionChangeEventHandler(Selection sel);
 
     internal sealed class ApplicationCore
@@ -40,7 +38,6 @@ namespace NetOffice.WordApi
         public readonly List<DocumentCore> Documents = new List<DocumentCore>();
         public WindowCore ActiveWindow;
         public string Version = "16.0";
-        public string Build = "16.0.4266.1001";
         public bool Visible;
         public bool ScreenUpdating = true;
         public bool PrintPreview;
@@ -53,7 +50,6 @@ namespace NetOffice.WordApi
         public Application_DocumentBeforeCloseEventHandler DocumentBeforeClose;
         public Application_DocumentChangeEventHandler DocumentChange;
         public Application_WindowActivateEventHandler WindowActivate;
-        public Application_WindowDeactivateEventHandler WindowDeactivate;
         public Application_WindowSelectionChangeEventHandler WindowSelectionChange;
 
         public IEnumerable<WindowCore> Windows => Documents.Select(d => d.Window).Where(w => w != null);
@@ -116,11 +112,6 @@ namespace NetOffice.WordApi
 
         private void Activated(WindowCore previous, WindowCore window)
         {
-            if (previous != null && !previous.Document.Closed)
-            {
-                Raise(WindowDeactivate, h => ((Application_WindowDeactivateEventHandler)h)(new Document(previous.Document), new Window(previous)));
-            }
-
             Raise(DocumentChange, h => ((Application_DocumentChangeEventHandler)h)());
             if (window != null)
             {
@@ -215,12 +206,6 @@ namespace NetOffice.WordApi
             set => Core.Version = value;
         }
 
-        public string Build
-        {
-            get => Core.Build;
-            set => Core.Build = value;
-        }
-
         /// <summary>False as for a Word started by automation; a host showing Word sets it.</summary>
         public bool Visible
         {
@@ -285,12 +270,6 @@ namespace NetOffice.WordApi
             remove => Core.WindowActivate -= value;
         }
 
-        public event Application_WindowDeactivateEventHandler WindowDeactivateEvent
-        {
-            add => Core.WindowDeactivate += value;
-            remove => Core.WindowDeactivate -= value;
-        }
-
         public event Application_WindowSelectionChangeEventHandler WindowSelectionChangeEvent
         {
             add => Core.WindowSelectionChange += value;
@@ -329,55 +308,14 @@ namespace NetOffice.WordApi
 
         public int Count => _core.Documents.Count;
 
-        /// <summary>A document by its 1-based index or by its name.</summary>
-        public Document this[object index]
-        {
-            get
-            {
-                if (index is string name)
-                {
-                    var found = _core.Documents.FirstOrDefault(d => string.Equals(d.Name, name, StringComparison.OrdinalIgnoreCase)
-                                                                    || string.Equals(d.FullName, name, StringComparison.OrdinalIgnoreCase));
-                    return found == null ? throw new COMException("The requested member of the collection does not exist.", unchecked((int)0x800A1735)) : new Document(found);
-                }
-
-                int i = Convert.ToInt32(index);
-                if (i < 1 || i > _core.Documents.Count)
-                {
-                    throw new COMException("The requested member of the collection does not exist.", unchecked((int)0x800A1735));
-                }
-
-                return new Document(_core.Documents[i - 1]);
-            }
-        }
-
         /// <summary>A new blank document (the user's File > New); raises NewDocument.</summary>
         public Document Add()
         {
-            return Add(null);
-        }
-
-        /// <summary>A new document, blank or from a template file.</summary>
-        public Document Add(object template)
-        {
-            var document = template is string path && !string.IsNullOrEmpty(path)
-                ? DocumentCore.FromTemplate(_core, path)
-                : DocumentCore.CreateBlank(_core);
-            return new Document(_core.Add(document, false));
-        }
-
-        public Document Add(object template, object newTemplate, object documentType, object visible)
-        {
-            return Add(template);
+            return new Document(_core.Add(DocumentCore.CreateBlank(_core), false));
         }
 
         /// <summary>Opens a document file (the user's File > Open); raises DocumentOpen.</summary>
         public Document Open(object fileName)
-        {
-            return Open(fileName, null, null);
-        }
-
-        public Document Open(object fileName, object confirmConversions, object readOnly)
         {
             string path = Path.GetFullPath((string)fileName);
             var open = _core.Documents.FirstOrDefault(d => string.Equals(d.FullPath, path, StringComparison.OrdinalIgnoreCase));
@@ -387,7 +325,7 @@ namespace NetOffice.WordApi
                 return new Document(open);
             }
 
-            var document = DocumentCore.Load(_core, path, readOnly is bool b && b);
+            var document = DocumentCore.Load(_core, path);
             return new Document(_core.Add(document, true));
         }
 
@@ -419,35 +357,16 @@ namespace NetOffice.WordApi
         private DocumentFormat.OpenXml.Wordprocessing.SdtElement _control;
 
         /// <summary>
-        /// Moves the selection as the user does: leaving or entering a content control raises
-        /// ContentControlOnExit (which may cancel the move) and ContentControlOnEnter, then
-        /// WindowSelectionChange.
+        /// Moves the selection as the user does: entering a content control raises
+        /// ContentControlOnEnter, then WindowSelectionChange follows.
         /// </summary>
         public void Select(Story story, int start, int end)
         {
-            int oldStart = Selection.SpanStart;
-            int oldEnd = Selection.SpanEnd;
-            var oldStory = Selection.Story;
             Selection.Move(story, start, end);
 
             var control = ControlAt(Selection.Story, Selection.SpanStart, Selection.SpanEnd);
             if (!SameControl(control, _control))
             {
-                var previous = _control == null ? null
-                    : Document.Main.Contains(_control) ? _control
-                    : Document.Main.Root.Descendants<DocumentFormat.OpenXml.Wordprocessing.SdtElement>().FirstOrDefault(c => SameControl(c, _control));
-                if (previous != null)
-                {
-                    bool cancel = false;
-                    var left = new ContentControl(previous, Document.StoryOf(previous));
-                    ApplicationCore.Raise(Document.ContentControlOnExit, h => ((Document_ContentControlOnExitEventHandler)h)(left, ref cancel));
-                    if (cancel)
-                    {
-                        Selection.Move(oldStory, oldStart, oldEnd);
-                        return;
-                    }
-                }
-
                 _control = control;
                 if (control != null)
                 {
@@ -537,11 +456,7 @@ namespace NetOffice.WordApi
 
         internal override object Underlying => Core;
 
-        public Application Application => new Application(Core.Application);
-
         public Document Document => new Document(Core.Document);
-
-        public Selection Selection => new Selection(Core);
 
         public string Caption => Core.Document.Name;
 
@@ -555,12 +470,6 @@ namespace NetOffice.WordApi
         }
 
         public View View => new View(Core);
-
-        /// <summary>Brings the window to the front (the user switching documents).</summary>
-        public void Activate()
-        {
-            Core.Application.Activate(Core);
-        }
 
         /// <summary>Gives the window the focus: it becomes the active window.</summary>
         public void SetFocus()
@@ -590,17 +499,9 @@ namespace NetOffice.WordApi
 
         internal override object Underlying => _window;
 
-        public WdViewType Type
-        {
-            get => _window.ViewType;
-            set => _window.ViewType = value;
-        }
+        public WdViewType Type => _window.ViewType;
 
-        public bool ReadingLayout
-        {
-            get => _window.ReadingLayout;
-            set => _window.ReadingLayout = value;
-        }
+        public bool ReadingLayout => _window.ReadingLayout;
     }
 
     public class Windows : COMObject, IEnumerable<Window>
@@ -615,8 +516,6 @@ namespace NetOffice.WordApi
         internal override object Underlying => this;
 
         public int Count => _windows.Count;
-
-        public Window this[object index] => new Window(_windows[Convert.ToInt32(index) - 1]);
 
         public IEnumerator<Window> GetEnumerator() => _windows.Select(w => new Window(w)).GetEnumerator();
 

@@ -22,77 +22,36 @@ namespace NetOffice.WordApi
     {
         private readonly Story _story;
         private readonly List<SdtElement> _items;
-        private readonly Range _range;
 
-        internal ContentControls(Story story, List<SdtElement> items, Range range = null)
+        internal ContentControls(Story story, List<SdtElement> items)
         {
             _story = story;
             _items = items;
-            _range = range;
         }
 
         internal override object Underlying => this;
 
         public int Count => _items.Count;
 
-        /// <summary>A content control by its 1-based index or by its ID.</summary>
         public ContentControl this[object index]
         {
             get
             {
-                SdtElement item;
-                if (index is string id)
-                {
-                    item = _items.FirstOrDefault(s => new ContentControl(s, _story).IdOf() == id);
-                }
-                else
-                {
-                    int i = Convert.ToInt32(index);
-                    item = i >= 1 && i <= _items.Count ? _items[i - 1] : null;
-                }
-
-                if (item == null)
+                int i = Convert.ToInt32(index);
+                if (i < 1 || i > _items.Count)
                 {
                     throw new COMException("The requested member of the collection does not exist.", unchecked((int)0x800A1735));
                 }
 
-                return new ContentControl(item, _story);
+                return new ContentControl(_items[i - 1], _story);
             }
         }
 
-        public ContentControl Add()
-        {
-            return Add(WdContentControlType.wdContentControlRichText, null);
-        }
-
-        public ContentControl Add(object type)
-        {
-            return Add(type, null);
-        }
-
-        /// <summary>
-        /// Puts the range (by default the collection's range, else the selection) into a new
-        /// content control; raises ContentControlAfterAdd.
-        /// </summary>
+        /// <summary>Puts the range into a new content control of the type.</summary>
         public ContentControl Add(object type, object range)
         {
-            var kind = type == null || type == Type.Missing ? WdContentControlType.wdContentControlRichText : (WdContentControlType)Convert.ToInt32(type);
-            Story story;
-            int start;
-            int end;
-            if (range != null && range != Type.Missing)
-            {
-                (story, start, end) = Range.SpanOfArgument(range);
-            }
-            else if (_range != null)
-            {
-                (story, start, end) = (_range.Story, _range.SpanStart, _range.SpanEnd);
-            }
-            else
-            {
-                var selection = _story.Document.Window.Selection;
-                (story, start, end) = (selection.Story, selection.SpanStart, selection.SpanEnd);
-            }
+            var kind = (WdContentControlType)Convert.ToInt32(type);
+            var (story, start, end) = Range.SpanOfArgument(range);
 
             var properties = new SdtProperties(new SdtId { Val = Markup.NewId() });
             var typeElement = ContentControl.TypeElement(kind);
@@ -104,7 +63,6 @@ namespace NetOffice.WordApi
             var sdt = story.Wrap(start, end, block => block
                 ? ((OpenXmlElement)new SdtBlock(properties), (OpenXmlElement)new SdtContentBlock())
                 : (new SdtRun(properties), new SdtContentRun()), kind == WdContentControlType.wdContentControlRichText);
-            story.Document?.OnContentControlAfterAdd((SdtElement)sdt, story);
             return new ContentControl((SdtElement)sdt, story);
         }
 
@@ -179,28 +137,6 @@ namespace NetOffice.WordApi
             _story.Document?.MarkChanged();
         }
 
-        internal string IdOf()
-        {
-            var id = Underlying is SdtElement sdt ? sdt.SdtProperties?.GetFirstChild<SdtId>()?.Val : null;
-            return id == null ? string.Empty : unchecked((uint)id.Value).ToString();
-        }
-
-        public Application Application => new Application(_story.Document.Application);
-
-        public string ID
-        {
-            get
-            {
-                var properties = Properties;
-                if (properties.GetFirstChild<SdtId>() == null)
-                {
-                    Markup.NewSdtId(Element);
-                }
-
-                return IdOf();
-            }
-        }
-
         public string Tag
         {
             get => Properties.GetFirstChild<Tag>()?.Val?.Value ?? string.Empty;
@@ -215,24 +151,6 @@ namespace NetOffice.WordApi
                 }
 
                 tag.Val = value ?? string.Empty;
-                Changed();
-            }
-        }
-
-        public string Title
-        {
-            get => Properties.GetFirstChild<SdtAlias>()?.Val?.Value ?? string.Empty;
-            set
-            {
-                var properties = Properties;
-                var alias = properties.GetFirstChild<SdtAlias>();
-                if (alias == null)
-                {
-                    alias = new SdtAlias();
-                    properties.PrependChild(alias);
-                }
-
-                alias.Val = value ?? string.Empty;
                 Changed();
             }
         }
@@ -336,27 +254,7 @@ namespace NetOffice.WordApi
             set => SetLock(value, LockContentControl);
         }
 
-        public bool LockContentControl
-        {
-            get => Lock == LockingValues.SdtLocked || Lock == LockingValues.SdtContentLocked;
-            set => SetLock(LockContents, value);
-        }
-
-        public bool Temporary
-        {
-            get => Properties.GetFirstChild<TemporarySdt>() != null;
-            set
-            {
-                var properties = Properties;
-                properties.GetFirstChild<TemporarySdt>()?.Remove();
-                if (value)
-                {
-                    properties.AppendChild(new TemporarySdt());
-                }
-
-                Changed();
-            }
-        }
+        private bool LockContentControl => Lock == LockingValues.SdtLocked || Lock == LockingValues.SdtContentLocked;
 
         /// <summary>The content, between the control's start and end.</summary>
         public Range Range
@@ -368,16 +266,11 @@ namespace NetOffice.WordApi
             }
         }
 
-        public void Delete()
-        {
-            Delete(false);
-        }
-
         /// <summary>
-        /// Removes the control, keeping its content unless deleteContents; raises
-        /// ContentControlBeforeDelete. A control locked against deletion refuses.
+        /// Removes the control and keeps its content; raises ContentControlBeforeDelete. A
+        /// control locked against deletion refuses.
         /// </summary>
-        public void Delete(object deleteContents)
+        public void Delete()
         {
             var sdt = Element;
             if (LockContentControl)
@@ -391,14 +284,7 @@ namespace NetOffice.WordApi
                 return;
             }
 
-            if (deleteContents is bool all && all)
-            {
-                _story.Remove(sdt);
-            }
-            else
-            {
-                _story.Unwrap(sdt, Markup.ContentOf(sdt) ?? sdt);
-            }
+            _story.Unwrap(sdt, Markup.ContentOf(sdt) ?? sdt);
         }
     }
 }

@@ -97,9 +97,7 @@ namespace NetOffice.Tools
     public enum ext_ConnectMode
     {
         ext_cm_AfterStartup = 0,
-        ext_cm_Startup = 1,
-        ext_cm_External = 2,
-        ext_cm_CommandLine = 3
+        ext_cm_Startup = 1
     }
 
     public enum ext_DisconnectMode

@@ -19,13 +19,8 @@ namespace NetOffice.WordApi
 {
     public delegate void Document_ContentControlBeforeDeleteEventHandler(ContentControl oldContentControl, bool inUndoRedo);
 
-    public delegate void Document_ContentControlAfterAddEventHandler(ContentControl newContentControl, bool inUndoRedo);
-
     public delegate void Document_ContentControlOnEnterEventHandler(ContentControl contentControl);
 
-    public delegate void Document_ContentControlOnExitEventHandler(ContentControl contentControl, ref bool cancel);
-
-    public delegate void Document_CloseEventHandler();
 
     public class Document : COMObject
     {
@@ -65,33 +60,19 @@ namespace NetOffice.WordApi
 
         public ContentControls ContentControls => new ContentControls(Core.Main, Core.Main.Root.Descendants<SdtElement>().ToList());
 
-        public ContentControls SelectContentControlsByTag(string tag)
-        {
-            return new ContentControls(Core.Main, Core.Main.Root.Descendants<SdtElement>()
-                .Where(s => s.SdtProperties?.GetFirstChild<Tag>()?.Val?.Value == tag).ToList());
-        }
-
-        public ContentControls SelectContentControlsByTitle(string title)
-        {
-            return new ContentControls(Core.Main, Core.Main.Root.Descendants<SdtElement>()
-                .Where(s => s.SdtProperties?.GetFirstChild<SdtAlias>()?.Val?.Value == title).ToList());
-        }
-
         public Bookmarks Bookmarks => new Bookmarks(Core.Main, 0, int.MaxValue);
 
         public Hyperlinks Hyperlinks => new Hyperlinks(Core.Main, Core.Main.Root.Descendants<W.Hyperlink>().ToList());
 
         public Variables Variables => new Variables(Core);
 
-        public CustomXMLParts CustomXMLParts => new CustomXMLParts(Core, null);
+        public CustomXMLParts CustomXMLParts => new CustomXMLParts(Core);
 
         public Paragraphs Paragraphs => new Paragraphs(Core.Main, Core.Main.Root.Descendants<W.Paragraph>().ToList());
 
-        public Footnotes Footnotes => new Footnotes(Core, 0, int.MaxValue);
+        public Footnotes Footnotes => new Footnotes(Core);
 
         public Sections Sections => new Sections(Core);
-
-        public Tables Tables => new Tables(Core.Main, Core.Main.Root.Elements<W.Table>().ToList());
 
         public bool Saved
         {
@@ -105,11 +86,7 @@ namespace NetOffice.WordApi
 
         public string Path => Core.DirectoryPath;
 
-        public int SaveFormat => Core.SaveFormat;
-
         public WdProtectionType ProtectionType => Core.ProtectionType;
-
-        public bool ReadOnly => Core.ReadOnly;
 
         public bool TrackRevisions
         {
@@ -130,22 +107,12 @@ namespace NetOffice.WordApi
         }
 
         /// <summary>Saves under a file name (the user's Save As); raises DocumentBeforeSave.</summary>
-        public void SaveAs2(object fileName)
-        {
-            SaveAs2(fileName, null);
-        }
-
         public void SaveAs2(object fileName, object fileFormat)
         {
             Core.Save((string)fileName, fileFormat == null || fileFormat == Type.Missing ? (int?)null : Convert.ToInt32(fileFormat));
         }
 
-        /// <summary>Closes the document (the user closing it); raises DocumentBeforeClose and Close.</summary>
-        public void Close()
-        {
-            Close(null);
-        }
-
+        /// <summary>Closes the document (the user closing it); raises DocumentBeforeClose.</summary>
         public void Close(object saveChanges)
         {
             bool save = saveChanges != null && saveChanges != Type.Missing && Convert.ToInt32(saveChanges) == (int)WdSaveOptions.wdSaveChanges;
@@ -163,8 +130,8 @@ namespace NetOffice.WordApi
         }
 
         /// <summary>
-        /// Writes the document's text as a plain PDF (or XPS is refused): the stand-in has no
-        /// layout, so the file holds the paragraphs as lines of text.
+        /// Writes the document's text as a plain PDF: the stand-in has no layout, so the file
+        /// holds the paragraphs as lines of text.
         /// </summary>
         public void ExportAsFixedFormat(string outputFileName, WdExportFormat exportFormat, bool openAfterExport, WdExportOptimizeFor optimizeFor)
         {
@@ -182,28 +149,10 @@ namespace NetOffice.WordApi
             remove => Core.ContentControlBeforeDelete -= value;
         }
 
-        public event Document_ContentControlAfterAddEventHandler ContentControlAfterAddEvent
-        {
-            add => Core.ContentControlAfterAdd += value;
-            remove => Core.ContentControlAfterAdd -= value;
-        }
-
         public event Document_ContentControlOnEnterEventHandler ContentControlOnEnterEvent
         {
             add => Core.ContentControlOnEnter += value;
             remove => Core.ContentControlOnEnter -= value;
-        }
-
-        public event Document_ContentControlOnExitEventHandler ContentControlOnExitEvent
-        {
-            add => Core.ContentControlOnExit += value;
-            remove => Core.ContentControlOnExit -= value;
-        }
-
-        public event Document_CloseEventHandler CloseEvent
-        {
-            add => Core.Close += value;
-            remove => Core.Close -= value;
         }
     }
 
@@ -222,25 +171,6 @@ namespace NetOffice.WordApi
 
         private List<DocumentVariable> Items => _document.Settings?.GetFirstChild<DocumentVariables>()?.Elements<DocumentVariable>().ToList()
                                                 ?? new List<DocumentVariable>();
-
-        public int Count => Items.Count;
-
-        public Variable this[object index]
-        {
-            get
-            {
-                var items = Items;
-                var item = index is string name
-                    ? items.FirstOrDefault(v => string.Equals(v.Name?.Value, name, StringComparison.OrdinalIgnoreCase))
-                    : Convert.ToInt32(index) >= 1 && Convert.ToInt32(index) <= items.Count ? items[Convert.ToInt32(index) - 1] : null;
-                if (item == null)
-                {
-                    throw new COMException("The requested member of the collection does not exist.", unchecked((int)0x800A1735));
-                }
-
-                return new Variable(_document, item);
-            }
-        }
 
         public Variable Add(string name, object value)
         {
@@ -292,12 +222,6 @@ namespace NetOffice.WordApi
                 _document.MarkChanged();
             }
         }
-
-        public void Delete()
-        {
-            _item.Remove();
-            _document.MarkChanged();
-        }
     }
 
     #endregion
@@ -330,25 +254,6 @@ namespace NetOffice.WordApi
             .ToList();
 
         public int Count => Items.Count;
-
-        public Bookmark this[object index]
-        {
-            get
-            {
-                var items = Items;
-                var item = index is string name
-                    ? items.FirstOrDefault(b => string.Equals(b.Name.Value, name, StringComparison.OrdinalIgnoreCase))
-                    : Convert.ToInt32(index) >= 1 && Convert.ToInt32(index) <= items.Count ? items[Convert.ToInt32(index) - 1] : null;
-                if (item == null)
-                {
-                    throw new COMException("The requested member of the collection does not exist.", unchecked((int)0x800A1735));
-                }
-
-                return new Bookmark(_story, item);
-            }
-        }
-
-        public bool Exists(string name) => Items.Any(b => string.Equals(b.Name.Value, name, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>Marks a range (or the selection) with a bookmark; an existing one of that name moves.</summary>
         public Bookmark Add(string name, object range)
@@ -411,19 +316,6 @@ namespace NetOffice.WordApi
 
         public string Name => _start.Name?.Value;
 
-        public Range Range
-        {
-            get
-            {
-                var (s, e) = SpanOf(_story, _start);
-                return new Range(_story, s, e);
-            }
-        }
-
-        public int Start => SpanOf(_story, _start).Start;
-
-        public int End => SpanOf(_story, _start).End;
-
         public void Delete()
         {
             foreach (var end in _story.Root.Descendants<BookmarkEnd>().Where(e => e.Id?.Value == _start.Id?.Value).ToList())
@@ -455,18 +347,6 @@ namespace NetOffice.WordApi
         internal override object Underlying => this;
 
         public int Count => _items.Count;
-
-        public Hyperlink this[object index] => new Hyperlink(_story, _items[Convert.ToInt32(index) - 1]);
-
-        public Hyperlink Add(object anchor)
-        {
-            return Add(anchor, null, null, null, null, null);
-        }
-
-        public Hyperlink Add(object anchor, object address)
-        {
-            return Add(anchor, address, null, null, null, null);
-        }
 
         public Hyperlink Add(object anchor, object address, object subAddress, object screenTip, object textToDisplay)
         {
@@ -562,16 +442,6 @@ namespace NetOffice.WordApi
                 var (s, e) = _story.SpanOf(_element);
                 return _story.Text(s, e);
             }
-            set
-            {
-                var (s, e) = _story.SpanOf(_element);
-                if (e > s)
-                {
-                    var range = new Range(_story, s, e);
-                    range.Text = value;
-                    _story.Untrack(range);
-                }
-            }
         }
 
         /// <summary>The link's target: a file path for file links, else the address as written.</summary>
@@ -604,14 +474,14 @@ namespace NetOffice.WordApi
                 }
                 else
                 {
-                    _element.Id = _story.Part.AddHyperlinkRelationship(Hyperlinks_Uri(value), true).Id;
+                    _element.Id = _story.Part.AddHyperlinkRelationship(UriOf(value), true).Id;
                 }
 
                 _story.Document?.MarkChanged();
             }
         }
 
-        internal static Uri Hyperlinks_Uri(string address)
+        internal static Uri UriOf(string address)
         {
             if (Uri.TryCreate(address, UriKind.Absolute, out var absolute) && (absolute.Scheme != Uri.UriSchemeFile || address.Contains(":")))
             {
@@ -621,29 +491,7 @@ namespace NetOffice.WordApi
             return new Uri(Uri.EscapeUriString(address.Replace('\\', '/')), UriKind.Relative);
         }
 
-        public string SubAddress
-        {
-            get => _element.Anchor?.Value ?? string.Empty;
-            set => _element.Anchor = value;
-        }
-
-        public string ScreenTip
-        {
-            get => _element.Tooltip?.Value ?? string.Empty;
-            set => _element.Tooltip = value;
-        }
-
-        public string Target
-        {
-            get => _element.TargetFrame?.Value ?? string.Empty;
-            set => _element.TargetFrame = value;
-        }
-
-        /// <summary>Removes the link and keeps its text.</summary>
-        public void Delete()
-        {
-            _story.Unwrap(_element, _element);
-        }
+        public string ScreenTip => _element.Tooltip?.Value ?? string.Empty;
     }
 
     #endregion
@@ -666,10 +514,6 @@ namespace NetOffice.WordApi
         public int Count => _items.Count;
 
         public Paragraph this[int index] => new Paragraph(_story, _items[index - 1]);
-
-        public Paragraph First => _items.Count == 0 ? null : new Paragraph(_story, _items[0]);
-
-        public Paragraph Last => _items.Count == 0 ? null : new Paragraph(_story, _items[_items.Count - 1]);
 
         public IEnumerator<Paragraph> GetEnumerator() => _items.Select(p => new Paragraph(_story, p)).GetEnumerator();
 
@@ -712,10 +556,6 @@ namespace NetOffice.WordApi
 
         internal override object Underlying => this;
 
-        public int Count => _items.Count;
-
-        public Table this[int index] => new Table(_story, _items[index - 1]);
-
         public IEnumerator<Table> GetEnumerator() => _items.Select(t => new Table(_story, t)).GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -748,40 +588,20 @@ namespace NetOffice.WordApi
 
     #region Footnotes
 
-    public class Footnotes : COMObject, IEnumerable<Footnote>
+    public class Footnotes : COMObject
     {
         private readonly DocumentCore _document;
-        private readonly int _start;
-        private readonly int _end;
 
-        internal Footnotes(DocumentCore document, int start, int end)
+        internal Footnotes(DocumentCore document)
         {
             _document = document;
-            _start = start;
-            _end = end;
         }
 
         internal override object Underlying => this;
 
-        private List<FootnoteReference> Items => _document.Main.Root.Descendants<FootnoteReference>()
-            .Where(f =>
-            {
-                var (s, e) = _document.Main.SpanOf(f);
-                return s >= _start && e <= _end;
-            }).ToList();
-
-        public int Count => Items.Count;
-
-        public Footnote this[int index] => new Footnote(_document, Items[index - 1]);
-
         public Footnote Add(Range range)
         {
             return Add(range, null, null);
-        }
-
-        public Footnote Add(Range range, object reference)
-        {
-            return Add(range, reference, null);
         }
 
         /// <summary>Puts a footnote mark at the end of the range and a footnote holding the text.</summary>
@@ -813,9 +633,6 @@ namespace NetOffice.WordApi
             return new Footnote(_document, (FootnoteReference)referenceRun.LastChild);
         }
 
-        public IEnumerator<Footnote> GetEnumerator() => Items.Select(f => new Footnote(_document, f)).GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class Footnote : COMObject
@@ -851,22 +668,6 @@ namespace NetOffice.WordApi
                 return new Range(story, start, Math.Max(start, story.Length - 1));
             }
         }
-
-        /// <summary>The footnote mark in the text.</summary>
-        public Range Reference
-        {
-            get
-            {
-                var (s, e) = _document.Main.SpanOf(_reference);
-                return new Range(_document.Main, s, e);
-            }
-        }
-
-        public void Delete()
-        {
-            var (s, e) = _document.Main.SpanOf(_reference);
-            _document.Main.Delete(s, e);
-        }
     }
 
     #endregion
@@ -893,8 +694,6 @@ namespace NetOffice.WordApi
             .ToList();
 
         public int Count => _count ?? Math.Max(1, Items.Count);
-
-        public Section this[int index] => new Section(_document, Items.ElementAtOrDefault(index - 1));
 
         public IEnumerator<Section> GetEnumerator()
         {

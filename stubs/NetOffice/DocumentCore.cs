@@ -1,7 +1,7 @@
 // Stand-in for Word and the NetOffice wrappers (not served here): one open document. Its content
 // is a WordprocessingML package in memory (DocumentFormat.OpenXml); saving writes that package to
-// the file as a .docx (also under another extension: the stand-in keeps no other file format, it
-// only reports the format the file name or SaveAs2 asks for).
+// the file as a .docx, whatever the file's extension (the stand-in keeps no other file format);
+// saving as PDF writes the text as a plain PDF.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,10 +21,7 @@ namespace NetOffice.WordApi
         private string _newName;
 
         public Document_ContentControlBeforeDeleteEventHandler ContentControlBeforeDelete;
-        public Document_ContentControlAfterAddEventHandler ContentControlAfterAdd;
         public Document_ContentControlOnEnterEventHandler ContentControlOnEnter;
-        public Document_ContentControlOnExitEventHandler ContentControlOnExit;
-        public Document_CloseEventHandler Close;
 
         private DocumentCore(ApplicationCore application, MemoryStream stream, WordprocessingDocument package)
         {
@@ -59,7 +56,6 @@ namespace NetOffice.WordApi
         public WindowCore Window { get; set; }
         public string FullPath { get; private set; }
         public bool Saved { get; set; } = true;
-        public int SaveFormat { get; private set; } = (int)WdSaveFormat.wdFormatXMLDocument;
         public bool ReadOnly { get; private set; }
         public bool TrackRevisions { get; set; }
         public bool Closed { get; private set; }
@@ -98,21 +94,11 @@ namespace NetOffice.WordApi
             return new DocumentCore(application, stream, package) { _newName = application.NextDocumentName() };
         }
 
-        public static DocumentCore FromTemplate(ApplicationCore application, string path)
-        {
-            var document = Read(application, path);
-            document.Package.ChangeDocumentType(WordprocessingDocumentType.Document);
-            document._newName = application.NextDocumentName();
-            document.Saved = true;
-            return document;
-        }
-
-        public static DocumentCore Load(ApplicationCore application, string path, bool readOnly)
+        public static DocumentCore Load(ApplicationCore application, string path)
         {
             var document = Read(application, path);
             document.FullPath = path;
-            document.SaveFormat = (int)FormatOf(path);
-            document.ReadOnly = readOnly || (File.GetAttributes(path) & FileAttributes.ReadOnly) != 0;
+            document.ReadOnly = (File.GetAttributes(path) & FileAttributes.ReadOnly) != 0;
             document.Saved = true;
             return document;
         }
@@ -135,22 +121,6 @@ namespace NetOffice.WordApi
             catch (Exception e) when (!(e is COMException))
             {
                 throw new COMException("Word experienced an error trying to open the file. (" + path + ")", unchecked((int)0x800A175D));
-            }
-        }
-
-        public static WdSaveFormat FormatOf(string path)
-        {
-            switch (Path.GetExtension(path)?.ToLowerInvariant())
-            {
-                case ".doc": return WdSaveFormat.wdFormatDocument97;
-                case ".dot": return WdSaveFormat.wdFormatTemplate97;
-                case ".rtf": return WdSaveFormat.wdFormatRTF;
-                case ".txt": return WdSaveFormat.wdFormatText;
-                case ".docm": return WdSaveFormat.wdFormatXMLDocumentMacroEnabled;
-                case ".dotx": return WdSaveFormat.wdFormatXMLTemplate;
-                case ".dotm": return WdSaveFormat.wdFormatXMLTemplateMacroEnabled;
-                case ".pdf": return WdSaveFormat.wdFormatPDF;
-                default: return WdSaveFormat.wdFormatXMLDocument;
             }
         }
 
@@ -191,7 +161,6 @@ namespace NetOffice.WordApi
             path = Path.GetFullPath(path);
             WriteTo(path);
             FullPath = path;
-            SaveFormat = format ?? (int)FormatOf(path);
             ReadOnly = false;
             Saved = true;
         }
@@ -211,7 +180,7 @@ namespace NetOffice.WordApi
             return Package.ToFlatOpcString();
         }
 
-        /// <summary>Closes as the user does: DocumentBeforeClose (which may cancel), then Close.</summary>
+        /// <summary>Closes as the user does: DocumentBeforeClose (which may cancel), then the document leaves.</summary>
         public bool CloseDocument(bool save)
         {
             bool cancel = false;
@@ -227,7 +196,6 @@ namespace NetOffice.WordApi
                 Save(null, null);
             }
 
-            ApplicationCore.Raise(Close, h => ((Document_CloseEventHandler)h)());
             Closed = true;
             Application.Closed(this);
             Package.Dispose();
@@ -285,12 +253,6 @@ namespace NetOffice.WordApi
         {
             var control = new ContentControl(sdt, story);
             ApplicationCore.Raise(ContentControlBeforeDelete, h => ((Document_ContentControlBeforeDeleteEventHandler)h)(control, false));
-        }
-
-        public void OnContentControlAfterAdd(SdtElement sdt, Story story)
-        {
-            var control = new ContentControl(sdt, story);
-            ApplicationCore.Raise(ContentControlAfterAdd, h => ((Document_ContentControlAfterAddEventHandler)h)(control, false));
         }
 
         public void RemoveFootnotes(IEnumerable<string> ids)

@@ -66,7 +66,6 @@ namespace NetOffice.WordApi.Enums
 
     public enum WdSelectionType
     {
-        wdNoSelection = 0,
         wdSelectionIP = 1,
         wdSelectionNormal = 2
     }
@@ -92,21 +91,18 @@ namespace NetOffice.WordApi.Enums
 
     public enum WdViewType
     {
-        wdNormalView = 1,
         wdOutlineView = 2,
         wdPrintView = 3
     }
 
     public enum WdExportFormat
     {
-        wdExportFormatPDF = 17,
-        wdExportFormatXPS = 18
+        wdExportFormatPDF = 17
     }
 
     public enum WdExportOptimizeFor
     {
-        wdExportOptimizeForPrint = 0,
-        wdExportOptimizeForOnScreen = 1
+        wdExportOptimizeForPrint = 0
     }
 
     public enum WdProtectionType
@@ -120,21 +116,12 @@ namespace NetOffice.WordApi.Enums
 
     public enum WdSaveFormat
     {
-        wdFormatDocument97 = 0,
-        wdFormatTemplate97 = 1,
-        wdFormatText = 2,
-        wdFormatRTF = 6,
         wdFormatXMLDocument = 12,
-        wdFormatXMLDocumentMacroEnabled = 13,
-        wdFormatXMLTemplate = 14,
-        wdFormatXMLTemplateMacroEnabled = 15,
-        wdFormatDocumentDefault = 16,
         wdFormatPDF = 17
     }
 
     public enum WdSaveOptions
     {
-        wdPromptToSaveChanges = -2,
         wdSaveChanges = -1,
         wdDoNotSaveChanges = 0
     }
@@ -154,9 +141,7 @@ namespace NetOffice.OfficeApi.Enums
     public enum MsoCTPDockPositionRestrict
     {
         msoCTPDockPositionRestrictNone = 0,
-        msoCTPDockPositionRestrictNoChange = 1,
-        msoCTPDockPositionRestrictNoHorizontal = 2,
-        msoCTPDockPositionRestrictNoVertical = 3
+        msoCTPDockPositionRestrictNoChange = 1
     }
 
     public enum RibbonControlSize

@@ -17,39 +17,16 @@ using NetOffice.WordApi;
 
 namespace NetOffice.OfficeApi
 {
-    public class CustomXMLParts : COMObject, IEnumerable<CustomXMLPart>
+    public class CustomXMLParts : COMObject
     {
         private readonly DocumentCore _document;
-        private readonly string _namespace;
 
-        internal CustomXMLParts(DocumentCore document, string namespaceUri)
+        internal CustomXMLParts(DocumentCore document)
         {
             _document = document;
-            _namespace = namespaceUri;
         }
 
         internal override object Underlying => this;
-
-        private List<CustomXmlPart> Items => _document.MainPart.CustomXmlParts
-            .Where(p => _namespace == null || CustomXMLPart.NamespaceOf(p) == _namespace)
-            .ToList();
-
-        public int Count => Items.Count;
-
-        public CustomXMLPart this[object index]
-        {
-            get
-            {
-                var items = Items;
-                int i = Convert.ToInt32(index);
-                if (i < 1 || i > items.Count)
-                {
-                    throw new COMException("The requested member of the collection does not exist.", unchecked((int)0x800A1735));
-                }
-
-                return new CustomXMLPart(_document, items[i - 1]);
-            }
-        }
 
         /// <summary>Adds a part holding the XML (well-formed, else the COM error Word gives).</summary>
         public CustomXMLPart Add(string XML)
@@ -77,14 +54,6 @@ namespace NetOffice.OfficeApi
             return part == null ? null : new CustomXMLPart(_document, part);
         }
 
-        public CustomXMLParts SelectByNamespace(string NamespaceURI)
-        {
-            return new CustomXMLParts(_document, NamespaceURI ?? string.Empty);
-        }
-
-        public IEnumerator<CustomXMLPart> GetEnumerator() => Items.Select(p => new CustomXMLPart(_document, p)).GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class CustomXMLPart : COMObject
@@ -125,18 +94,6 @@ namespace NetOffice.OfficeApi
             }
         }
 
-        internal static string NamespaceOf(CustomXmlPart part)
-        {
-            try
-            {
-                return XDocument.Parse(Read(part)).Root?.Name.NamespaceName ?? string.Empty;
-            }
-            catch (Exception)
-            {
-                return string.Empty;
-            }
-        }
-
         private CustomXmlPart Part
         {
             get
@@ -152,19 +109,8 @@ namespace NetOffice.OfficeApi
 
         public string Id => IdOf(Part);
 
-        public string NamespaceURI => NamespaceOf(Part);
-
-        public bool BuiltIn => false;
-
         /// <summary>The part's XML, as Word gives it (without an XML declaration).</summary>
         public string XML => XDocument.Parse(Read(Part)).Root.ToString(SaveOptions.DisableFormatting);
-
-        public bool LoadXML(string XML)
-        {
-            Write(Part, XML);
-            _document.MarkChanged();
-            return true;
-        }
 
         public void Delete()
         {
@@ -186,16 +132,11 @@ namespace NetOffice.OfficeApi
 
         internal override object Underlying => this;
 
-        public _CustomTaskPane CreateCTP(string CTPAxID, string CTPTitle)
-        {
-            return CreateCTP(CTPAxID, CTPTitle, null);
-        }
-
         /// <summary>
-        /// Makes a task pane in the window: the control is an instance of the COM-visible class
-        /// whose ProgId attribute is CTPAxID, found among the loaded assemblies.
+        /// Makes a task pane in the active window: the control is an instance of the COM-visible
+        /// class whose ProgId attribute is CTPAxID, found among the loaded assemblies.
         /// </summary>
-        public _CustomTaskPane CreateCTP(string CTPAxID, string CTPTitle, object CTPParentWindow)
+        public _CustomTaskPane CreateCTP(string CTPAxID, string CTPTitle)
         {
             var type = AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(a =>
@@ -215,7 +156,7 @@ namespace NetOffice.OfficeApi
                 throw new COMException("Class not registered: " + CTPAxID, unchecked((int)0x80040154));
             }
 
-            var window = CTPParentWindow ?? (_application.Documents.Count > 0 ? _application.ActiveWindow : null);
+            var window = _application.Documents.Count > 0 ? _application.ActiveWindow : null;
             return new CustomTaskPane(CTPTitle, window, Activator.CreateInstance(type));
         }
     }
@@ -323,7 +264,7 @@ namespace NetOffice.OfficeApi
     {
         internal override object Underlying => this;
 
-        /// <summary>The controls invalidated since the host last asked ("*" for all of them).</summary>
+        /// <summary>The invalidations asked for ("*" each time the whole ribbon is to be asked again).</summary>
         public List<string> Invalidated { get; } = new List<string>();
 
         public void Invalidate()
@@ -331,18 +272,5 @@ namespace NetOffice.OfficeApi
             Invalidated.Add("*");
         }
 
-        public void InvalidateControl(string ControlID)
-        {
-            Invalidated.Add(ControlID);
-        }
-
-        public void InvalidateControlMso(string ControlID)
-        {
-            Invalidated.Add(ControlID);
-        }
-
-        public void ActivateTab(string ControlID)
-        {
-        }
     }
 }

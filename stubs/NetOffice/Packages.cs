@@ -219,7 +219,7 @@ namespace NetOffice.WordApi
                 var relationship = flat.Relationship(hyperlink.Id.Value);
                 hyperlink.Id = relationship == null
                     ? null
-                    : part.AddHyperlinkRelationship(Hyperlink.Hyperlinks_Uri(relationship.Value.Target), relationship.Value.External).Id;
+                    : part.AddHyperlinkRelationship(Hyperlink.UriOf(relationship.Value.Target), relationship.Value.External).Id;
             }
         }
 

@@ -1,9 +1,8 @@
 // Stand-in for Word and the NetOffice wrappers (not served here): Word's Range and Selection,
 // with their font, shading, find/replace and the collections a range offers. A Range follows the
 // edits of its document as Word's does. Changing the selection (SetRange, Range.Select,
-// Collapse, Move, TypeText, Delete) is what the user does: it raises ContentControlOnExit /
-// ContentControlOnEnter when the selection leaves or enters a content control, and
-// WindowSelectionChange.
+// Collapse, Move, TypeText, Delete) is what the user does: it raises ContentControlOnEnter when
+// the selection enters a content control, and WindowSelectionChange.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -62,31 +61,9 @@ namespace NetOffice.WordApi
             }
         }
 
-        public int Start
-        {
-            get => SpanStart;
-            set
-            {
-                SpanStart = Story.Clamp(value);
-                SpanEnd = Math.Max(SpanStart, SpanEnd);
-            }
-        }
+        public int Start => SpanStart;
 
-        public int End
-        {
-            get => SpanEnd;
-            set
-            {
-                SpanEnd = Story.Clamp(value);
-                SpanStart = Math.Min(SpanStart, SpanEnd);
-            }
-        }
-
-        public void SetRange(int start, int end)
-        {
-            Start = start;
-            End = end;
-        }
+        public int End => SpanEnd;
 
         /// <summary>The text; setting it replaces the range's content, and the range then holds the new text.</summary>
         public string Text
@@ -104,11 +81,7 @@ namespace NetOffice.WordApi
 
         public int StoryLength => Story.Length;
 
-        public WdStoryType StoryType => Story.Type;
-
         public Document Document => new Document(Story.Document);
-
-        public Application Application => new Application(Story.Document.Application);
 
         public Font Font => new Font(Story, SpanStart, SpanEnd);
 
@@ -116,17 +89,13 @@ namespace NetOffice.WordApi
 
         public Find Find => _find ?? (_find = new Find(this));
 
-        public ContentControls ContentControls => new ContentControls(Story, Story.Within<SdtElement>(SpanStart, SpanEnd), this);
+        public ContentControls ContentControls => new ContentControls(Story, Story.Within<SdtElement>(SpanStart, SpanEnd));
 
         public Paragraphs Paragraphs => new Paragraphs(Story, Story.Touching<W.Paragraph>(SpanStart, SpanEnd));
 
         public Hyperlinks Hyperlinks => new Hyperlinks(Story, Story.Touching<W.Hyperlink>(SpanStart, SpanEnd));
 
         public Bookmarks Bookmarks => new Bookmarks(Story, SpanStart, SpanEnd);
-
-        public Tables Tables => new Tables(Story, Story.Touching<W.Table>(SpanStart, SpanEnd).Where(t => !t.Ancestors<W.Table>().Any()).ToList());
-
-        public Footnotes Footnotes => new Footnotes(Story.Document, SpanStart, SpanEnd);
 
         public Characters Characters => new Characters(Text.Length);
 
@@ -153,11 +122,6 @@ namespace NetOffice.WordApi
         /// </summary>
         public void InsertXML(string XML)
         {
-            InsertXML(XML, null);
-        }
-
-        public void InsertXML(string XML, object Transform)
-        {
             Packages.InsertXml(this, XML);
         }
 
@@ -172,28 +136,10 @@ namespace NetOffice.WordApi
             SpanEnd = toEnd ? Story.Length : at + added;
         }
 
-        /// <summary>Adds text before the range; the range grows to hold it.</summary>
-        public void InsertBefore(string Text)
-        {
-            int start = SpanStart;
-            Story.InsertText(start, Text);
-            SpanStart = start;
-        }
-
         /// <summary>Replaces the range with a paragraph mark.</summary>
         public void InsertParagraph()
         {
             Text = "\r";
-        }
-
-        public void InsertParagraphAfter()
-        {
-            InsertAfter("\r");
-        }
-
-        public void InsertParagraphBefore()
-        {
-            InsertBefore("\r");
         }
 
         /// <summary>Deletes the range (a collapsed one: the character after it).</summary>
@@ -224,23 +170,6 @@ namespace NetOffice.WordApi
         {
             Story.Document.Window.Select(Story, SpanStart, SpanEnd);
         }
-
-        public void Collapse()
-        {
-            Collapse(WdCollapseDirection.wdCollapseStart);
-        }
-
-        public void Collapse(object Direction)
-        {
-            if (Direction != null && Direction != Type.Missing && Convert.ToInt32(Direction) == (int)WdCollapseDirection.wdCollapseEnd)
-            {
-                SpanStart = SpanEnd;
-            }
-            else
-            {
-                SpanEnd = SpanStart;
-            }
-        }
     }
 
     public class Selection : COMObject
@@ -262,45 +191,22 @@ namespace NetOffice.WordApi
 
         public Range Range => new Range(Core.Story, Core.SpanStart, Core.SpanEnd);
 
-        public int Start
-        {
-            get => Core.SpanStart;
-            set => SetRange(value, Math.Max(value, Core.SpanEnd));
-        }
+        public int Start => Core.SpanStart;
 
-        public int End
-        {
-            get => Core.SpanEnd;
-            set => SetRange(Math.Min(Core.SpanStart, value), value);
-        }
+        public int End => Core.SpanEnd;
 
         public WdStoryType StoryType => Core.Story.Type;
 
         public WdSelectionType Type => Core.SpanStart == Core.SpanEnd ? WdSelectionType.wdSelectionIP : WdSelectionType.wdSelectionNormal;
 
-        public string Text
-        {
-            get => Core.Story.Text(Core.SpanStart, Core.SpanEnd);
-            set
-            {
-                var range = Range;
-                range.Text = value;
-                Window.Select(range.Story, range.SpanStart, range.SpanEnd);
-                range.Story.Untrack(range);
-            }
-        }
+        public string Text => Core.Story.Text(Core.SpanStart, Core.SpanEnd);
 
         public Paragraphs Paragraphs => Range.Paragraphs;
 
         public ContentControls ContentControls => Range.ContentControls;
 
-        public Tables Tables => Range.Tables;
-
-        public Hyperlinks Hyperlinks => Range.Hyperlinks;
-
-        public Bookmarks Bookmarks => Range.Bookmarks;
-
-        public Font Font => Range.Font;
+        public Tables Tables => new Tables(Core.Story, Core.Story.Touching<W.Table>(Core.SpanStart, Core.SpanEnd)
+            .Where(t => !t.Ancestors<W.Table>().Any()).ToList());
 
         public Comments Comments => new Comments(Core.Story.Atoms.Skip(Core.SpanStart).Take(Core.SpanEnd - Core.SpanStart).Count(a => a.Element is CommentReference));
 
@@ -349,11 +255,6 @@ namespace NetOffice.WordApi
             int start = Core.SpanStart;
             Core.Story.InsertText(start, Text);
             Core.SpanStart = start;
-        }
-
-        public void Collapse()
-        {
-            Collapse(WdCollapseDirection.wdCollapseStart);
         }
 
         public void Collapse(object Direction)
@@ -511,11 +412,6 @@ namespace NetOffice.WordApi
 
         internal override object Underlying => this;
 
-        public bool Execute(object FindText)
-        {
-            return Execute(FindText, null, null, null, null, null, null, null, null, null, null);
-        }
-
         /// <summary>
         /// Finds plain text in the range. Without replacing, the range becomes the first match;
         /// with wdReplaceOne / wdReplaceAll the matches are replaced.
@@ -565,7 +461,8 @@ namespace NetOffice.WordApi
 
             if (mode == WdReplace.wdReplaceNone)
             {
-                _range.SetRange(matches[0].Start, matches[0].End);
+                _range.SpanStart = matches[0].Start;
+                _range.SpanEnd = matches[0].End;
                 return true;
             }
 
@@ -645,8 +542,6 @@ namespace NetOffice.WordApi
 
         internal override object Underlying => this;
 
-        public int Count => _items.Count;
-
         public IEnumerator<InlineShape> GetEnumerator() => _items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -674,8 +569,6 @@ namespace NetOffice.WordApi
         }
 
         internal override object Underlying => this;
-
-        public int Count => _items.Count;
 
         public IEnumerator<Shape> GetEnumerator() => _items.GetEnumerator();
 

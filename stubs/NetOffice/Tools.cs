@@ -46,8 +46,6 @@ namespace NetOffice.WordApi.Tools
 
     public interface ITaskPane
     {
-        void OnConnection(Application application, _CustomTaskPane parentPane, object[] customArguments);
-        void OnDisconnection();
         void OnDockPositionChanged(MsoCTPDockPosition position);
         void OnVisibleStateChanged(bool visible);
     }
@@ -58,10 +56,6 @@ namespace NetOffice.OfficeApi.Tools
     public class CustomTaskPaneCollection : IEnumerable<TaskPaneInfo>
     {
         private List<TaskPaneInfo> InnerList { get; } = new List<TaskPaneInfo>();
-
-        public int Count => InnerList.Count;
-
-        public TaskPaneInfo this[int index] => InnerList[index];
 
         public TaskPaneInfo Add(Type taskPaneType, string title)
         {
