@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using RalreLin.Common.Exceptions;
+using RalreLin.Common.Extensions;
 using RalreLin.Common.Properties;
 using RalreLin.Common.Services;
 using log4net;
@@ -138,7 +139,7 @@ namespace RalreLin.Common.Authentication
 
             try
             {
-                var request = JsonRequest.Create(Settings.Default.LexApiUrl + "auth/token", "POST");
+                var request = JsonRequest.Create(Settings.Default.LexApiUrl.WithTrailingSlash() + "auth/token", "POST");
                 JsonRequest.WriteBody(request, tokenRequest);
 
                 using (var response = request.GetResponse())
@@ -243,7 +244,7 @@ namespace RalreLin.Common.Authentication
         {
             var redirectUri = $"http://127.0.0.1:{FindFreePort()}/";
             var state = Guid.NewGuid().ToString("N");
-            var url = Settings.Default.LexApiUrl + "oauth/authorize?response_type=code" +
+            var url = Settings.Default.LexApiUrl.WithTrailingSlash() + "oauth/authorize?response_type=code" +
                       "&client_id=" + ClientId +
                       "&redirect_uri=" + Uri.EscapeDataString(redirectUri) +
                       "&state=" + state +

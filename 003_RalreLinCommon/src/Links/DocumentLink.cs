@@ -1,4 +1,3 @@
-using RalreLin.Common.Links.Reference;
 using RalreLin.Common.Services.LexApi;
 using Newtonsoft.Json;
 using NetOffice.WordApi;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Xml.Linq;
-using RalreLin.Common.Configuration;
 using RalreLin.Common.Extensions;
 using RalreLin.Common.Authentication;
 using RalreLin.Common.Links;
@@ -22,7 +21,6 @@ using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using RalreLin.Common.Wpf;
 using File = RalreLin.Common.Services.LexApi.File;
 
 namespace RalreLin.Common.Services
@@ -650,7 +648,7 @@ namespace RalreLin.Common.Services
                     break;
                 default:
                     Logger.ErrorFormat("Unexpected response with code {0}. Skipping.", response.StatusCode);
-                    throw new ApiException(ApiErrorCode.InvalidResponse, string.Format("Unexpected response with code {0}: {1}. Skipping.", response.StatusCode, null));
+                    throw new ApiException(ApiErrorCode.InvalidResponseException, string.Format("Unexpected response with code {0}: {1}. Skipping.", response.StatusCode, null));
             }
         }
 
@@ -687,6 +685,12 @@ namespace RalreLin.Common.Services
                 if(responseParsed.Size > 0)
                 {
                     responseParsed.Results = responseParsed.Results.Where(x => IsSignatureEquals(x, link)).ToList();
+                }
+
+                // Nothing left after filtering reads as nothing found.
+                if (responseParsed.Results != null && responseParsed.Results.Count == 0)
+                {
+                    responseParsed.Results = null;
                 }
                 return responseParsed;
             }
@@ -835,6 +839,7 @@ namespace RalreLin.Common.Services
                 Response responseData = JsonConvert.DeserializeObject<Response>(data);
                 Dictionary<string, object> facets = responseData.Facets;
                 var publicationPlaces = facets["editionPlaceStructured"];
+                _publicationPlaces.StorePublicationPlaces(publicationPlaces as IEnumerable<object>);
 
                 Logger.DebugFormat("{0} authors cached.", _bibliographyAuthors.GetAuthors().Count);
 

@@ -1,5 +1,6 @@
 using System.Reflection;
 using Castle.DynamicProxy;
+using RalreLin.Common.Services;
 
 namespace RalreLin.Common.Statistics
 {

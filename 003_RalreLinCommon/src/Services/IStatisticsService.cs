@@ -1,4 +1,6 @@
-namespace RalreLin.Common.Statistics
+using RalreLin.Common.Statistics;
+
+namespace RalreLin.Common.Services
 {
     /// <summary>
     /// Usage statistics: which screens are shown and which actions are taken.

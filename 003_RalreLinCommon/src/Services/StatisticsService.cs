@@ -1,6 +1,7 @@
+using RalreLin.Common.Statistics;
 using log4net;
 
-namespace RalreLin.Common.Statistics
+namespace RalreLin.Common.Services
 {
     /// <summary>
     /// Writes page views and actions to the add-in's log, under the logger named "Statistics".
