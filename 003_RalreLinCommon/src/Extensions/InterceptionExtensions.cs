@@ -25,7 +25,8 @@ namespace RalreLin.Common.Extensions
         public static IRegistrationBuilder<TLimit, TActivatorData, TStyle> InterceptedBy<TLimit, TActivatorData, TStyle>(
             this IRegistrationBuilder<TLimit, TActivatorData, TStyle> registration, params Type[] interceptorTypes)
         {
-            return registration.OnActivating(e =>
+            // The handler works on the instance as object: the proxy is no TLimit.
+            registration.RegistrationData.ActivatingHandlers.Add((sender, e) =>
             {
                 var interfaces = e.Instance.GetType().GetInterfaces().Where(i => i.IsVisible).ToArray();
                 if (interfaces.Length == 0)
@@ -37,6 +38,8 @@ namespace RalreLin.Common.Extensions
                 var proxy = ProxyGenerator.CreateInterfaceProxyWithTarget(interfaces[0], interfaces.Skip(1).ToArray(), e.Instance, interceptors);
                 e.ReplaceInstance(proxy);
             });
+
+            return registration;
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace RalreLin.Common.KeyboardShortcuts
 
             if (Handle != IntPtr.Zero)
             {
-                _hotKeys.ForEach(h => NativeMethods.UnregisterHotKey(Handle, h.Id));
+                _hotKeys.ForEach(h => Native(() => NativeMethods.UnregisterHotKey(Handle, h.Id)));
                 ReleaseHandle();
             }
 
@@ -57,10 +57,25 @@ namespace RalreLin.Common.KeyboardShortcuts
                 {
                     Register(hotKey);
                 }
-                catch (Win32Exception e)
+                catch (Exception e) when (e is Win32Exception || e is DllNotFoundException || e is EntryPointNotFoundException)
                 {
                     Logger.Warn("Hot key " + hotKey.Modifiers + "+" + hotKey.Key + " not registered.", e);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A system without user32's hot keys leaves the keys unregistered.
+        /// </summary>
+        private static void Native(Func<bool> call)
+        {
+            try
+            {
+                call();
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+                Logger.Warn("Hot keys are not available.", e);
             }
         }
 

@@ -39,9 +39,10 @@ namespace RalreLin.Common.Logic.ContentFormatter.Strategies
 
         /// <summary>
         /// Null when the element has no child nodes at all. Otherwise the runs of its text, where
-        /// b/strong give bold runs, sup superscript runs and br a line break; whitespace runs are
-        /// collapsed to single spaces and trimmed at both ends. Skipped markup gives no runs, so
-        /// the result can be empty.
+        /// b/strong give bold runs, sup superscript runs and br a line break; whitespace is
+        /// collapsed to single spaces and dropped at the start. A trailing space stays, so a
+        /// label such as "1) " keeps its distance from the text after it. Skipped markup gives no
+        /// runs, so the result can be empty.
         /// </summary>
         protected Content ParseContent(XElement element)
         {
@@ -58,12 +59,6 @@ namespace RalreLin.Common.Logic.ContentFormatter.Strategies
             if (first != null)
             {
                 first.Text = first.Text.TrimStart();
-            }
-
-            var last = content.Runs.LastOrDefault(r => !r.LineBreak);
-            if (last != null)
-            {
-                last.Text = last.Text.TrimEnd();
             }
 
             content.Runs.RemoveAll(r => !r.LineBreak && r.Text.Length == 0);
