@@ -41,7 +41,7 @@ namespace NetOffice.WordApi
         public WindowCore ActiveWindow;
         public string Version = "16.0";
         public string Build = "16.0.4266.1001";
-        public bool Visible = true;
+        public bool Visible;
         public bool ScreenUpdating = true;
         public bool PrintPreview;
         public bool BackgroundSave = true;
@@ -128,19 +128,18 @@ namespace NetOffice.WordApi
             }
         }
 
+        /// <summary>A closed document leaves; DocumentChange follows, and the next window activates.</summary>
         public void Closed(DocumentCore document)
         {
             Documents.Remove(document);
             if (ReferenceEquals(ActiveWindow, document.Window))
             {
-                ActiveWindow = null;
-                var next = Documents.LastOrDefault();
-                if (next != null)
-                {
-                    ActiveWindow = next.Window;
-                }
-
+                ActiveWindow = Documents.LastOrDefault()?.Window;
                 Activated(null, ActiveWindow);
+            }
+            else
+            {
+                Raise(DocumentChange, h => ((Application_DocumentChangeEventHandler)h)());
             }
         }
 
@@ -206,6 +205,9 @@ namespace NetOffice.WordApi
 
         public Windows Windows => new Windows(Core.Windows.ToList());
 
+        /// <summary>The stand-in opens no document in Protected View, so there is never such a window.</summary>
+        public ProtectedViewWindow ActiveProtectedViewWindow => null;
+
         /// <summary>Word's version, "16.0" unless set (a test may set an older one).</summary>
         public string Version
         {
@@ -219,6 +221,7 @@ namespace NetOffice.WordApi
             set => Core.Build = value;
         }
 
+        /// <summary>False as for a Word started by automation; a host showing Word sets it.</summary>
         public bool Visible
         {
             get => Core.Visible;
@@ -428,12 +431,15 @@ namespace NetOffice.WordApi
             Selection.Move(story, start, end);
 
             var control = ControlAt(Selection.Story, Selection.SpanStart, Selection.SpanEnd);
-            if (!ReferenceEquals(control, _control))
+            if (!SameControl(control, _control))
             {
-                if (_control != null && Document.Main.Contains(_control))
+                var previous = _control == null ? null
+                    : Document.Main.Contains(_control) ? _control
+                    : Document.Main.Root.Descendants<DocumentFormat.OpenXml.Wordprocessing.SdtElement>().FirstOrDefault(c => SameControl(c, _control));
+                if (previous != null)
                 {
                     bool cancel = false;
-                    var left = new ContentControl(_control, Document.StoryOf(_control));
+                    var left = new ContentControl(previous, Document.StoryOf(previous));
                     ApplicationCore.Raise(Document.ContentControlOnExit, h => ((Document_ContentControlOnExitEventHandler)h)(left, ref cancel));
                     if (cancel)
                     {
@@ -454,6 +460,18 @@ namespace NetOffice.WordApi
             {
                 ApplicationCore.Raise(Application.WindowSelectionChange, h => ((Application_WindowSelectionChangeEventHandler)h)(new Selection(this)));
             }
+        }
+
+        /// <summary>The same control: the same w:sdt, or one InsertXML put back with the same ID.</summary>
+        private static bool SameControl(DocumentFormat.OpenXml.Wordprocessing.SdtElement a, DocumentFormat.OpenXml.Wordprocessing.SdtElement b)
+        {
+            if (ReferenceEquals(a, b))
+            {
+                return true;
+            }
+
+            var id = a?.SdtProperties?.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.SdtId>()?.Val?.Value;
+            return id != null && id == b?.SdtProperties?.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.SdtId>()?.Val?.Value;
         }
 
         /// <summary>The innermost content control whose content holds [start, end].</summary>
@@ -529,6 +547,7 @@ namespace NetOffice.WordApi
 
         public int Hwnd => Core.Handle;
 
+        /// <summary>False as for a Word started by automation; a host showing Word sets it.</summary>
         public bool Visible
         {
             get => Core.Visible;
@@ -542,6 +561,22 @@ namespace NetOffice.WordApi
         {
             Core.Application.Activate(Core);
         }
+
+        /// <summary>Gives the window the focus: it becomes the active window.</summary>
+        public void SetFocus()
+        {
+            Core.Application.Activate(Core);
+        }
+    }
+
+    /// <summary>A Protected View window (the stand-in never has one).</summary>
+    public class ProtectedViewWindow : COMObject
+    {
+        private ProtectedViewWindow()
+        {
+        }
+
+        internal override object Underlying => this;
     }
 
     public class View : COMObject

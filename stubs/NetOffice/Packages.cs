@@ -25,6 +25,7 @@ namespace NetOffice.WordApi
         {
             var source = story.Document.MainPart;
             bool main = story.Type == WdStoryType.wdMainTextStory;
+            story.Document.Package.Save();
             using (var stream = new MemoryStream())
             using (var package = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document, true))
             {
@@ -106,12 +107,35 @@ namespace NetOffice.WordApi
 
             MergeStyles(flat, document);
             MergeNumbering(flat, document);
+            ImportBookmarks(blocks, story);
 
-            story.Delete(range.SpanStart, range.SpanEnd);
+            // Ranges and the selection within the replaced range keep their positions (as Word
+            // keeps the selection's); those after it move by the change of length.
+            int replacedStart = range.SpanStart;
+            int replacedEnd = range.SpanEnd;
+            int oldLength = story.Length;
+            var spans = story.LiveSpans().Where(x => !ReferenceEquals(x, range)).Select(x => (Span: x, Start: x.SpanStart, End: x.SpanEnd)).ToList();
+
+            var controls = GiveIds(blocks);
+            story.Delete(range.SpanStart, range.SpanEnd, false);
             int start = range.SpanStart;
             int added = story.InsertBlocks(start, blocks);
             range.SpanStart = start;
             range.SpanEnd = start + added;
+            var outside = new HashSet<int>(story.Root.Descendants<SdtElement>().Except(controls)
+                .Select(c => c.SdtProperties?.GetFirstChild<SdtId>()?.Val?.Value ?? 0));
+            foreach (var control in controls.Where(c => outside.Contains(c.SdtProperties.GetFirstChild<SdtId>().Val.Value)))
+            {
+                Markup.NewSdtId(control);
+            }
+
+            int delta = story.Length - oldLength;
+            int Map(int p) => p < replacedStart ? p : p <= replacedEnd ? Math.Min(p, replacedEnd + delta) : p + delta;
+            foreach (var (span, spanStart, spanEnd) in spans)
+            {
+                span.SpanStart = Map(spanStart);
+                span.SpanEnd = Math.Max(span.SpanStart, Map(spanEnd));
+            }
 
             if (replacesEnd && section != null)
             {
@@ -119,6 +143,68 @@ namespace NetOffice.WordApi
             }
 
             RemoveUnusedRelationships(story);
+        }
+
+        /// <summary>
+        /// Inserted content controls keep their IDs unless another control left outside the
+        /// replaced range has it; those without an ID get one, as Word gives them.
+        /// </summary>
+        private static List<SdtElement> GiveIds(List<OpenXmlElement> blocks)
+        {
+            var inserted = blocks.SelectMany(b => b.Descendants<SdtElement>().Concat(b is SdtElement e ? new[] { e } : new SdtElement[0])).ToList();
+            var taken = new HashSet<int>();
+            foreach (var sdt in inserted)
+            {
+                var id = sdt.SdtProperties?.GetFirstChild<SdtId>()?.Val?.Value;
+                if (id == null || !taken.Add(id.Value))
+                {
+                    if (sdt.SdtProperties == null)
+                    {
+                        sdt.PrependChild(new SdtProperties());
+                    }
+
+                    Markup.NewSdtId(sdt);
+                    taken.Add(sdt.SdtProperties.GetFirstChild<SdtId>().Val.Value);
+                }
+            }
+
+            return inserted;
+        }
+
+        /// <summary>Bookmark names stay unique: an inserted bookmark replaces one of the same name.</summary>
+        private static void ImportBookmarks(List<OpenXmlElement> blocks, Story story)
+        {
+            var inserted = blocks.SelectMany(b => b.Descendants<BookmarkStart>()).ToList();
+            if (inserted.Count == 0)
+            {
+                return;
+            }
+
+            var names = new HashSet<string>(inserted.Select(b => b.Name?.Value));
+            foreach (var old in story.Root.Descendants<BookmarkStart>().Where(b => names.Contains(b.Name?.Value)).ToList())
+            {
+                foreach (var oldEnd in story.Root.Descendants<BookmarkEnd>().Where(e => e.Id?.Value == old.Id?.Value).ToList())
+                {
+                    oldEnd.Remove();
+                }
+
+                old.Remove();
+            }
+
+            int id = story.Root.Descendants<BookmarkStart>().Select(b => int.TryParse(b.Id?.Value, out int i) ? i : 0).DefaultIfEmpty(0).Max();
+            var ends = blocks.SelectMany(b => b.Descendants<BookmarkEnd>()).ToList();
+            foreach (var bookmark in inserted)
+            {
+                var fresh = (++id).ToString();
+                foreach (var end in ends.Where(e => e.Id?.Value == bookmark.Id?.Value))
+                {
+                    end.Id = fresh;
+                }
+
+                bookmark.Id = fresh;
+            }
+
+            story.Invalidate();
         }
 
         private static void ImportHyperlinks(FlatPackage flat, List<OpenXmlElement> blocks, OpenXmlPart part)

@@ -147,7 +147,9 @@ namespace NetOffice.WordApi
 
         /// <summary>
         /// Replaces the range with the body of a flat OPC package (or a w:document): the first
-        /// paragraph joins the text before the range, the last one the text after it.
+        /// paragraph joins the text before the range, the last one the text after it (so
+        /// range.InsertXML(range.WordOpenXML) changes nothing). The range then holds what was
+        /// inserted.
         /// </summary>
         public void InsertXML(string XML)
         {
@@ -163,10 +165,11 @@ namespace NetOffice.WordApi
         public void InsertAfter(string Text)
         {
             int start = SpanStart;
+            bool toEnd = SpanEnd >= Story.Length;
             int at = Math.Min(SpanEnd, Story.Length - 1);
             int added = Story.InsertText(at, Text);
             SpanStart = start;
-            SpanEnd = at + added;
+            SpanEnd = toEnd ? Story.Length : at + added;
         }
 
         /// <summary>Adds text before the range; the range grows to hold it.</summary>
