@@ -1,4 +1,7 @@
+using System.Linq;
 using Autofac;
+using Castle.DynamicProxy;
+using RalreLin.Common.Statistics;
 using RalreLin.UI.Interceptors;
 using RalreLin.UI.Ribbon;
 using RalreLin.UI.Ribbon.Factory;
@@ -9,8 +12,10 @@ namespace RalreLin.UI
 {
     public class IoC : Module
     {
+        private static readonly ProxyGenerator ProxyGenerator = new ProxyGenerator();
+
         /// <summary>
-        /// Registers the UI's views, view models, ribbon and task panes with Autofac.
+        /// Registers the UI's windows, view models, ribbon and task panes with Autofac.
         /// </summary>
         protected override void Load(ContainerBuilder builder)
         {
@@ -21,7 +26,7 @@ namespace RalreLin.UI
             builder.RegisterType<LongActionFactory>().As<ILongActionFactory>().SingleInstance();
             builder.RegisterType<UiHelpers>().As<IUiHelpers>().SingleInstance();
 
-            // A new window and a new view model every time one is resolved.
+            // A new window and a new view model each time one is resolved.
             builder.RegisterAssemblyTypes(accessedAssembly).Where(t => t.IsSubclassOf(typeof(ViewBase))).AsSelf();
             builder.RegisterAssemblyTypes(accessedAssembly)
                 .Where(t => typeof(IViewModelBase).IsAssignableFrom(t) || typeof(ITaskPaneViewModelBase).IsAssignableFrom(t))
@@ -32,14 +37,44 @@ namespace RalreLin.UI
 
             // One ribbon: WordRibbon registers the global message handlers, and the factory keeps
             // the IRibbonUI that Word hands over in Ribbon_Load.
-            builder.RegisterType<AuthenticationInterceptor>().AsSelf();
             builder.RegisterType<DocumentsProtectionInterceptor>().AsSelf();
-            builder.RegisterAssemblyTypes(accessedAssembly)
-                .Where(t => t.IsSubclassOf(typeof(RibbonGroup)))
-                .AsSelf()
-                .SingleInstance();
+            builder.RegisterType<AuthenticationInterceptor>().AsSelf();
+            builder.RegisterType<StatisticsInterceptor>().AsSelf();
+            foreach (var groupType in accessedAssembly.GetTypes().Where(t => t.IsSubclassOf(typeof(RibbonGroup))))
+            {
+                if (groupType.GetMethods().Any(m => m.DeclaringType == groupType && m.IsVirtual && !m.IsFinal))
+                {
+                    RegisterIntercepted(builder, groupType);
+                }
+                else
+                {
+                    builder.RegisterType(groupType).AsSelf().SingleInstance();
+                }
+            }
             builder.RegisterType<WordRibbon>().AsSelf().As<IWordRibbon>().SingleInstance();
             builder.RegisterType<RibbonFactory>().As<IRibbonFactory>().SingleInstance();
+        }
+
+        /// <summary>
+        /// A ribbon group whose callbacks are virtual runs each of them behind the interceptors:
+        /// nothing happens in a protected document, the user is asked to sign in when needed, and
+        /// the [Statistics] attribute of the callback is recorded.
+        /// </summary>
+        private static void RegisterIntercepted(ContainerBuilder builder, System.Type groupType)
+        {
+            builder.Register(c =>
+                {
+                    var context = c.Resolve<IComponentContext>();
+                    var arguments = groupType.GetConstructors().Single().GetParameters()
+                        .Select(p => context.Resolve(p.ParameterType))
+                        .ToArray();
+                    return ProxyGenerator.CreateClassProxy(groupType, arguments,
+                        context.Resolve<DocumentsProtectionInterceptor>(),
+                        context.Resolve<AuthenticationInterceptor>(),
+                        context.Resolve<StatisticsInterceptor>());
+                })
+                .As(groupType)
+                .SingleInstance();
         }
     }
 }
