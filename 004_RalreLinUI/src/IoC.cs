@@ -26,10 +26,11 @@ namespace RalreLin.UI
             builder.RegisterType<LongActionFactory>().As<ILongActionFactory>().SingleInstance();
             builder.RegisterType<UiHelpers>().As<IUiHelpers>().SingleInstance();
 
-            // A new window and a new view model each time one is resolved.
-            builder.RegisterAssemblyTypes(accessedAssembly).Where(t => t.IsSubclassOf(typeof(ViewBase))).AsSelf();
+            // A new window and a new view model each time one is resolved. Matched by name, so
+            // that the module also loads where WPF, the base of the windows, is missing.
+            builder.RegisterAssemblyTypes(accessedAssembly).Where(t => t.Name.EndsWith("View")).AsSelf();
             builder.RegisterAssemblyTypes(accessedAssembly)
-                .Where(t => typeof(IViewModelBase).IsAssignableFrom(t) || typeof(ITaskPaneViewModelBase).IsAssignableFrom(t))
+                .Where(t => t.Name.EndsWith("ViewModel"))
                 .AsSelf()
                 .AsImplementedInterfaces();
 
@@ -40,40 +41,39 @@ namespace RalreLin.UI
             builder.RegisterType<DocumentsProtectionInterceptor>().AsSelf();
             builder.RegisterType<AuthenticationInterceptor>().AsSelf();
             builder.RegisterType<StatisticsInterceptor>().AsSelf();
-            foreach (var groupType in accessedAssembly.GetTypes().Where(t => t.IsSubclassOf(typeof(RibbonGroup))))
-            {
-                if (groupType.GetMethods().Any(m => m.DeclaringType == groupType && m.IsVirtual && !m.IsFinal))
-                {
-                    RegisterIntercepted(builder, groupType);
-                }
-                else
-                {
-                    builder.RegisterType(groupType).AsSelf().SingleInstance();
-                }
-            }
+            builder.RegisterType<RibbonIcons>().AsSelf().SingleInstance();
+            builder.RegisterType<AppGroup>().AsSelf().SingleInstance();
+            builder.RegisterType<TestRibbonGroup>().AsSelf().SingleInstance();
+            RegisterIntercepted<DocumentGroup>(builder);
+            RegisterIntercepted<EditorialUnitsGroup>(builder);
+            RegisterIntercepted<LinksGroup>(builder);
+            RegisterIntercepted<OthersGroup>(builder);
+            RegisterIntercepted<SipLexGroup>(builder);
+            RegisterIntercepted<DocumentDateGroup>(builder);
+            RegisterIntercepted<AddressGroup>(builder);
             builder.RegisterType<WordRibbon>().AsSelf().As<IWordRibbon>().SingleInstance();
             builder.RegisterType<RibbonFactory>().As<IRibbonFactory>().SingleInstance();
         }
 
         /// <summary>
-        /// A ribbon group whose callbacks are virtual runs each of them behind the interceptors:
-        /// nothing happens in a protected document, the user is asked to sign in when needed, and
-        /// the [Statistics] attribute of the callback is recorded.
+        /// The groups whose callbacks are virtual (those with [Statistics]) run each of them behind
+        /// the interceptors: nothing happens in a protected document, the user is asked to sign in
+        /// when needed, and the callback's [Statistics] action is recorded.
         /// </summary>
-        private static void RegisterIntercepted(ContainerBuilder builder, System.Type groupType)
+        private static void RegisterIntercepted<T>(ContainerBuilder builder) where T : RibbonGroup
         {
             builder.Register(c =>
                 {
                     var context = c.Resolve<IComponentContext>();
-                    var arguments = groupType.GetConstructors().Single().GetParameters()
+                    var arguments = typeof(T).GetConstructors().Single().GetParameters()
                         .Select(p => context.Resolve(p.ParameterType))
                         .ToArray();
-                    return ProxyGenerator.CreateClassProxy(groupType, arguments,
+                    return (T)ProxyGenerator.CreateClassProxy(typeof(T), arguments,
                         context.Resolve<DocumentsProtectionInterceptor>(),
                         context.Resolve<AuthenticationInterceptor>(),
                         context.Resolve<StatisticsInterceptor>());
                 })
-                .As(groupType)
+                .AsSelf()
                 .SingleInstance();
         }
     }
