@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Xml.Linq;
@@ -13,7 +12,11 @@ using Xunit;
 
 namespace RalreLin.UI.Tests
 {
-    public class RibbonTests
+    /// <summary>
+    /// The ribbon XML against the WordRibbon's groups, and the authorization that the groups'
+    /// attributes ask for.
+    /// </summary>
+    public class RibbonXmlTests
     {
         /// <summary>
         /// What a target must be for each callback of the ribbon XML: the arguments after the
@@ -47,15 +50,15 @@ namespace RalreLin.UI.Tests
         [Fact]
         public void EveryControlOfTheRibbonXmlNamesAGroupMemberWithItsCallbacksSignature()
         {
-            var factory = new RibbonFactory(new FakeWordRibbon());
+            var factory = new RibbonFactory(new RibbonRoutingTests.FakeWordRibbon());
             var customUi = XDocument.Parse(factory.GetCustomUi("Microsoft.Word.Document"));
             var faults = new List<string>();
             var routed = 0;
 
             foreach (var element in customUi.Root.Descendants())
             {
-                var control = new FakeRibbonControl(
-                    (string)element.Attribute("id") ?? (string)element.Attribute("idMso"), (string)element.Attribute("tag"));
+                var control = new IRibbonControl(
+                    (string)element.Attribute("id") ?? (string)element.Attribute("idMso"), (string)element.Attribute("tag"), null);
 
                 foreach (var attribute in element.Attributes().Where(a => Signatures.ContainsKey(a.Value)))
                 {
@@ -105,39 +108,6 @@ namespace RalreLin.UI.Tests
                    && method.ReturnType == (signature.Result ?? typeof(void));
         }
 
-        [Fact]
-        public void CallbacksReachTheTargetsNamedByTheTag()
-        {
-            var ribbon = new FakeWordRibbon();
-            var factory = new RibbonFactory(ribbon);
-            var ribbonUi = new FakeRibbonUi();
-            factory.Ribbon_Load(ribbonUi);
-            var gallery = new FakeRibbonControl("gallery", "Group.OnSelect;getItemCount=Group.Count;getLabel=Group.GetLabel");
-
-            factory.SelectionOnAction(gallery, "item2", 2);
-            ribbon.RaiseRefresh();
-
-            Assert.Equal("gallery item2 2", ribbon.Group.Calls.Single());
-            Assert.Equal(7, factory.GetItemCount(gallery));
-            Assert.Equal("label of gallery", factory.GetLabel(gallery));
-            Assert.False(factory.GetEnabled(gallery));
-            Assert.True(factory.GetVisible(gallery));
-            Assert.Equal(1, ribbonUi.Invalidated);
-        }
-
-        [Theory]
-        [InlineData("Document.Save", "Document", "Save")]
-        [InlineData("Save", null, "Save")]
-        [InlineData("A.B.C", "A", "B")]
-        [InlineData(".Save", null, ".Save")]
-        public void CallbackTargetSplitsGroupAndMethod(string name, string group, string method)
-        {
-            var target = new CallbackTarget(name);
-
-            Assert.Equal(group, target.ViewModel);
-            Assert.Equal(method, target.Method);
-        }
-
         [Theory]
         [InlineData("App.OnContact", false, true)]             // [Unauthenticated]
         [InlineData("Links.OnCheckDocument", false, false)]    // no attribute: signed-in users only
@@ -146,48 +116,13 @@ namespace RalreLin.UI.Tests
         [InlineData(null, true, true)]
         public void RibbonAuthorizationLetsThroughUnauthenticatedActionsAndSignedInUsers(string tag, bool authenticated, bool allowed)
         {
-            var factory = new RibbonFactory(new FakeWordRibbon());
+            var factory = new RibbonFactory(new RibbonRoutingTests.FakeWordRibbon());
             var authentication = new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IAuthenticationContext>(
                 new ReturnsInterceptor("get_Authenticated", authenticated));
 
-            var canExecute = new RibbonAuthorization(factory, authentication).CanExecute(new FakeRibbonControl("button", tag));
+            var canExecute = new RibbonAuthorization(factory, authentication).CanExecute(new IRibbonControl("button", tag, null));
 
             Assert.Equal(allowed, canExecute);
-        }
-
-        private class FakeRibbonControl : IRibbonControl
-        {
-            public FakeRibbonControl(string id, string tag)
-            {
-                Id = id;
-                Tag = tag;
-            }
-
-            public string Id { get; }
-            public string Tag { get; }
-            public object Context => null;
-        }
-
-        private class FakeRibbonUi : IRibbonUI
-        {
-            public int Invalidated { get; private set; }
-            public void Invalidate() => Invalidated++;
-        }
-
-        public class FakeGroup
-        {
-            public List<string> Calls { get; } = new List<string>();
-            public int Count => 7;
-            public void OnSelect(IRibbonControl control, string id, int index) => Calls.Add($"{control.Id} {id} {index}");
-            public string GetLabel(IRibbonControl control) => "label of " + control.Id;
-        }
-
-        private class FakeWordRibbon : IWordRibbon
-        {
-            public FakeGroup Group { get; } = new FakeGroup();
-            public event PropertyChangedEventHandler PropertyChanged;
-            public bool GetEnabled(IRibbonControl control) => false;
-            public void RaiseRefresh() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
         }
 
         private class ReturnsInterceptor : IInterceptor
