@@ -218,33 +218,6 @@ namespace NetOffice.WordApi
             return story;
         }
 
-        /// <summary>The story an element belongs to.</summary>
-        public Story StoryOf(OpenXmlElement element)
-        {
-            var root = element;
-            while (root.Parent != null && !(root is Body) && !(root is W.Footnote) && !(root is Header) && !(root is Footer))
-            {
-                root = root.Parent;
-            }
-
-            if (_stories.TryGetValue(root, out var story))
-            {
-                return story;
-            }
-
-            switch (root)
-            {
-                case W.Footnote footnote:
-                    return StoryOf(MainPart.FootnotesPart, footnote, WdStoryType.wdFootnotesStory);
-                case Header header:
-                    return StoryOf(header.HeaderPart, header, WdStoryType.wdPrimaryHeaderStory);
-                case Footer footer:
-                    return StoryOf(footer.FooterPart, footer, WdStoryType.wdPrimaryFooterStory);
-                default:
-                    return Main;
-            }
-        }
-
         #endregion
 
         #region Content controls, footnotes, settings

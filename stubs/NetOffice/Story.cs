@@ -873,12 +873,6 @@ namespace NetOffice.WordApi
             });
         }
 
-        /// <summary>Removes an element with its content.</summary>
-        public void Remove(OpenXmlElement element)
-        {
-            Mutate(element.Remove);
-        }
-
         public W.Paragraph ParagraphAt(int position)
         {
             var atoms = Atoms;
