@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -8,6 +9,18 @@ namespace RalreLin.Common.Extensions
     {
         private const string SuperscriptStart = "<{X";
         private const string SuperscriptEnd = "X}>";
+
+        /// <summary>
+        /// Every position at which value starts in text, overlapping occurrences included.
+        /// </summary>
+        public static IEnumerable<int> AllIndexesOf(this string text, string value)
+        {
+            for (var index = text.IndexOf(value, System.StringComparison.Ordinal); index >= 0;
+                 index = text.IndexOf(value, index + 1, System.StringComparison.Ordinal))
+            {
+                yield return index;
+            }
+        }
 
         /// <summary>
         /// Each character not allowed in a file name becomes replacement.
