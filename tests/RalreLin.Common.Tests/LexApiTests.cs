@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Autofac;
+using DocumentFormat.OpenXml.Packaging;
+using RalreLin.Common.Authentication;
+using RalreLin.Common.Links;
+using RalreLin.Common.Properties;
+using RalreLin.Common.Services;
+using RalreLin.Common.Services.LexApi;
+using Xunit;
+
+namespace RalreLin.Common.Tests
+{
+    /// <summary>
+    /// The Lex API client and the sign-in, as the container joins them, against the Lex API
+    /// stand-in and its data file (stubs/LexApiServer/LexApiData.json).
+    /// </summary>
+    public class LexApiTests
+    {
+        private const string Act = "17100001";
+        private const string Judgment = "17200001";
+
+        [Fact]
+        public void SignInOpensTheApiToTheUserAndSignOutClosesIt()
+        {
+            using (var lex = new LexStandIn(signIn: false))
+            {
+                lex.Authentication.LogOn(LexStandIn.Login, LexStandIn.Password);
+
+                Assert.Equal(LexStandIn.Login, lex.Authentication.Login);
+                Assert.True(lex.Authentication.HasPrivilege(Privilege.LexApi));
+                Assert.NotNull(lex.Api.GetContent(Act, 2));
+
+                lex.Authentication.Clear();
+
+                Assert.False(lex.Authentication.Authenticated);
+                Assert.Throws<WebException>(() => lex.Api.GetContent(Act, 2));
+            }
+        }
+
+        [Fact]
+        public void AccessCheckRefusesTheSignedInUser()
+        {
+            using (var lex = new LexStandIn())
+            {
+                Assert.True(lex.Authentication.Authenticated);
+                Assert.False(lex.Api.CheckIfUserIsAuthorized());
+            }
+        }
+
+        [Theory]
+        [InlineData(Act, 1, false)]
+        [InlineData(Act, 2, true)]
+        [InlineData("16785996", 1, null)]
+        public void ContentIsThatOfTheVersionAndNoneForAnUnknownDocument(string nro, long version, bool? hasArticle5A)
+        {
+            using (var lex = new LexStandIn())
+            {
+                var content = lex.Api.GetContent(nro, version);
+
+                Assert.Equal(hasArticle5A, content?.Contains("id='art(5(a))'"));
+            }
+        }
+
+        [Fact]
+        public void DocxAndPdfFilesHoldTheTextOfTheLinkedVersion()
+        {
+            var link = new Link
+            {
+                Nro = Act,
+                Version = 2,
+                Signature = new LinkActSignature { Publisher = "Dz.U.", Year = "2020", Position = "1740" }
+            };
+
+            using (var lex = new LexStandIn())
+            {
+                var docx = lex.Api.GetDocxFile(link);
+                var pdf = lex.Api.GetPdfFile(link);
+
+                Assert.Equal("Dz.U.2020.1740.docx", docx.Name);
+                using (var document = WordprocessingDocument.Open(new MemoryStream(docx.Data), false))
+                {
+                    Assert.Contains("Art. 5a. Organ prowadzący rejestr", document.MainDocumentPart.Document.Body.InnerText);
+                }
+
+                Assert.Equal("Dz.U.2020.1740.pdf", pdf.Name);
+                var pdfText = Encoding.ASCII.GetString(pdf.Data);
+                Assert.StartsWith("%PDF-", pdfText);
+                Assert.Contains("(Art. 5a. Organ prowadzacy rejestr", pdfText);
+            }
+        }
+
+        [Fact]
+        public void ChangesSinceADateAreTheDocumentsEventsThatConcernTheLinkedUnit()
+        {
+            var changedUnit = new Link { Nro = Act, Unit = new LinkUnit("art(5)ust(2)") };
+            var otherUnit = new Link { Nro = Act, Unit = new LinkUnit("art(1)") };
+
+            using (var lex = new LexStandIn())
+            {
+                lex.Api.UpdateLinksChangesData(new List<Link> { changedUnit, otherUnit }, new DateTime(2022, 1, 1), new DateTime(2022, 12, 31));
+            }
+
+            // The unit's change and the document's change of 2022-03-01; the implementing act of
+            // 2023 is later than the period.
+            Assert.Equal(2, changedUnit.Changes.Count);
+            Assert.Single(otherUnit.Changes);
+            Assert.All(changedUnit.Changes.Concat(otherUnit.Changes), c => Assert.Equal(new DateTime(2022, 3, 1), c.Date));
+        }
+
+        [Fact]
+        public void ThesesOfAJudgmentComeWithTheirValidity()
+        {
+            using (var lex = new LexStandIn())
+            {
+                var theses = lex.Api.GetThesises(new Link { Nro = Judgment, HasThesis = true });
+
+                Assert.Equal(new[] { ObjectValidityType.Valid, ObjectValidityType.Repealed }, theses.Select(t => t.Validity).ToArray());
+                Assert.Contains("wymaga wykazania interesu prawnego", theses[0].Content);
+            }
+        }
+
+        [Theory]
+        [InlineData("I CSK 12/20", null)]
+        [InlineData(null, "OSNC")]
+        public void JudgmentIsFoundByCaseSignatureOrByPublicationPlaceWithItsTheses(string caseSignature, string publisher)
+        {
+            var signature = new LinkJudgmentSignature { CaseSignature = caseSignature };
+            if (publisher != null)
+            {
+                signature.PublicationPlace = new PublicationPlace { PublisherName = publisher, Year = "2021", Issue = "6", Position = "64" };
+                signature.Type = Signatures.SignatureType.OrzeczenieMiejscePublikacji;
+            }
+
+            IList<Link> links = new List<Link> { new Link { Signature = signature } };
+
+            using (var lex = new LexStandIn())
+            {
+                var found = lex.Api.UpdateLinksData(ref links).Values.Single().Single();
+
+                Assert.Null(found.ErrorMessage);
+                Assert.Equal(Judgment, found.Nro);
+                Assert.Equal("Sądu Najwyższego", found.JudgmentHeader.Court);
+                Assert.Equal(2, found.Thesises.Count);
+            }
+        }
+
+        [Theory]
+        [InlineData("jan kowalski", "501|502")]
+        [InlineData("REJESTR", "501|503")]
+        [InlineData("prawo karne", "")]
+        public void BibliographyEntriesMatchTheFilterByAuthorOrByTitle(string filter, string nros)
+        {
+            using (var lex = new LexStandIn())
+            {
+                var entries = lex.Api.GetBibliographyEntries(filter);
+
+                Assert.Equal(nros, string.Join("|", entries.Select(e => e.Nro).OrderBy(n => n)));
+            }
+        }
+
+        /// <summary>
+        /// The Lex API stand-in on a free loopback port, the LexApiUrl setting pointing at it and
+        /// Common's container, signed in as the data file's user unless told otherwise.
+        /// </summary>
+        private sealed class LexStandIn : IDisposable
+        {
+            public const string Login = "jan.kowalski";
+            public const string Password = "Haslo-1234";
+
+            private readonly LexApiServer.LexApiServer _server = new LexApiServer.LexApiServer(TokenEndpoint.FreePort());
+            private readonly IContainer _container;
+            private readonly string _previousUrl = Settings.Default.LexApiUrl;
+
+            public LexStandIn(bool signIn = true)
+            {
+                _server.Start();
+                Settings.Default.LexApiUrl = _server.ApiUrl;
+                _container = CommonContainer.Build();
+
+                if (signIn)
+                {
+                    Authentication.LogOn(Login, Password);
+                }
+            }
+
+            public ILexApiService Api => _container.Resolve<ILexApiService>();
+
+            public IAuthenticationContext Authentication => _container.Resolve<IAuthenticationContext>();
+
+            public void Dispose()
+            {
+                Authentication.Clear();
+                _container.Dispose();
+                Settings.Default.LexApiUrl = _previousUrl;
+                _server.Dispose();
+            }
+        }
+    }
+}
