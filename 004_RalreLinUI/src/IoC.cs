@@ -1,4 +1,7 @@
+using System.Linq;
 using Autofac;
+using Castle.DynamicProxy;
+using RalreLin.Common.Statistics;
 using RalreLin.UI.Interceptors;
 using RalreLin.UI.Ribbon;
 using RalreLin.UI.Ribbon.Factory;
@@ -9,8 +12,10 @@ namespace RalreLin.UI
 {
     public class IoC : Module
     {
+        private static readonly ProxyGenerator ProxyGenerator = new ProxyGenerator();
+
         /// <summary>
-        /// Registers the UI's views, view models, ribbon and task panes with Autofac.
+        /// Registers the UI's windows, view models, ribbon and task panes with Autofac.
         /// </summary>
         protected override void Load(ContainerBuilder builder)
         {
@@ -21,10 +26,11 @@ namespace RalreLin.UI
             builder.RegisterType<LongActionFactory>().As<ILongActionFactory>().SingleInstance();
             builder.RegisterType<UiHelpers>().As<IUiHelpers>().SingleInstance();
 
-            // A new window and a new view model every time one is resolved.
-            builder.RegisterAssemblyTypes(accessedAssembly).Where(t => t.IsSubclassOf(typeof(ViewBase))).AsSelf();
+            // A new window and a new view model each time one is resolved. Matched by name, so
+            // that the module also loads where WPF, the base of the windows, is missing.
+            builder.RegisterAssemblyTypes(accessedAssembly).Where(t => t.Name.EndsWith("View")).AsSelf();
             builder.RegisterAssemblyTypes(accessedAssembly)
-                .Where(t => typeof(IViewModelBase).IsAssignableFrom(t) || typeof(ITaskPaneViewModelBase).IsAssignableFrom(t))
+                .Where(t => t.Name.EndsWith("ViewModel"))
                 .AsSelf()
                 .AsImplementedInterfaces();
 
@@ -32,14 +38,43 @@ namespace RalreLin.UI
 
             // One ribbon: WordRibbon registers the global message handlers, and the factory keeps
             // the IRibbonUI that Word hands over in Ribbon_Load.
-            builder.RegisterType<AuthenticationInterceptor>().AsSelf();
             builder.RegisterType<DocumentsProtectionInterceptor>().AsSelf();
-            builder.RegisterAssemblyTypes(accessedAssembly)
-                .Where(t => t.IsSubclassOf(typeof(RibbonGroup)))
-                .AsSelf()
-                .SingleInstance();
+            builder.RegisterType<AuthenticationInterceptor>().AsSelf();
+            builder.RegisterType<StatisticsInterceptor>().AsSelf();
+            builder.RegisterType<RibbonIcons>().AsSelf().SingleInstance();
+            builder.RegisterType<AppGroup>().AsSelf().SingleInstance();
+            builder.RegisterType<TestRibbonGroup>().AsSelf().SingleInstance();
+            RegisterIntercepted<DocumentGroup>(builder);
+            RegisterIntercepted<EditorialUnitsGroup>(builder);
+            RegisterIntercepted<LinksGroup>(builder);
+            RegisterIntercepted<OthersGroup>(builder);
+            RegisterIntercepted<SipLexGroup>(builder);
+            RegisterIntercepted<DocumentDateGroup>(builder);
+            RegisterIntercepted<AddressGroup>(builder);
             builder.RegisterType<WordRibbon>().AsSelf().As<IWordRibbon>().SingleInstance();
             builder.RegisterType<RibbonFactory>().As<IRibbonFactory>().SingleInstance();
+        }
+
+        /// <summary>
+        /// The groups whose callbacks are virtual (those with [Statistics]) run each of them behind
+        /// the interceptors: nothing happens in a protected document, the user is asked to sign in
+        /// when needed, and the callback's [Statistics] action is recorded.
+        /// </summary>
+        private static void RegisterIntercepted<T>(ContainerBuilder builder) where T : RibbonGroup
+        {
+            builder.Register(c =>
+                {
+                    var context = c.Resolve<IComponentContext>();
+                    var arguments = typeof(T).GetConstructors().Single().GetParameters()
+                        .Select(p => context.Resolve(p.ParameterType))
+                        .ToArray();
+                    return (T)ProxyGenerator.CreateClassProxy(typeof(T), arguments,
+                        context.Resolve<DocumentsProtectionInterceptor>(),
+                        context.Resolve<AuthenticationInterceptor>(),
+                        context.Resolve<StatisticsInterceptor>());
+                })
+                .AsSelf()
+                .SingleInstance();
         }
     }
 }

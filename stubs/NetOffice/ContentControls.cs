@@ -1,8 +1,9 @@
 // Stand-in for Word and the NetOffice wrappers (not served here): content controls (w:sdt).
-// A content control wrapper stays bound to its w:sdt element; once the element has left the
-// document (deleted, or replaced by InsertXML) its members fail as Word's do, with the COM error
-// "The object has been deleted." (0x800A16C1). Deleting one, by ContentControl.Delete or by
-// deleting a range that holds it whole, raises ContentControlBeforeDelete first.
+// A content control wrapper is bound to its w:sdt, and through the control's ID to the control
+// that InsertXML puts back in its place; once no control of that ID is left, its members fail as
+// Word's do, with the COM error "The object has been deleted." (0x800A16C1). Deleting one, by
+// ContentControl.Delete or by deleting a range that holds it whole, raises
+// ContentControlBeforeDelete first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,77 +22,36 @@ namespace NetOffice.WordApi
     {
         private readonly Story _story;
         private readonly List<SdtElement> _items;
-        private readonly Range _range;
 
-        internal ContentControls(Story story, List<SdtElement> items, Range range = null)
+        internal ContentControls(Story story, List<SdtElement> items)
         {
             _story = story;
             _items = items;
-            _range = range;
         }
 
         internal override object Underlying => this;
 
         public int Count => _items.Count;
 
-        /// <summary>A content control by its 1-based index or by its ID.</summary>
         public ContentControl this[object index]
         {
             get
             {
-                SdtElement item;
-                if (index is string id)
-                {
-                    item = _items.FirstOrDefault(s => new ContentControl(s, _story).IdOf() == id);
-                }
-                else
-                {
-                    int i = Convert.ToInt32(index);
-                    item = i >= 1 && i <= _items.Count ? _items[i - 1] : null;
-                }
-
-                if (item == null)
+                int i = Convert.ToInt32(index);
+                if (i < 1 || i > _items.Count)
                 {
                     throw new COMException("The requested member of the collection does not exist.", unchecked((int)0x800A1735));
                 }
 
-                return new ContentControl(item, _story);
+                return new ContentControl(_items[i - 1], _story);
             }
         }
 
-        public ContentControl Add()
-        {
-            return Add(WdContentControlType.wdContentControlRichText, null);
-        }
-
-        public ContentControl Add(object type)
-        {
-            return Add(type, null);
-        }
-
-        /// <summary>
-        /// Puts the range (by default the collection's range, else the selection) into a new
-        /// content control; raises ContentControlAfterAdd.
-        /// </summary>
+        /// <summary>Puts the range into a new content control of the type.</summary>
         public ContentControl Add(object type, object range)
         {
-            var kind = type == null || type == Type.Missing ? WdContentControlType.wdContentControlRichText : (WdContentControlType)Convert.ToInt32(type);
-            Story story;
-            int start;
-            int end;
-            if (range != null && range != Type.Missing)
-            {
-                (story, start, end) = Range.SpanOfArgument(range);
-            }
-            else if (_range != null)
-            {
-                (story, start, end) = (_range.Story, _range.SpanStart, _range.SpanEnd);
-            }
-            else
-            {
-                var selection = _story.Document.Window.Selection;
-                (story, start, end) = (selection.Story, selection.SpanStart, selection.SpanEnd);
-            }
+            var kind = (WdContentControlType)Convert.ToInt32(type);
+            var (story, start, end) = Range.SpanOfArgument(range);
 
             var properties = new SdtProperties(new SdtId { Val = Markup.NewId() });
             var typeElement = ContentControl.TypeElement(kind);
@@ -103,7 +63,6 @@ namespace NetOffice.WordApi
             var sdt = story.Wrap(start, end, block => block
                 ? ((OpenXmlElement)new SdtBlock(properties), (OpenXmlElement)new SdtContentBlock())
                 : (new SdtRun(properties), new SdtContentRun()), kind == WdContentControlType.wdContentControlRichText);
-            story.Document?.OnContentControlAfterAdd((SdtElement)sdt, story);
             return new ContentControl((SdtElement)sdt, story);
         }
 
@@ -114,60 +73,68 @@ namespace NetOffice.WordApi
 
     public class ContentControl : COMObject
     {
-        private readonly SdtElement _sdt;
+        private readonly int? _id;
+        private SdtElement _sdt;
         private readonly Story _story;
 
         internal ContentControl(SdtElement sdt, Story story)
         {
             _sdt = sdt;
             _story = story;
+            _id = sdt.SdtProperties?.GetFirstChild<SdtId>()?.Val?.Value;
         }
 
-        internal override object Underlying => _sdt;
-
-        private SdtProperties Properties
+        /// <summary>
+        /// The control's w:sdt: the one it was made for, or, once that left the document (InsertXML
+        /// replaced it), the control with the same ID. None: the control was deleted.
+        /// </summary>
+        private SdtElement Element
         {
             get
             {
                 if (!_story.Contains(_sdt))
                 {
-                    throw new COMException("The object has been deleted.", unchecked((int)0x800A16C1));
+                    var same = _id == null ? null : _story.Root.Descendants<SdtElement>()
+                        .FirstOrDefault(s => s.SdtProperties?.GetFirstChild<SdtId>()?.Val?.Value == _id);
+                    _sdt = same ?? throw new COMException("The object has been deleted.", unchecked((int)0x800A16C1));
                 }
 
-                if (_sdt.SdtProperties == null)
+                return _sdt;
+            }
+        }
+
+        internal override object Underlying
+        {
+            get
+            {
+                try
                 {
-                    _sdt.PrependChild(new SdtProperties());
+                    return Element;
+                }
+                catch (COMException)
+                {
+                    return _sdt;
+                }
+            }
+        }
+
+        private SdtProperties Properties
+        {
+            get
+            {
+                var sdt = Element;
+                if (sdt.SdtProperties == null)
+                {
+                    sdt.PrependChild(new SdtProperties());
                 }
 
-                return _sdt.SdtProperties;
+                return sdt.SdtProperties;
             }
         }
 
         private void Changed()
         {
             _story.Document?.MarkChanged();
-        }
-
-        internal string IdOf()
-        {
-            var id = _sdt.SdtProperties?.GetFirstChild<SdtId>()?.Val;
-            return id == null ? string.Empty : unchecked((uint)id.Value).ToString();
-        }
-
-        public Application Application => new Application(_story.Document.Application);
-
-        public string ID
-        {
-            get
-            {
-                var properties = Properties;
-                if (properties.GetFirstChild<SdtId>() == null)
-                {
-                    Markup.NewSdtId(_sdt);
-                }
-
-                return IdOf();
-            }
         }
 
         public string Tag
@@ -184,24 +151,6 @@ namespace NetOffice.WordApi
                 }
 
                 tag.Val = value ?? string.Empty;
-                Changed();
-            }
-        }
-
-        public string Title
-        {
-            get => Properties.GetFirstChild<SdtAlias>()?.Val?.Value ?? string.Empty;
-            set
-            {
-                var properties = Properties;
-                var alias = properties.GetFirstChild<SdtAlias>();
-                if (alias == null)
-                {
-                    alias = new SdtAlias();
-                    properties.PrependChild(alias);
-                }
-
-                alias.Val = value ?? string.Empty;
                 Changed();
             }
         }
@@ -305,70 +254,37 @@ namespace NetOffice.WordApi
             set => SetLock(value, LockContentControl);
         }
 
-        public bool LockContentControl
-        {
-            get => Lock == LockingValues.SdtLocked || Lock == LockingValues.SdtContentLocked;
-            set => SetLock(LockContents, value);
-        }
-
-        public bool Temporary
-        {
-            get => Properties.GetFirstChild<TemporarySdt>() != null;
-            set
-            {
-                var properties = Properties;
-                properties.GetFirstChild<TemporarySdt>()?.Remove();
-                if (value)
-                {
-                    properties.AppendChild(new TemporarySdt());
-                }
-
-                Changed();
-            }
-        }
+        private bool LockContentControl => Lock == LockingValues.SdtLocked || Lock == LockingValues.SdtContentLocked;
 
         /// <summary>The content, between the control's start and end.</summary>
         public Range Range
         {
             get
             {
-                var _ = Properties;
-                var (s, e) = _story.SpanOf(_sdt);
+                var (s, e) = _story.SpanOf(Element);
                 return new Range(_story, s + 1, e - 1);
             }
         }
 
+        /// <summary>
+        /// Removes the control and keeps its content; raises ContentControlBeforeDelete. A
+        /// control locked against deletion refuses.
+        /// </summary>
         public void Delete()
         {
-            Delete(false);
-        }
-
-        /// <summary>
-        /// Removes the control, keeping its content unless deleteContents; raises
-        /// ContentControlBeforeDelete. A control locked against deletion refuses.
-        /// </summary>
-        public void Delete(object deleteContents)
-        {
-            var _ = Properties;
+            var sdt = Element;
             if (LockContentControl)
             {
                 throw new COMException("This content control cannot be deleted.", unchecked((int)0x800A17EC));
             }
 
-            _story.Document?.OnContentControlBeforeDelete(_sdt, _story);
-            if (!_story.Contains(_sdt))
+            _story.Document?.OnContentControlBeforeDelete(sdt, _story);
+            if (!_story.Contains(sdt))
             {
                 return;
             }
 
-            if (deleteContents is bool all && all)
-            {
-                _story.Remove(_sdt);
-            }
-            else
-            {
-                _story.Unwrap(_sdt, Markup.ContentOf(_sdt) ?? _sdt);
-            }
+            _story.Unwrap(sdt, Markup.ContentOf(sdt) ?? sdt);
         }
     }
 }
