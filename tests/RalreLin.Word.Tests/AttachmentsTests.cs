@@ -34,7 +34,7 @@ namespace RalreLin.Word.Tests
 
             logic.InsertAttachment(logic.GetNextHyperlinkNumber(), "Pełnomocnictwo", first);
             var unsaved = Links(document);
-            document.SaveAs2(Path.Combine(Folder, "umowa.docx"));
+            Save(document, "umowa.docx");
             logic.UpdateAttachmentsPaths();
             Word.Selection.TypeText(", ");
             logic.InsertAttachment(logic.GetNextHyperlinkNumber(), "Wyciąg", AttachmentFile("wyciąg.pdf"));
@@ -54,7 +54,7 @@ namespace RalreLin.Word.Tests
             var document = NewDocument("Umowa ");
             var logic = Resolve<IAttachmentsLogic>();
             var file = AttachmentFile("a.pdf");
-            document.SaveAs2(Path.Combine(Folder, "umowa.docx"));
+            Save(document, "umowa.docx");
             logic.InsertAttachment(1, "A", file);
 
             logic.ConvertAllToAbsolutePaths(document, document.Path);
@@ -66,7 +66,7 @@ namespace RalreLin.Word.Tests
         public void ADocumentCannotBeAttachedToItselfNorAnEmptyPath()
         {
             var document = NewDocument("Umowa ");
-            document.SaveAs2(Path.Combine(Folder, "umowa.docx"));
+            Save(document, "umowa.docx");
             var logic = Resolve<IAttachmentsLogic>();
 
             Assert.Throws<InvalidOperationException>(() => logic.InsertAttachment(1, "Ja", document.FullName));
@@ -82,9 +82,7 @@ namespace RalreLin.Word.Tests
             var attachment = new Attachment { Name = "skan", Extension = ".pdf" };
 
             logic.Add(attachment, new AttachmentData { Data = new byte[] { 1, 2, 3 } });
-            document.SaveAs2(Path.Combine(Folder, "umowa.docx"));
-            document.Close();
-            Word.Documents.Open(Path.Combine(Folder, "umowa.docx"));
+            Reopen(document);
             var kept = logic.GetAttachments().Single();
             var data = logic.GetData(kept.DataId).Data;
             logic.Delete(kept.Id);

@@ -40,7 +40,9 @@ namespace RalreLin.Word.Tests
             InsertUnit("artykul", " Trzeci.");
             var inserted = Numbers(document);
 
-            document.ContentControls[1].Delete();
+            var first = document.ContentControls[1].Range;
+            document.Range(first.Start - 1, first.End + 1).Select();
+            Word.Selection.Delete();
             document.Range(0, 0).Select();
 
             Assert.Equal(new[] { "Art. 1.", "Art. 2.", "1.", "2.", "Art. 3." }, inserted);

@@ -12,6 +12,16 @@ namespace RalreLin.Word.Tests
     /// </summary>
     public class BasicLogicTests : WordTest
     {
+        private string[] Footnotes(NetOffice.WordApi.Document document)
+        {
+            using (var copy = Resolve<IWordProcessingDocumentFactory>().CreateDocument(document, true))
+            {
+                return copy.WordProcessingDocument.MainDocumentPart.FootnotesPart.Footnotes
+                    .Elements<DocumentFormat.OpenXml.Wordprocessing.Footnote>()
+                    .Where(f => f.Id > 0).Select(f => f.InnerText.Trim()).ToArray();
+            }
+        }
+
         [Fact]
         public void TextGoesToTheCursorToAFootnoteAndToANewDocument()
         {
@@ -25,7 +35,7 @@ namespace RalreLin.Word.Tests
             logic.CreateNewDocumentWithText("Nowy dokument");
 
             Assert.Equal("Przepis §\r1.\u0002\r", Text(document));
-            Assert.Equal("Dz. U. z 2020 r. poz. 1740", document.Footnotes[1].Range.Text.TrimEnd('\r'));
+            Assert.Equal(new[] { "Dz. U. z 2020 r. poz. 1740" }, Footnotes(document));
             Assert.Equal(new[] { Text(document), "Nowy dokument\r" }, Word.Documents.Select(Text));
         }
 
@@ -47,11 +57,10 @@ namespace RalreLin.Word.Tests
         {
             var document = NewDocument("Przepis");
             var logic = Resolve<IBasicLogic>();
-            logic.InsertTextIntoFootnote("Przypis");
-            document.Footnotes[1].Range.Select();
+            document.Footnotes.Add(document.Content, Type.Missing, "Przypis").Range.Select();
 
             Assert.Throws<InvalidOperationException>(() => logic.InsertTextIntoFootnote("Drugi"));
-            Assert.Equal(1, document.Footnotes.Count);
+            Assert.Equal(new[] { "Przypis" }, Footnotes(document));
         }
     }
 }

@@ -20,9 +20,7 @@ namespace RalreLin.Word.Tests
             var unset = logic.GetDocumentDate();
 
             logic.SetDocumentDate(new DateTime(2021, 3, 5));
-            document.SaveAs2(Path.Combine(Folder, "a.docx"));
-            document.Close();
-            Word.Documents.Open(Path.Combine(Folder, "a.docx"));
+            Reopen(document);
             var reopened = Tuple.Create(logic.GetDocumentDateAsText(), logic.GetDocumentDate());
             logic.SetDocumentDate(null);
 

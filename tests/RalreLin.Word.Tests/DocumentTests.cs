@@ -34,9 +34,9 @@ namespace RalreLin.Word.Tests
             var control = document.ContentControls.Add(WdContentControlType.wdContentControlText, Find(document, "kota"));
             control.Tag = "T";
             control.Range.Select();
-            document.SaveAs2(Path.Combine(Folder, "a.docx"));
+            Save(document);
             control.Delete();
-            document.Close();
+            document.Close(WdSaveOptions.wdDoNotSaveChanges);
             Word.Documents.Open(Path.Combine(Folder, "a.docx"));
 
             Assert.Equal(new[] { "created", "changed", "entered T", "before save", "deleted T", "closed", "opened a.docx", "changed" }, raised);
@@ -54,7 +54,7 @@ namespace RalreLin.Word.Tests
 
             ralreLinDocument.SuspendEvents();
             control.Range.Select();
-            document.SaveAs2(Path.Combine(Folder, "a.docx"));
+            Save(document);
             ralreLinDocument.ResumeEvents();
             document.Range(0, 0).Select();
             ralreLinDocument.BlockNextContentControlEntered();
@@ -70,8 +70,8 @@ namespace RalreLin.Word.Tests
         [InlineData("a.doc", false)]
         public void OnlyWordOpenXmlDocumentsAreSupported(string fileName, bool supported)
         {
-            NewDocument("Ala ma kota").SaveAs2(Path.Combine(Folder, "a.docx"));
-            Word.ActiveDocument.Close();
+            Save(NewDocument("Ala ma kota"));
+            Word.ActiveDocument.Close(WdSaveOptions.wdDoNotSaveChanges);
             File.Copy(Path.Combine(Folder, "a.docx"), Path.Combine(Folder, "a.doc"), true);
             Word.Documents.Open(Path.Combine(Folder, fileName));
 
@@ -93,9 +93,7 @@ namespace RalreLin.Word.Tests
             Resolve<IRalreLinDocument>().CurrentDocument.LoadLinks(new List<DocumentLink> { link });
 
             Resolve<ILinksXmlStorage>().Save();
-            document.SaveAs2(Path.Combine(Folder, "a.docx"));
-            document.Close();
-            Word.Documents.Open(Path.Combine(Folder, "a.docx"));
+            Reopen(document);
             var restored = Resolve<ILinksXmlStorage>().Restore().Single();
 
             Assert.Equal(new object[] { link.Id, "16798613", "Dz.U.2020.1740", link.Unit.ToString() },

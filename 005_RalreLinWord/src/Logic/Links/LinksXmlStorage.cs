@@ -26,11 +26,17 @@ namespace RalreLin.Word.Logic.Links
         }
 
         /// <summary>
-        /// A document with no saved links gives an empty list.
+        /// A document with no saved links gives an empty list. Links of one signature share it
+        /// again, as they did when found.
         /// </summary>
         public List<DocumentLink> Restore()
         {
             CreateWrapper().GetPart(out var links);
+            foreach (var signatureLinks in links.Where(l => l.Signature != null).GroupBy(l => l.Signature.Id))
+            {
+                signatureLinks.ToList().ForEach(l => l.Signature = signatureLinks.First().Signature);
+            }
+
             return links;
         }
 
