@@ -16,10 +16,9 @@ namespace RalreLin.Word.Logic.Links
     public class HyperlinkLogic : IHyperlinkLogic, IRalreLinSublogic
     {
         /// <summary>
-        /// Must equal the display text from Resources, or the bulk check and removal below will not
-        /// find inserted links.
+        /// The display text of the inserted links, which the bulk check and removal below look for.
         /// </summary>
-        private const string LinkToLex = "(Link do LEX)";
+        private static readonly string LinkToLex = Resources.HyperlinkLogic_HyperlinkTextToDisplay;
 
         private readonly IApplication _application;
 
@@ -143,7 +142,7 @@ namespace RalreLin.Word.Logic.Links
             }
 
             Range linkHyperlinkRange = doc.Range(rangeStart, range);
-            return linkHyperlinkRange.Hyperlinks.FirstOrDefault(x => x.TextToDisplay == Resources.HyperlinkLogic_HyperlinkTextToDisplay && (x.ScreenTip == link.Url || x.ScreenTip == link.Url + "/"));
+            return linkHyperlinkRange.Hyperlinks.FirstOrDefault(x => x.TextToDisplay == Resources.HyperlinkLogic_HyperlinkTextToDisplay && (x.ScreenTip == link.Unit.UrlToEditorialUnit(link.Url) || x.ScreenTip == link.Url + "/"));
         }
 
         /// <summary>
