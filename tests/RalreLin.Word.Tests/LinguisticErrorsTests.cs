@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+using RalreLin.Word.Logic;
+using RalreLin.Word.Logic.Data;
+using Xunit;
+
+namespace RalreLin.Word.Tests
+{
+    /// <summary>
+    /// The linguistic errors of the add-in's dictionary: found, corrected, ignored once (a
+    /// bookmark) or always (the document's list).
+    /// </summary>
+    public class LinguisticErrorsTests : WordTest
+    {
+        private string[] Found() => Resolve<ILinguisticErrorsLogic>().FindLinguisticErrors()
+            .Select(e => e.ErrorPhrase + " -> " + e.Suggestion).ToArray();
+
+        [Fact]
+        public void ErrorsAreFoundThenCorrectedOrIgnoredOnce()
+        {
+            var document = NewDocument("Wniosek złożono w oparciu o ustawę.\rStrona winna zapłacić poprzez przelew.");
+            var logic = Resolve<ILinguisticErrorsLogic>();
+            var errors = logic.FindLinguisticErrors();
+            var found = Found();
+
+            logic.UpdateDocument(errors.Where(e => e.ErrorPhrase != "winna").ToList(), errors.Where(e => e.ErrorPhrase == "winna").ToList());
+
+            Assert.Equal(new[] { "w oparciu o -> na podstawie", "winna -> powinna", "poprzez -> przez" }, found);
+            Assert.Equal("Wniosek złożono na podstawie ustawę.\rStrona winna zapłacić przez przelew.\r", Text(document));
+            Assert.Empty(Found());
+        }
+
+        [Fact]
+        public void AWordIgnoredAlwaysStaysIgnoredInTheSavedDocument()
+        {
+            var document = NewDocument("Strona winna zapłacić poprzez przelew.");
+            var logic = Resolve<ILinguisticErrorsLogic>();
+
+            logic.IgnoreLinguisticError(logic.FindLinguisticErrors().First().DictionaryWord);
+            Reopen(document);
+
+            Assert.Equal(new[] { "poprzez -> przez" }, Found());
+        }
+
+        [Fact]
+        public void AnIgnoredPhraseChangedSinceIsAnErrorAgain()
+        {
+            var document = NewDocument("Strona winna zapłacić.");
+            var logic = Resolve<ILinguisticErrorsLogic>();
+            logic.UpdateDocument(new List<LinguisticError>(), logic.FindLinguisticErrors());
+
+            Find(document, "winna").Text = "winno";
+
+            Assert.Equal(new[] { "winno -> powinno" }, Found());
+        }
+
+        [Theory]
+        [InlineData("Zapłata nastąpi poprzez przelew.", "poprzez -> przez")]
+        [InlineData("Poprzez przelew.", "Poprzez -> Przez")]
+        [InlineData("Wymiana na dzień dzisiejszy trwa.", "na dzień dzisiejszy -> obecnie")]
+        [InlineData("Zapłata poprzezprzelew.", null)]
+        [InlineData("Strona ma prawo w każdym bądź razie.", "w każdym bądź razie -> w każdym razie")]
+        public void OnlyWholeWordsAreErrorsInTheCaseTheyAreWritten(string text, string expected)
+        {
+            NewDocument(text);
+
+            Assert.Equal(expected == null ? new string[0] : new[] { expected }, Found());
+        }
+    }
+}
