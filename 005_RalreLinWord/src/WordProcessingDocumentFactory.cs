@@ -60,14 +60,28 @@ namespace RalreLin.Word
             var xml = document.WordOpenXML;
             if (!document.Equals(_keptDocument) || xml != _keptXml)
             {
-                _keptPackage?.Dispose();
                 _keptPackage = Open(xml);
                 _keptDocument = document;
                 _keptXml = xml;
             }
 
-            return new WordProcessingDocumentWrapper(_keptPackage, document.Content, readOnly,
-                w => _keptXml = w.WordProcessingDocument == _keptPackage ? document.WordOpenXML : _keptXml);
+            return new WordProcessingDocumentWrapper(_keptPackage, document.Content, readOnly, Release);
+        }
+
+        /// <summary>
+        /// The kept package takes the document's XML as written back; a package no longer kept
+        /// (another document was opened meanwhile) is closed.
+        /// </summary>
+        private void Release(WordProcessingDocumentWrapper wrapper)
+        {
+            if (wrapper.WordProcessingDocument == _keptPackage)
+            {
+                _keptXml = _keptDocument.WordOpenXML;
+            }
+            else
+            {
+                wrapper.WordProcessingDocument.Dispose();
+            }
         }
 
         /// <summary>

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using NetOffice.WordApi.Enums;
+using RalreLin.Word.Enums;
+using RalreLin.Word.Logic;
+using RalreLin.Word.Templates;
+using Xunit;
+
+namespace RalreLin.Word.Tests
+{
+    /// <summary>
+    /// New documents from the shipped templates with their fields filled in, and copies of
+    /// documents and template files.
+    /// </summary>
+    public class TemplatesTests : WordTest
+    {
+        public static IEnumerable<object[]> TemplateTypes =>
+            Enum.GetValues(typeof(TemplateType)).Cast<TemplateType>().Select(t => new object[] { t });
+
+        [Fact]
+        public void ATemplateOpensAsANewDocumentWhoseFieldsAreFilledIn()
+        {
+            var logic = Resolve<ITemplateLogic>();
+
+            logic.LoadDocumentFile(TemplateType.Ugoda);
+            var fields = logic.GetTemplateContentControls();
+            fields.ForEach(f => f.Text = "[" + f.TagName + "]");
+            logic.ReplaceContentControls(fields);
+
+            Assert.Contains(fields, f => f.TagName == "Wierzyciel" && f.Location == DocumentPartType.Body);
+            Assert.StartsWith("UGODA\rzawarta w dniu [Data zawarcia ugody] w [Miejscowość zawarcia ugody] pomiędzy:\r[Wierzyciel], adres:",
+                Text(Word.ActiveDocument));
+            Assert.Equal(0, Word.ActiveDocument.ContentControls.Count);
+        }
+
+        [Theory]
+        [MemberData(nameof(TemplateTypes))]
+        public void EveryTemplateOpensWithATitleAndEmptyFields(TemplateType type)
+        {
+            Resolve<ITemplateLogic>().LoadDocumentFile(type);
+
+            var fields = Resolve<ITemplateLogic>().GetTemplateContentControls();
+
+            Assert.NotEqual("\r", Text(Word.ActiveDocument).Substring(0, 1));
+            Assert.NotEmpty(fields);
+            Assert.All(fields, f => Assert.Equal("", f.Text));
+        }
+
+        [Fact]
+        public void ACopyDropsTheUnitNumberingAndKeepsTheLinks()
+        {
+            var source = LinkedDocument();
+            Resolve<IAutonumberingLogic>().InsertEditorialUnit(new Common.EditorialUnits.EditorialUnits().GetUnit("artykul"));
+
+            Resolve<IDocumentCopyLogic>().OpenDocumentCopy();
+            var copy = Word.ActiveDocument;
+
+            Assert.NotEqual(source, copy);
+            Assert.Equal(Text(source), Text(copy));
+            Assert.Equal(new[] { "art. 5", "art. 7" }, Resolve<IRalreLinDocument>().CurrentDocument.Links.Select(l => l.ContentControl.Range.Text));
+            Assert.Equal(3, copy.ContentControls.Count);
+        }
+
+        [Fact]
+        public void ATemplateFileIsCopiedIntoANewDocumentAndAMissingOneIsRefused()
+        {
+            var path = Save(NewDocument("Wzór pisma\rTreść"), "wzor.docx");
+            var logic = Resolve<IDocumentCopyLogic>();
+
+            logic.CopyTemplateToCurrentDocument(path);
+
+            Assert.Equal(2, Word.Documents.Count);
+            Assert.Equal("Wzór pisma\rTreść\r", Text(Word.ActiveDocument));
+            Assert.Throws<ArgumentNullException>(() => logic.CopyTemplateToCurrentDocument(Path.Combine(Folder, "brak.docx")));
+        }
+    }
+}
