@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using NetOffice.WordApi.Enums;
 using RalreLin.Word.Logic;
@@ -61,6 +62,24 @@ namespace RalreLin.Word.Tests
 
             Assert.Throws<InvalidOperationException>(() => logic.InsertTextIntoFootnote("Drugi"));
             Assert.Equal(new[] { "Przypis" }, Footnotes(document));
+        }
+    
+        [Fact]
+        public void AnUnsupportedDocumentIsSavedAsDocxBesideTheOriginal()
+        {
+            var docx = Save(NewDocument("Stary dokument"));
+            Word.ActiveDocument.Close(WdSaveOptions.wdDoNotSaveChanges);
+            File.Move(docx, Path.Combine(Folder, "stary.doc"));
+            Word.Documents.Open(Path.Combine(Folder, "stary.doc"));
+            var ralreLinDocument = Resolve<IRalreLinDocument>();
+            var before = ralreLinDocument.Supported;
+
+            Resolve<IBasicLogic>().ConvertNotSupportedDocumentToDocx();
+
+            Assert.False(before);
+            Assert.True(ralreLinDocument.Supported);
+            Assert.Equal(Path.Combine(Folder, "stary.docx"), Word.ActiveDocument.FullName);
+            Assert.True(File.Exists(Path.Combine(Folder, "stary.doc")) && File.Exists(Path.Combine(Folder, "stary.docx")));
         }
     }
 }

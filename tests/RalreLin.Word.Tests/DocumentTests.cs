@@ -65,19 +65,6 @@ namespace RalreLin.Word.Tests
             Assert.Equal(new[] { "entered" }, raised);
         }
 
-        [Theory]
-        [InlineData("a.docx", true)]
-        [InlineData("a.doc", false)]
-        public void OnlyWordOpenXmlDocumentsAreSupported(string fileName, bool supported)
-        {
-            Save(NewDocument("Ala ma kota"));
-            Word.ActiveDocument.Close(WdSaveOptions.wdDoNotSaveChanges);
-            File.Copy(Path.Combine(Folder, "a.docx"), Path.Combine(Folder, "a.doc"), true);
-            Word.Documents.Open(Path.Combine(Folder, fileName));
-
-            Assert.Equal(supported, Resolve<IRalreLinDocument>().Supported);
-        }
-
         [Fact]
         public void LinksSavedInCustomXmlComeBackAfterSaveAndReopen()
         {

@@ -242,7 +242,7 @@ namespace RalreLin.Word.Logic.ContentFormatter
 
         public void AppendLineBreak()
         {
-            _currentParagraph.AppendChild(new Break());
+            _currentParagraph.AppendChild(new Run(new Break()));
         }
 
         public void Dispose()
