@@ -1,6 +1,6 @@
-using System.Linq;
 using Autofac;
-using Castle.DynamicProxy;
+using Autofac.Builder;
+using RalreLin.Common.Extensions;
 using RalreLin.Common.Statistics;
 using RalreLin.UI.Interceptors;
 using RalreLin.UI.Ribbon;
@@ -12,8 +12,6 @@ namespace RalreLin.UI
 {
     public class IoC : Module
     {
-        private static readonly ProxyGenerator ProxyGenerator = new ProxyGenerator();
-
         /// <summary>
         /// Registers the UI's windows, view models, ribbon and task panes with Autofac.
         /// </summary>
@@ -40,17 +38,16 @@ namespace RalreLin.UI
             // the IRibbonUI that Word hands over in Ribbon_Load.
             builder.RegisterType<DocumentsProtectionInterceptor>().AsSelf();
             builder.RegisterType<AuthenticationInterceptor>().AsSelf();
-            builder.RegisterType<StatisticsInterceptor>().AsSelf();
             builder.RegisterType<RibbonIcons>().AsSelf().SingleInstance();
             builder.RegisterType<AppGroup>().AsSelf().SingleInstance();
             builder.RegisterType<TestRibbonGroup>().AsSelf().SingleInstance();
-            RegisterIntercepted<DocumentGroup>(builder);
-            RegisterIntercepted<EditorialUnitsGroup>(builder);
-            RegisterIntercepted<LinksGroup>(builder);
-            RegisterIntercepted<OthersGroup>(builder);
-            RegisterIntercepted<SipLexGroup>(builder);
-            RegisterIntercepted<DocumentDateGroup>(builder);
-            RegisterIntercepted<AddressGroup>(builder);
+            RegisterIntercepted(builder.RegisterType<DocumentGroup>());
+            RegisterIntercepted(builder.RegisterType<EditorialUnitsGroup>());
+            RegisterIntercepted(builder.RegisterType<LinksGroup>());
+            RegisterIntercepted(builder.RegisterType<OthersGroup>());
+            RegisterIntercepted(builder.RegisterType<SipLexGroup>());
+            RegisterIntercepted(builder.RegisterType<DocumentDateGroup>());
+            RegisterIntercepted(builder.RegisterType<AddressGroup>());
             builder.RegisterType<WordRibbon>().AsSelf().As<IWordRibbon>().SingleInstance();
             builder.RegisterType<RibbonFactory>().As<IRibbonFactory>().SingleInstance();
         }
@@ -60,21 +57,10 @@ namespace RalreLin.UI
         /// the interceptors: nothing happens in a protected document, the user is asked to sign in
         /// when needed, and the callback's [Statistics] action is recorded.
         /// </summary>
-        private static void RegisterIntercepted<T>(ContainerBuilder builder) where T : RibbonGroup
+        private static void RegisterIntercepted<T>(IRegistrationBuilder<T, ConcreteReflectionActivatorData, SingleRegistrationStyle> registration)
         {
-            builder.Register(c =>
-                {
-                    var context = c.Resolve<IComponentContext>();
-                    var arguments = typeof(T).GetConstructors().Single().GetParameters()
-                        .Select(p => context.Resolve(p.ParameterType))
-                        .ToArray();
-                    return (T)ProxyGenerator.CreateClassProxy(typeof(T), arguments,
-                        context.Resolve<DocumentsProtectionInterceptor>(),
-                        context.Resolve<AuthenticationInterceptor>(),
-                        context.Resolve<StatisticsInterceptor>());
-                })
-                .AsSelf()
-                .SingleInstance();
+            registration.AsSelf().SingleInstance().InterceptedClassBy(
+                typeof(DocumentsProtectionInterceptor), typeof(AuthenticationInterceptor), typeof(StatisticsInterceptor));
         }
     }
 }

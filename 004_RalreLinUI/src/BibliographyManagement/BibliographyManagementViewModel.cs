@@ -164,7 +164,8 @@ namespace RalreLin.UI.BibliographyManagement
         }
 
         /// <summary>
-        /// Inserts "authors, title, publisher" at the cursor and closes the window.
+        /// Inserts the entry as cited ("authors, title, publisher") at the cursor and closes the
+        /// window.
         /// </summary>
         private void Insert()
         {
@@ -176,8 +177,7 @@ namespace RalreLin.UI.BibliographyManagement
                 return;
             }
 
-            var parts = new[] { SelectedBibliographyItemAuthors, SelectedBibliographyItemTitle, SelectedBibliographyItemPublisher };
-            _basicLogic.InsertText(string.Join(", ", parts.Where(p => !string.IsNullOrWhiteSpace(p))));
+            _basicLogic.InsertText(SelectedBibliographyItem.ToString());
             RaiseRequestClose();
         }
 

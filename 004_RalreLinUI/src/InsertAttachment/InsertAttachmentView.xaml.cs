@@ -1,6 +1,5 @@
 using System.Windows;
 using RalreLin.Common.Services;
-using RalreLin.Common.Services.Configuration;
 using RalreLin.Word;
 using RalreLin.Word.Logic;
 

@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using log4net;
 using RalreLin.Common.Services;
-using RalreLin.Common.Services.Configuration;
 using RalreLin.UI.Helpers;
 using RalreLin.UI.Messages;
 using RalreLin.UI.Properties;

@@ -4,7 +4,6 @@ namespace RalreLin.UI.TaskPanes.Links
     using Autofac;
     using Common;
     using Common.Logging;
-    using Common.Parsing;
     using log4net;
     using NetOffice.OfficeApi.Enums;
     using System;

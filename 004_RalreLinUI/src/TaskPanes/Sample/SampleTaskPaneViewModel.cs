@@ -1,7 +1,6 @@
 namespace RalreLin.UI.TaskPanes.Sample
 {
     using Common.Logging;
-    using Common.Parsing;
     using Common.Properties;
     using Autofac; using Autofac.Builder;
     using GalaSoft.MvvmLight;
