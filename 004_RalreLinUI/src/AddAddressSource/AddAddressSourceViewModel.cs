@@ -8,6 +8,7 @@ using RalreLin.UI.AddressSourceDetails;
 using RalreLin.UI.Helpers;
 using RalreLin.UI.Messages;
 using RalreLin.UI.Properties;
+using Resources = RalreLin.UI.Properties.Resources;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

@@ -3,6 +3,7 @@ namespace RalreLin.UI.AddressSourceDetails
   using RalreLin.Common.Properties;
   using RalreLin.Services.Contracts;
   using RalreLin.UI.Properties;
+  using Resources = RalreLin.UI.Properties.Resources;
   using RalreLin.UI.Utils;
   using System;
   using System.Linq;

@@ -8,6 +8,7 @@ namespace RalreLin.UI.AddressSources
   using RalreLin.UI.AddressSourceDetails;
   using RalreLin.UI.Messages;
   using RalreLin.UI.Properties;
+  using Resources = RalreLin.UI.Properties.Resources;
   using System.Collections.Generic;
   using System.Linq;
   using System.Windows;
@@ -18,11 +19,9 @@ namespace RalreLin.UI.AddressSources
 
     public AddressSourcesViewModel()
     {
-      // Commands start with canExecute false, so the buttons stay disabled unless CanExecute is
-      // raised or the commands are replaced elsewhere.
-      AddSourceCommand = new RelayCommand(AddSource, canExecute: false);
-      EditSourceCommand = new RelayCommand<ApiDefinition>(EditSource, canExecute: false);
-      DeleteSourceCommand = new RelayCommand<ApiDefinition>(DeleteSource, canExecute: false);
+      AddSourceCommand = new RelayCommand(AddSource, false);
+      EditSourceCommand = new RelayCommand<ApiDefinition>(EditSource, false);
+      DeleteSourceCommand = new RelayCommand<ApiDefinition>(DeleteSource, false);
 
       ReloadSources();
     }

@@ -52,7 +52,7 @@ namespace RalreLin.UI.Ribbon
 
             // Built once per instance. The two lists share indexes: image i previews unit i, and
             // the gallery index selects both.
-            _editorialUnits = new EditorialUnits().GetElements();
+            _editorialUnits = new Common.EditorialUnits.EditorialUnits().GetElements();
             var previewImageGenerator = new PreviewImageGenerator();
 
             // Previews are rendered at 90×70 up front, so the image callback is only a cache

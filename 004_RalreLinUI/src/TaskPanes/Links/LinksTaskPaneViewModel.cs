@@ -316,7 +316,7 @@ namespace RalreLin.UI.TaskPanes.Links
                 {
                     using (new SuspendedEventsScope(_ralreLinDocument))
                     {
-                        _linksStyleLogic.HighlightLink(SelectedLink);
+                        _linksStyleLogic.HighlightLink(SelectedLink, true);
                     }
                 }
             });
@@ -450,7 +450,7 @@ namespace RalreLin.UI.TaskPanes.Links
                         var text = _lexApiService.GetContent(_selectedLink, _dateLogic.GetDocumentDate());
                         _basicLogic.InsertEditorialUnitHtml(text, _selectedLink);
                     }
-                }, null, AuthenticationErrorMessageMutation.VisualizeBasicRestrictions);
+                }, null);
             });
         }
         /// <summary>

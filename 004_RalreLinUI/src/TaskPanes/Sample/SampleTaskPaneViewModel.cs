@@ -120,8 +120,8 @@ namespace RalreLin.UI.TaskPanes.Sample
             // Takes the shared lock so clearing does not interleave with other code using lockObj.
             lock (lockObj)
             {
-                Logger.DebugAppender?.Clear();
-                Logger.InfoAppender?.Clear();
+                Common.Logging.Logger.DebugAppender?.Clear();
+                Common.Logging.Logger.InfoAppender?.Clear();
                 // Both properties are set to empty, raising change notifications for each.
                 DebugText = InfoText = string.Empty;
             }
