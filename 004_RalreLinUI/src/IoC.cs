@@ -24,11 +24,10 @@ namespace RalreLin.UI
             builder.RegisterType<LongActionFactory>().As<ILongActionFactory>().SingleInstance();
             builder.RegisterType<UiHelpers>().As<IUiHelpers>().SingleInstance();
 
-            // A new window and a new view model each time one is resolved. Matched by name, so
-            // that the module also loads where WPF, the base of the windows, is missing.
-            builder.RegisterAssemblyTypes(accessedAssembly).Where(t => t.Name.EndsWith("View")).AsSelf();
+            // A new window and a new view model each time one is resolved.
+            builder.RegisterAssemblyTypes(accessedAssembly).Where(t => t.IsSubclassOf(typeof(ViewBase))).AsSelf();
             builder.RegisterAssemblyTypes(accessedAssembly)
-                .Where(t => t.Name.EndsWith("ViewModel"))
+                .Where(t => typeof(IViewModelBase).IsAssignableFrom(t) || typeof(ITaskPaneViewModelBase).IsAssignableFrom(t))
                 .AsSelf()
                 .AsImplementedInterfaces();
 
