@@ -10,7 +10,7 @@ namespace RalreLin.Addin.Behaviours
 
         protected Behaviour()
         {
-            Logger = RalreLin.Common.Logging.Logger.GetLoggerInstance(GetType());
+            Logger = Common.Logging.Logger.GetLoggerInstance(GetType());
         }
 
         /// <summary>

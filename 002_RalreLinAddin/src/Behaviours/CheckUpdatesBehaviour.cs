@@ -117,7 +117,7 @@ namespace RalreLin.Addin.Behaviours
             var message = new ShowMessageBoxMessage
             {
                 Icon = MessageBoxImage.Question,
-                Message = Resources.Notification_AddinUpdate_Question,
+                Message = UI.Properties.Resources.Notification_AddinUpdate_Question,
                 Buttons = MessageBoxButton.YesNo
             };
 

@@ -9,7 +9,7 @@ using System;
 namespace RalreLin.Addin.Behaviours
 {
     /// <summary>
-    /// When entering a GenerowaneNaoddalone content control, the cursor is moved just past it so it
+    /// When entering an autonumbering content control, the cursor is moved just past it so it
     /// cannot be edited.
     /// </summary>
     internal class LeaveContentControlOnEnterBehaviour : Behaviour
@@ -37,7 +37,7 @@ namespace RalreLin.Addin.Behaviours
                         // Controls whose tags do not parse are ignored, as are controls of any
                         // other type.
                         if (!TagData.TryParse(control.Tag, out var tag) ||
-                            tag.Type != ContentControlType.GenerowaneNaoddalone) return;
+                            tag.Type != ContentControlType.Autonumbering) return;
 
                         using (var selection = _application.Selection)
                         {

@@ -1,6 +1,5 @@
 using RalreLin.Common;
 using RalreLin.UI.TaskPanes;
-using RalreLin.UI.TaskPanes.Signature.Common;
 using RalreLin.Word;
 using NetOffice.WordApi;
 using System;

@@ -13,12 +13,12 @@ namespace RalreLin.Addin.Behaviours
     /// </summary>
     class RefreshAutonumberingAfterControlDeletedBehaviour : Behaviour
     {
-        private readonly RalreLin.Word.IRalreLinDocument _document;
-        private readonly RalreLin.Word.Logic.IAutonumberingLogic _autonumberingLogic;
+        private readonly Word.IRalreLinDocument _document;
+        private readonly Word.Logic.IAutonumberingLogic _autonumberingLogic;
 
         public override Priority Priority => Priority.Normal;
 
-        public RefreshAutonumberingAfterControlDeletedBehaviour(RalreLin.Word.IRalreLinDocument document, IAutonumberingLogic autonumberingLogic)
+        public RefreshAutonumberingAfterControlDeletedBehaviour(Word.IRalreLinDocument document, IAutonumberingLogic autonumberingLogic)
         {
             _document = document;
             _autonumberingLogic = autonumberingLogic;

@@ -74,7 +74,7 @@ namespace RalreLin.Addin.Behaviours
                     // Controls without a parsable tag, or whose tag type is not Linked, belong to
                     // other behaviours and are left alone.
                     var controlTag = TagData.TryParse(control.Tag, out var tagData);
-                    if (!controlTag || tagData.Type != ContentControlType.Linked)
+                    if (!controlTag || tagData.Type != ContentControlType.Links)
                     {
                         return;
                     }
@@ -333,7 +333,7 @@ namespace RalreLin.Addin.Behaviours
                     foreach (var control in list)
                     {
                         var controlTag = TagData.TryParse(control.Tag, out var tagData);
-                        if (!controlTag || tagData.Type != ContentControlType.Linked)
+                        if (!controlTag || tagData.Type != ContentControlType.Links)
                         {
                             continue;
                         }

@@ -14,7 +14,7 @@ namespace RalreLin.Addin.Behaviours
         private readonly IRalreLinDocument _document;
         private readonly ILinksRemovalLogic _linksRemovalLogic;
 
-        public RemoveInvalidLinkContentControlsBehaviour(IRalreLinDocument document, RalreLin.Word.Logic.ILinksRemovalLogic linksRemovalLogic)
+        public RemoveInvalidLinkContentControlsBehaviour(IRalreLinDocument document, Word.Logic.ILinksRemovalLogic linksRemovalLogic)
         {
             _document = document;
             _linksRemovalLogic = linksRemovalLogic;

@@ -72,7 +72,7 @@ namespace RalreLin.Addin.Behaviours
 			}
 			catch (InvalidOperationException)
 			{
-				RalreLin.UI.MessageBox.Show(Resources.RestoreLinksAndCheckForChangesOnDocumentOpenBehaviour_CantRestoreLinks, Res.Name, MessageBoxButton.OK, MessageBoxImage.Error);
+				UI.MessageBox.Show(Resources.RestoreLinksAndCheckForChangesOnDocumentOpenBehaviour_CantRestoreLinks, Res.Name, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 		}
 	}

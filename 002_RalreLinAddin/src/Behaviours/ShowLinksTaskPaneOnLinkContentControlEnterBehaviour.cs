@@ -46,14 +46,14 @@ namespace RalreLin.Addin.Behaviours
 					{
 						// Controls without a parseable tag, or whose tag type is not Link, are
 						// ignored.
-						if (!TagData.TryParse(control.Tag, out TagData tag) || tag.Type != ContentControlType.Link)
+						if (!TagData.TryParse(control.Tag, out TagData tag) || tag.Type != ContentControlType.Links)
 						{
 							return;
 						}
 
 						LogExecution("ContentControlEntered");
 
-						var isTarget = tag[TagDataKeys.LinkPartType] == LinkPartType.Target.GetDescription();
+						var isTarget = tag[TagDataKeys.LinkPartType] == LinkPartType.EditorialUnit.GetDescription();
 						var vm = _taskPanes.GetViewModel<LinksTaskPaneViewModel>();
 						if (isTarget)
 						{
@@ -76,7 +76,7 @@ namespace RalreLin.Addin.Behaviours
 							if (link != null)
 							{
 								// A found signature opens the pane only when its link is Valid.
-								if (link.Type == RalreLin.Common.Links.DocumentLinkType.Valid)
+								if (link.Type == Common.Links.DocumentLinkType.Valid)
 								{
 									vm.ChangeSelectedLink(link);
 

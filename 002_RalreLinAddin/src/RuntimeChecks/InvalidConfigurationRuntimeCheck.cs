@@ -48,7 +48,7 @@ namespace RalreLin.Addin.RuntimeChecks
             }
             catch { }
 
-            errors.Add(new RuntimeError(RuntimeErrorCode.InvalidConfiguration, string.Format(Resources.RuntimeError_InvalidConfiguration, configurationFile)));
+            errors.Add(new RuntimeError(RuntimeErrorCode.InvalidConfiguration, string.Format(UI.Properties.Resources.RuntimeError_InvalidConfiguration, configurationFile)));
 
             return errors;
         }
