@@ -95,6 +95,11 @@ namespace NetOffice.WordApi
             _spans.Add(new WeakReference(span));
         }
 
+        public List<ISpan> LiveSpans()
+        {
+            return _spans.Select(w => w.Target as ISpan).Where(x => x != null).ToList();
+        }
+
         public void Untrack(ISpan span)
         {
             _spans.RemoveAll(w => !w.IsAlive || ReferenceEquals(w.Target, span));
@@ -494,9 +499,9 @@ namespace NetOffice.WordApi
         /// Deletes the positions [start, end): runs and whole elements go, paragraph marks join
         /// their paragraph to the next one. The last paragraph mark of the story and a lone start
         /// or end of a content control stay. Content controls removed whole raise
-        /// ContentControlBeforeDelete first.
+        /// ContentControlBeforeDelete first (not when InsertXML replaces them).
         /// </summary>
-        public void Delete(int start, int end)
+        public void Delete(int start, int end, bool raiseEvents = true)
         {
             int last = Length - 1;
             end = Math.Min(end, last);
@@ -510,7 +515,7 @@ namespace NetOffice.WordApi
                 .Select(a => (SdtElement)a.Element)
                 .Where(sdt => SpanOf(sdt).End <= end)
                 .ToList();
-            if (deleted.Count > 0 && Document != null)
+            if (deleted.Count > 0 && Document != null && raiseEvents)
             {
                 var range = new Range(this, start, end);
                 foreach (var sdt in deleted)
@@ -530,8 +535,23 @@ namespace NetOffice.WordApi
             Gap(end);
             Gap(start);
             var removedFootnotes = new List<string>();
+            var bookmarks = Root.Descendants<BookmarkStart>().Where(b =>
+            {
+                var end2 = Root.Descendants<BookmarkEnd>().FirstOrDefault(x => x.Id?.Value == b.Id?.Value);
+                return end2 != null && SpanOf(b).Start >= start && SpanOf(end2).Start <= end;
+            }).ToList();
             Mutate(() =>
             {
+                foreach (var bookmark in bookmarks)
+                {
+                    foreach (var bookmarkEnd in Root.Descendants<BookmarkEnd>().Where(x => x.Id?.Value == bookmark.Id?.Value).ToList())
+                    {
+                        bookmarkEnd.Remove();
+                    }
+
+                    bookmark.Remove();
+                }
+
                 var marks = new List<W.Paragraph>();
                 RemoveWithin(Root, start, end, marks, removedFootnotes);
                 for (int i = marks.Count - 1; i >= 0; i--)
@@ -638,14 +658,16 @@ namespace NetOffice.WordApi
                 case SdtRow _:
                     return false;
                 default:
-                    return !Markup.IsProperties(element);
+                    return !Markup.IsProperties(element) && !Markup.IsSdtContent(element);
             }
         }
 
         /// <summary>
         /// Puts block elements at a position, as Word's InsertXML does: the first paragraph's
         /// content joins the text before the position, the last paragraph's content the text
-        /// after it; the paragraphs between come whole. Returns the positions added.
+        /// after it (its mark is the one already there); the blocks between come whole. A
+        /// paragraph left empty takes the formatting of the one joining it. Returns the positions
+        /// added.
         /// </summary>
         public int InsertBlocks(int position, IList<OpenXmlElement> blocks)
         {
@@ -672,11 +694,10 @@ namespace NetOffice.WordApi
                 if (blocks.Count == 1 && blocks[0] is W.Paragraph single)
                 {
                     bool empty = !Markup.HasContent(paragraph);
-                    var place = gap;
                     foreach (var child in single.ChildElements.Where(c => !Markup.IsProperties(c)).ToList())
                     {
                         child.Remove();
-                        Insert(place, child);
+                        Insert(gap, child);
                     }
 
                     if (empty)
@@ -852,12 +873,6 @@ namespace NetOffice.WordApi
             });
         }
 
-        /// <summary>Removes an element with its content.</summary>
-        public void Remove(OpenXmlElement element)
-        {
-            Mutate(element.Remove);
-        }
-
         public W.Paragraph ParagraphAt(int position)
         {
             var atoms = Atoms;
@@ -907,6 +922,11 @@ namespace NetOffice.WordApi
         /// <summary>Elements of a kind that share a position with [start, end) (or hold a collapsed one).</summary>
         public List<T> Touching<T>(int start, int end) where T : OpenXmlElement
         {
+            if (start == end && start >= Length)
+            {
+                start = end = Length - 1;
+            }
+
             return Root.Descendants<T>().Where(e =>
             {
                 var (s, t) = SpanOf(e);
