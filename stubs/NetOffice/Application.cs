@@ -58,24 +58,36 @@ namespace NetOffice.WordApi
 
         public string NextDocumentName() => "Document" + (++_newDocuments);
 
-        /// <summary>Calls every handler on its own; a handler's exception goes to the trace.</summary>
+        private static readonly HashSet<Type> RunningEvents = new HashSet<Type>();
+
+        /// <summary>
+        /// Calls every handler on its own; a handler's exception goes to the trace. As in Word, an
+        /// event is not raised again while its handlers are still running.
+        /// </summary>
         public static void Raise(Delegate handlers, Action<Delegate> call)
         {
-            if (handlers == null)
+            if (handlers == null || !RunningEvents.Add(handlers.GetType()))
             {
                 return;
             }
 
-            foreach (var handler in handlers.GetInvocationList())
+            try
             {
-                try
+                foreach (var handler in handlers.GetInvocationList())
                 {
-                    call(handler);
+                    try
+                    {
+                        call(handler);
+                    }
+                    catch (Exception e)
+                    {
+                        Trace.TraceError("Word event handler failed: {0}", e);
+                    }
                 }
-                catch (Exception e)
-                {
-                    Trace.TraceError("Word event handler failed: {0}", e);
-                }
+            }
+            finally
+            {
+                RunningEvents.Remove(handlers.GetType());
             }
         }
 
