@@ -48,5 +48,23 @@ namespace RalreLin.Word.Tests
             Assert.Equal(new[] { "Art. 1.", "Art. 2.", "1.", "2.", "Art. 3." }, inserted);
             Assert.Equal(new[] { "Art. 1.", "1.", "2.", "Art. 2." }, Numbers(document));
         }
+    
+        [Fact]
+        public void AUnitGoesNeitherIntoAControlNorUnderAUnitWithOtherSubunits()
+        {
+            var document = NewDocument();
+            InsertUnit("artykul", " Pierwszy.");
+            InsertUnit("ustep", " Ustęp.");
+            var logic = Resolve<IAutonumberingLogic>();
+
+            var number = document.ContentControls[1].Range;
+            document.Range(number.Start + 1, number.Start + 1).Select();
+            Assert.Throws<InvalidOperationException>(() => logic.InsertEditorialUnit(_units.GetUnit("artykul")));
+            var end = Find(document, " Pierwszy.").End;
+            document.Range(end, end).Select();
+            Assert.Throws<InvalidDataException>(() => logic.InsertEditorialUnit(_units.GetUnit("punkt")));
+
+            Assert.Equal(new[] { "Art. 1.", "1." }, Numbers(document));
+        }
     }
 }
