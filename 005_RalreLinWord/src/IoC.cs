@@ -43,8 +43,8 @@ namespace RalreLin.Word
                 return document;
             }).As<IRalreLinDocument>();
 
+            // TimeLogger is registered by Common's module.
             builder.RegisterType<UndoClearInterceptor>();
-            builder.RegisterType<TimeLogger>();
 
             var logicTypes = ThisAssembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract &&
                 (typeof(IRalreLinLogic).IsAssignableFrom(t) || typeof(IRalreLinSublogic).IsAssignableFrom(t)));

@@ -67,10 +67,12 @@ namespace RalreLin.Word
 
         /// <summary>
         /// DocumentSaved comes from the save events wrapper (Word has no after-save event). The
-        /// IoC module attaches it while the after-save behaviours are resolved.
+        /// IoC module attaches it on each resolve made for an after-save behaviour; it is
+        /// subscribed once.
         /// </summary>
         public void AttachSaveEvents(IWordSaveEventsWrapper saveEvents)
         {
+            saveEvents.AfterSave -= OnAfterSave;
             saveEvents.AfterSave += OnAfterSave;
         }
 
