@@ -18,7 +18,7 @@ namespace WordHost
             var path = args.FirstOrDefault(a => a.EndsWith(".docx", StringComparison.OrdinalIgnoreCase));
             var controlAt = Array.IndexOf(args, "--control");
             var control = controlAt >= 0 && controlAt + 1 < args.Length ? args[controlAt + 1].Split(new[] { ':' }, 2) : new[] { "" };
-            var callbacks = args.Where((a, i) => a != path && i != controlAt && i != controlAt + 1).ToList();
+            var callbacks = args.Where((a, i) => a != path && (controlAt < 0 || i != controlAt && i != controlAt + 1)).ToList();
 
             var word = new NetOffice.WordApi.Application();
             var addin = new RalreLin.Addin.Addin();
