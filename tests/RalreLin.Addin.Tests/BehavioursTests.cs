@@ -91,6 +91,19 @@ namespace RalreLin.Addin.Tests
         }
 
         [Fact]
+        public void EnteringAUnitsNumberLeavesTheCursorAfterIt()
+        {
+            var document = NewDocument("");
+            Resolve<IAutonumberingLogic>().InsertEditorialUnit(new EditorialUnits().GetUnit("artykul"));
+            Word.Selection.TypeText(" Pierwszy.");
+            var number = document.ContentControls.Single();
+
+            document.Range(number.Range.Start + 1, number.Range.Start + 1).Select();
+
+            Assert.Equal(number.Range.End + 1, Word.Selection.Start);
+        }
+
+        [Fact]
         public void DeletingTheSignatureRemovesItsLinks()
         {
             var document = NewDocument(ActReference);
@@ -151,6 +164,18 @@ namespace RalreLin.Addin.Tests
             Assert.Equal(new[] { notification }.Where(n => n != null),
                 Resolve<INotificationCenter>().CurrentNotifications.Select(n => n.Type.ToString())
                     .Where(t => t == "UnsupportedFile" || t == "ProtectedFile"));
+        }
+
+        [Fact]
+        public void SavingToAnUnsupportedFormatClearsTheLinksAndNotifies()
+        {
+            var document = NewDocument(ActReference);
+            MarkLinks();
+
+            SaveAs(document, "a.doc");
+
+            Assert.Empty(Current.Links);
+            Assert.Contains(Resolve<INotificationCenter>().CurrentNotifications, n => n.Type == NotificationType.UnsupportedFile);
         }
 
         [Fact]
