@@ -10,17 +10,15 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
-using Newtonsoft.Json;
+using ApiServers;
 using Newtonsoft.Json.Linq;
 
 namespace AddressApiServer
 {
     public sealed class AddressApiServer : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly ApiListener _listener;
         private readonly JObject _data;
-        private Thread _thread;
 
         public AddressApiServer(int port)
             : this(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AddressApiData.json"))
@@ -31,7 +29,7 @@ namespace AddressApiServer
         {
             _data = JObject.Parse(File.ReadAllText(dataFile, Encoding.UTF8));
             Url = "http://127.0.0.1:" + port + "/";
-            _listener.Prefixes.Add(Url);
+            _listener = new ApiListener(Url, Answer);
         }
 
         /// <summary>
@@ -42,38 +40,11 @@ namespace AddressApiServer
         public void Start()
         {
             _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true };
-            _thread.Start();
         }
 
         public void Dispose()
         {
-            _listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
-                {
-                    return;
-                }
-
-                try
-                {
-                    Answer(context);
-                }
-                catch (Exception e)
-                {
-                    Write(context.Response, 500, new JObject { ["message"] = e.Message });
-                }
-            }
+            _listener.Dispose();
         }
 
         private void Answer(HttpListenerContext context)
@@ -83,7 +54,7 @@ namespace AddressApiServer
 
             if (request.HttpMethod == "GET" && path == "/status")
             {
-                Write(context.Response, 200, new JObject
+                ApiListener.WriteJson(context.Response, 200, new JObject
                 {
                     ["name"] = _data["name"],
                     ["authRequired"] = _data["authRequired"]
@@ -94,7 +65,7 @@ namespace AddressApiServer
                 if ((bool?)_data["authRequired"] == true
                     && !(request.Headers["Authorization"] ?? string.Empty).StartsWith("Bearer "))
                 {
-                    Write(context.Response, 401, new JObject { ["message"] = "Sign-in required." });
+                    ApiListener.WriteJson(context.Response, 401, new JObject { ["message"] = "Sign-in required." });
                     return;
                 }
 
@@ -105,11 +76,11 @@ namespace AddressApiServer
                 }
 
                 var found = ((JArray)_data["entries"]).Children<JObject>().Where(e => Matches(e, filter));
-                Write(context.Response, 200, new JArray(found));
+                ApiListener.WriteJson(context.Response, 200, new JArray(found));
             }
             else
             {
-                Write(context.Response, 404, new JObject { ["message"] = "No such resource: " + path });
+                ApiListener.WriteJson(context.Response, 404, new JObject { ["message"] = "No such resource: " + path });
             }
         }
 
@@ -130,16 +101,6 @@ namespace AddressApiServer
         {
             return value?.Value != null
                 && value.Value.ToString().IndexOf(text.Trim(), StringComparison.CurrentCultureIgnoreCase) >= 0;
-        }
-
-        private static void Write(HttpListenerResponse response, int status, JToken body)
-        {
-            var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
-            response.StatusCode = status;
-            response.ContentType = "application/json; charset=utf-8";
-            response.ContentLength64 = bytes.Length;
-            response.OutputStream.Write(bytes, 0, bytes.Length);
-            response.Close();
         }
     }
 }

@@ -11,7 +11,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
+using ApiServers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -21,11 +21,10 @@ namespace LexApiServer
     {
         private static readonly Regex FilePath = new Regex(@"^documents/(?<nro>\d+)/(?<format>docx|pdf)$");
 
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly ApiListener _listener;
         private readonly LexData _data;
         private readonly SignIn _signIn;
         private readonly DocumentsSearch _search;
-        private Thread _thread;
 
         public LexApiServer(int port)
             : this(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LexApiData.json"))
@@ -38,7 +37,7 @@ namespace LexApiServer
             _signIn = new SignIn(_data.User);
             _search = new DocumentsSearch(_data);
             ApiUrl = "http://127.0.0.1:" + port + "/api/";
-            _listener.Prefixes.Add(ApiUrl);
+            _listener = new ApiListener(ApiUrl, Answer);
         }
 
         /// <summary>
@@ -49,38 +48,11 @@ namespace LexApiServer
         public void Start()
         {
             _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true };
-            _thread.Start();
         }
 
         public void Dispose()
         {
-            _listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
-                {
-                    return;
-                }
-
-                try
-                {
-                    Answer(context);
-                }
-                catch (Exception e)
-                {
-                    WriteJson(context.Response, 500, new JObject { ["message"] = e.Message });
-                }
-            }
+            _listener.Dispose();
         }
 
         private void Answer(HttpListenerContext context)
@@ -92,7 +64,7 @@ namespace LexApiServer
             if (path == "auth/token" && request.HttpMethod == "POST")
             {
                 var answer = _signIn.Token(ReadJson(request), out var status);
-                WriteJson(response, status, answer);
+                ApiListener.WriteJson(response, status, answer);
                 return;
             }
 
@@ -104,18 +76,18 @@ namespace LexApiServer
 
             if (!_signIn.IsSignedIn(request.Headers["Authorization"]))
             {
-                WriteJson(response, 401, new JObject { ["message"] = "Sign-in required." });
+                ApiListener.WriteJson(response, 401, new JObject { ["message"] = "Sign-in required." });
                 return;
             }
 
             var file = FilePath.Match(path);
             if (path == "documents/search" && request.HttpMethod == "POST")
             {
-                WriteJson(response, 200, _search.Search(ReadJson(request)));
+                ApiListener.WriteJson(response, 200, _search.Search(ReadJson(request)));
             }
             else if (path == "documents/events" && request.HttpMethod == "GET")
             {
-                WriteJson(response, 200, _search.Events(request.QueryString));
+                ApiListener.WriteJson(response, 200, _search.Events(request.QueryString));
             }
             else if (file.Success && request.HttpMethod == "GET")
             {
@@ -125,18 +97,18 @@ namespace LexApiServer
 
                 if (content == null)
                 {
-                    WriteJson(response, 404, new JObject { ["message"] = "No such document." });
+                    ApiListener.WriteJson(response, 404, new JObject { ["message"] = "No such document." });
                     return;
                 }
 
                 var docx = file.Groups["format"].Value == "docx";
                 var bytes = docx ? DocumentFiles.Docx(content) : DocumentFiles.Pdf(content);
                 response.ContentType = docx ? "application/vnd.openxmlformats-officedocument.wordprocessingml.document" : "application/pdf";
-                Write(response, 200, bytes);
+                ApiListener.Write(response, 200, bytes);
             }
             else
             {
-                WriteJson(response, 404, new JObject { ["message"] = "No such resource: " + path });
+                ApiListener.WriteJson(response, 404, new JObject { ["message"] = "No such resource: " + path });
             }
         }
 
@@ -158,20 +130,6 @@ namespace LexApiServer
             {
                 return JObject.Load(reader);
             }
-        }
-
-        internal static void WriteJson(HttpListenerResponse response, int status, JToken body)
-        {
-            response.ContentType = "application/json; charset=utf-8";
-            Write(response, status, Encoding.UTF8.GetBytes(body.ToString(Formatting.None)));
-        }
-
-        internal static void Write(HttpListenerResponse response, int status, byte[] bytes)
-        {
-            response.StatusCode = status;
-            response.ContentLength64 = bytes.Length;
-            response.OutputStream.Write(bytes, 0, bytes.Length);
-            response.Close();
         }
     }
 }

@@ -10,6 +10,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Web;
+using ApiServers;
 using Newtonsoft.Json.Linq;
 
 namespace LexApiServer
@@ -118,7 +119,7 @@ namespace LexApiServer
             var state = parameters["state"] ?? string.Empty;
             if (!redirectUri.StartsWith("http://127.0.0.1:"))
             {
-                LexApiServer.WriteJson(response, 400, new JObject { ["message"] = "redirect_uri must be a loopback address." });
+                ApiListener.WriteJson(response, 400, new JObject { ["message"] = "redirect_uri must be a loopback address." });
                 return;
             }
 
@@ -134,7 +135,7 @@ namespace LexApiServer
                            Hidden("redirect_uri", redirectUri) + Hidden("state", state) +
                            "<p><input type=\"submit\" value=\"Zaloguj\"/></p></form></body></html>";
                 response.ContentType = "text/html; charset=utf-8";
-                LexApiServer.Write(response, 200, Encoding.UTF8.GetBytes(page));
+                ApiListener.Write(response, 200, Encoding.UTF8.GetBytes(page));
                 return;
             }
             else
