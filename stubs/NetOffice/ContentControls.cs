@@ -18,18 +18,15 @@ using W15 = DocumentFormat.OpenXml.Office2013.Word;
 
 namespace NetOffice.WordApi
 {
-    public class ContentControls : COMObject, IEnumerable<ContentControl>
+    public class ContentControls : Wrappers<SdtElement, ContentControl>
     {
         private readonly Story _story;
-        private readonly List<SdtElement> _items;
 
         internal ContentControls(Story story, List<SdtElement> items)
+            : base(items, s => new ContentControl(s, story))
         {
             _story = story;
-            _items = items;
         }
-
-        internal override object Underlying => this;
 
         public int Count => _items.Count;
 
@@ -66,9 +63,6 @@ namespace NetOffice.WordApi
             return new ContentControl((SdtElement)sdt, story);
         }
 
-        public IEnumerator<ContentControl> GetEnumerator() => _items.Select(s => new ContentControl(s, _story)).GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class ContentControl : COMObject

@@ -22,6 +22,49 @@ namespace NetOffice.WordApi
     public delegate void Document_ContentControlOnEnterEventHandler(ContentControl contentControl);
 
 
+    /// <summary>A wrapper of one element of a story; its range is the element's span.</summary>
+    public abstract class StoryElement<TElement> : COMObject where TElement : OpenXmlElement
+    {
+        private protected readonly Story _story;
+        private protected readonly TElement _element;
+
+        private protected StoryElement(Story story, TElement element)
+        {
+            _story = story;
+            _element = element;
+        }
+
+        internal override object Underlying => _element;
+
+        public Range Range
+        {
+            get
+            {
+                var (s, e) = _story.SpanOf(_element);
+                return new Range(_story, s, e);
+            }
+        }
+    }
+
+    /// <summary>A collection that wraps each of its items when it is enumerated.</summary>
+    public abstract class Wrappers<TItem, TWrapper> : COMObject, IEnumerable<TWrapper>
+    {
+        private protected readonly List<TItem> _items;
+        private readonly Func<TItem, TWrapper> _wrap;
+
+        private protected Wrappers(List<TItem> items, Func<TItem, TWrapper> wrap)
+        {
+            _items = items;
+            _wrap = wrap;
+        }
+
+        internal override object Underlying => this;
+
+        public IEnumerator<TWrapper> GetEnumerator() => _items.Select(_wrap).GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
     public class Document : COMObject
     {
         internal readonly DocumentCore Core;
@@ -228,20 +271,12 @@ namespace NetOffice.WordApi
 
     #region Bookmarks
 
-    public class Bookmarks : COMObject, IEnumerable<Bookmark>
+    public class Bookmarks : StorySpan, IEnumerable<Bookmark>
     {
-        private readonly Story _story;
-        private readonly int _start;
-        private readonly int _end;
-
         internal Bookmarks(Story story, int start, int end)
+            : base(story, start, end)
         {
-            _story = story;
-            _start = start;
-            _end = end;
         }
-
-        internal override object Underlying => this;
 
         /// <summary>The bookmarks within the range; hidden ones (names starting with "_") are left out, as in Word.</summary>
         private List<BookmarkStart> Items => _story.Root.Descendants<BookmarkStart>()
@@ -333,18 +368,12 @@ namespace NetOffice.WordApi
 
     #region Hyperlinks
 
-    public class Hyperlinks : COMObject, IEnumerable<Hyperlink>
+    public class Hyperlinks : Wrappers<W.Hyperlink, Hyperlink>
     {
-        private readonly Story _story;
-        private readonly List<W.Hyperlink> _items;
-
         internal Hyperlinks(Story story, List<W.Hyperlink> items)
+            : base(items, h => new Hyperlink(story, h))
         {
-            _story = story;
-            _items = items;
         }
-
-        internal override object Underlying => this;
 
         public int Count => _items.Count;
 
@@ -408,31 +437,13 @@ namespace NetOffice.WordApi
             return result;
         }
 
-        public IEnumerator<Hyperlink> GetEnumerator() => _items.Select(h => new Hyperlink(_story, h)).GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class Hyperlink : COMObject
+    public class Hyperlink : StoryElement<W.Hyperlink>
     {
-        private readonly Story _story;
-        private readonly W.Hyperlink _element;
-
         internal Hyperlink(Story story, W.Hyperlink element)
+            : base(story, element)
         {
-            _story = story;
-            _element = element;
-        }
-
-        internal override object Underlying => _element;
-
-        public Range Range
-        {
-            get
-            {
-                var (s, e) = _story.SpanOf(_element);
-                return new Range(_story, s, e);
-            }
         }
 
         public string TextToDisplay
@@ -498,89 +509,43 @@ namespace NetOffice.WordApi
 
     #region Paragraphs, tables
 
-    public class Paragraphs : COMObject, IEnumerable<Paragraph>
+    public class Paragraphs : Wrappers<W.Paragraph, Paragraph>
     {
         private readonly Story _story;
-        private readonly List<W.Paragraph> _items;
 
         internal Paragraphs(Story story, List<W.Paragraph> items)
+            : base(items, p => new Paragraph(story, p))
         {
             _story = story;
-            _items = items;
         }
-
-        internal override object Underlying => this;
 
         public int Count => _items.Count;
 
         public Paragraph this[int index] => new Paragraph(_story, _items[index - 1]);
 
-        public IEnumerator<Paragraph> GetEnumerator() => _items.Select(p => new Paragraph(_story, p)).GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class Paragraph : COMObject
+    public class Paragraph : StoryElement<W.Paragraph>
     {
-        private readonly Story _story;
-        private readonly W.Paragraph _element;
-
         internal Paragraph(Story story, W.Paragraph element)
+            : base(story, element)
         {
-            _story = story;
-            _element = element;
-        }
-
-        internal override object Underlying => _element;
-
-        public Range Range
-        {
-            get
-            {
-                var (s, e) = _story.SpanOf(_element);
-                return new Range(_story, s, e);
-            }
         }
     }
 
-    public class Tables : COMObject, IEnumerable<Table>
+    public class Tables : Wrappers<W.Table, Table>
     {
-        private readonly Story _story;
-        private readonly List<W.Table> _items;
-
         internal Tables(Story story, List<W.Table> items)
+            : base(items, t => new Table(story, t))
         {
-            _story = story;
-            _items = items;
         }
-
-        internal override object Underlying => this;
-
-        public IEnumerator<Table> GetEnumerator() => _items.Select(t => new Table(_story, t)).GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class Table : COMObject
+    public class Table : StoryElement<W.Table>
     {
-        private readonly Story _story;
-        private readonly W.Table _element;
-
         internal Table(Story story, W.Table element)
+            : base(story, element)
         {
-            _story = story;
-            _element = element;
-        }
-
-        internal override object Underlying => _element;
-
-        public Range Range
-        {
-            get
-            {
-                var (s, e) = _story.SpanOf(_element);
-                return new Range(_story, s, e);
-            }
         }
     }
 
@@ -730,24 +695,14 @@ namespace NetOffice.WordApi
     }
 
     /// <summary>The headers (or footers) a section has.</summary>
-    public class HeadersFooters : COMObject, IEnumerable<HeaderFooter>
+    public class HeadersFooters : Wrappers<OpenXmlPart, HeaderFooter>
     {
-        private readonly DocumentCore _document;
-        private readonly List<OpenXmlPart> _parts;
-
         internal HeadersFooters(DocumentCore document, List<OpenXmlPart> parts)
+            : base(parts, p => new HeaderFooter(document, p))
         {
-            _document = document;
-            _parts = parts;
         }
 
-        internal override object Underlying => this;
-
-        public int Count => _parts.Count;
-
-        public IEnumerator<HeaderFooter> GetEnumerator() => _parts.Select(p => new HeaderFooter(_document, p)).GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public int Count => _items.Count;
     }
 
     public class HeaderFooter : COMObject

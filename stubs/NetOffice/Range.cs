@@ -290,13 +290,14 @@ namespace NetOffice.WordApi
         }
     }
 
-    public class Font : COMObject
+    /// <summary>A wrapper of a span of a story (its bookmarks, the formatting of its runs).</summary>
+    public abstract class StorySpan : COMObject
     {
-        private readonly Story _story;
-        private readonly int _start;
-        private readonly int _end;
+        private protected readonly Story _story;
+        private protected readonly int _start;
+        private protected readonly int _end;
 
-        internal Font(Story story, int start, int end)
+        private protected StorySpan(Story story, int start, int end)
         {
             _story = story;
             _start = start;
@@ -306,7 +307,7 @@ namespace NetOffice.WordApi
         internal override object Underlying => this;
 
         /// <summary>The value of the range's runs, or 9999999 (wdUndefined) when they differ.</summary>
-        private T Read<T>(Func<RunProperties, T> read, T none)
+        private protected T Read<T>(Func<RunProperties, T> read, T none)
         {
             var runs = _story.Runs(_start, _end);
             if (runs.Count == 0)
@@ -318,7 +319,7 @@ namespace NetOffice.WordApi
             return values.Count == 1 ? values[0] : (T)Enum.ToObject(typeof(T), 9999999);
         }
 
-        private void Write(Action<RunProperties> write)
+        private protected void Write(Action<RunProperties> write)
         {
             foreach (var run in _story.Runs(_start, _end))
             {
@@ -327,6 +328,14 @@ namespace NetOffice.WordApi
 
             _story.Invalidate();
             _story.Document?.MarkChanged();
+        }
+    }
+
+    public class Font : StorySpan
+    {
+        internal Font(Story story, int start, int end)
+            : base(story, start, end)
+        {
         }
 
         public WdColor Color
@@ -364,40 +373,19 @@ namespace NetOffice.WordApi
         }
     }
 
-    public class Shading : COMObject
+    public class Shading : StorySpan
     {
-        private readonly Story _story;
-        private readonly int _start;
-        private readonly int _end;
-
         internal Shading(Story story, int start, int end)
+            : base(story, start, end)
         {
-            _story = story;
-            _start = start;
-            _end = end;
         }
-
-        internal override object Underlying => this;
 
         public WdColor BackgroundPatternColor
         {
-            get
-            {
-                var values = _story.Runs(_start, _end).Select(r => Markup.ColorFromHex(r.RunProperties?.Shading?.Fill?.Value)).Distinct().ToList();
-                return values.Count == 0 ? WdColor.wdColorAutomatic : values.Count == 1 ? values[0] : (WdColor)9999999;
-            }
-            set
-            {
-                foreach (var run in _story.Runs(_start, _end))
-                {
-                    Markup.RunPropertiesOf(run).Shading = value == WdColor.wdColorAutomatic
-                        ? null
-                        : new W.Shading { Val = ShadingPatternValues.Clear, Color = "auto", Fill = Markup.HexFromColor(value) };
-                }
-
-                _story.Invalidate();
-                _story.Document?.MarkChanged();
-            }
+            get => Read(p => Markup.ColorFromHex(p?.Shading?.Fill?.Value), WdColor.wdColorAutomatic);
+            set => Write(p => p.Shading = value == WdColor.wdColorAutomatic
+                ? null
+                : new W.Shading { Val = ShadingPatternValues.Clear, Color = "auto", Fill = Markup.HexFromColor(value) });
         }
     }
 
@@ -531,20 +519,12 @@ namespace NetOffice.WordApi
         public int Count { get; }
     }
 
-    public class InlineShapes : COMObject, IEnumerable<InlineShape>
+    public class InlineShapes : Wrappers<InlineShape, InlineShape>
     {
-        private readonly List<InlineShape> _items;
-
         internal InlineShapes(List<InlineShape> items)
+            : base(items, s => s)
         {
-            _items = items;
         }
-
-        internal override object Underlying => this;
-
-        public IEnumerator<InlineShape> GetEnumerator() => _items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class InlineShape : COMObject
@@ -559,20 +539,12 @@ namespace NetOffice.WordApi
         internal override object Underlying => _element;
     }
 
-    public class ShapeRange : COMObject, IEnumerable<Shape>
+    public class ShapeRange : Wrappers<Shape, Shape>
     {
-        private readonly List<Shape> _items;
-
         internal ShapeRange(List<Shape> items)
+            : base(items, s => s)
         {
-            _items = items;
         }
-
-        internal override object Underlying => this;
-
-        public IEnumerator<Shape> GetEnumerator() => _items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class Shape : COMObject
