@@ -95,51 +95,38 @@ namespace NetOffice.OfficeApi.Tools
         public bool Visible
         {
             get => Pane?.Visible ?? _visible;
-            set
-            {
-                _visible = value;
-                if (Pane != null) Pane.Visible = value;
-            }
+            set => Pass(ref _visible, value, pane => pane.Visible = value);
         }
 
         public int Width
         {
             get => Pane?.Width ?? _width;
-            set
-            {
-                _width = value;
-                if (Pane != null) Pane.Width = value;
-            }
+            set => Pass(ref _width, value, pane => pane.Width = value);
         }
 
         public int Height
         {
             get => Pane?.Height ?? _height;
-            set
-            {
-                _height = value;
-                if (Pane != null) Pane.Height = value;
-            }
+            set => Pass(ref _height, value, pane => pane.Height = value);
         }
 
         public MsoCTPDockPosition DockPosition
         {
             get => Pane?.DockPosition ?? _dockPosition;
-            set
-            {
-                _dockPosition = value;
-                if (Pane != null) Pane.DockPosition = value;
-            }
+            set => Pass(ref _dockPosition, value, pane => pane.DockPosition = value);
         }
 
         public MsoCTPDockPositionRestrict DockPositionRestrict
         {
             get => Pane?.DockPositionRestrict ?? _dockPositionRestrict;
-            set
-            {
-                _dockPositionRestrict = value;
-                if (Pane != null) Pane.DockPositionRestrict = value;
-            }
+            set => Pass(ref _dockPositionRestrict, value, pane => pane.DockPositionRestrict = value);
+        }
+
+        /// <summary>Keeps a setting and passes it to the pane when it exists.</summary>
+        private void Pass<T>(ref T field, T value, Action<CustomTaskPane> set)
+        {
+            field = value;
+            if (Pane != null) set(Pane);
         }
 
         /// <summary>Passes the pane's visibility and dock changes on to its control when that is an ITaskPane.</summary>
