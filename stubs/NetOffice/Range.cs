@@ -471,52 +471,49 @@ namespace NetOffice.WordApi
         }
     }
 
-    public class Characters : COMObject
+    /// <summary>A collection of the range that the stand-in only counts.</summary>
+    public abstract class Counted : COMObject
+    {
+        private protected Counted(int count)
+        {
+            Count = count;
+        }
+
+        internal override object Underlying => this;
+
+        public int Count { get; }
+    }
+
+    public class Characters : Counted
     {
         internal Characters(int count)
+            : base(count)
         {
-            Count = count;
         }
-
-        internal override object Underlying => this;
-
-        public int Count { get; }
     }
 
-    public class Words : COMObject
+    public class Words : Counted
     {
         internal Words(int count)
+            : base(count)
         {
-            Count = count;
         }
-
-        internal override object Underlying => this;
-
-        public int Count { get; }
     }
 
-    public class Sentences : COMObject
+    public class Sentences : Counted
     {
         internal Sentences(int count)
+            : base(count)
         {
-            Count = count;
         }
-
-        internal override object Underlying => this;
-
-        public int Count { get; }
     }
 
-    public class Comments : COMObject
+    public class Comments : Counted
     {
         internal Comments(int count)
+            : base(count)
         {
-            Count = count;
         }
-
-        internal override object Underlying => this;
-
-        public int Count { get; }
     }
 
     public class InlineShapes : Wrappers<InlineShape, InlineShape>
