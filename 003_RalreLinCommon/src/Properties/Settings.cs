@@ -13,6 +13,20 @@ namespace RalreLin.Common.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         /// <summary>
+        /// Every setting is read before saving: Mono's provider writes an empty value for a
+        /// setting that was not read yet.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsProperty property in Properties)
+            {
+                _ = this[property.Name];
+            }
+
+            base.Save();
+        }
+
+        /// <summary>
         /// Base address of the Lex API, ending with "/".
         /// </summary>
         [UserScopedSetting]
