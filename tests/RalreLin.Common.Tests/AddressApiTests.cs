@@ -17,7 +17,7 @@ namespace RalreLin.Common.Tests
         [InlineData(null, "lastName", "kowalsky", "")]
         public void SearchFindsTheEntriesMatchingEveryConditionOfTheFilter(string text, string field, string contains, string names)
         {
-            using (var server = new AddressApiServer.AddressApiServer(TokenEndpoint.FreePort()))
+            using (var server = new AddressApiServer.AddressApiServer(LexStandIn.FreePort()))
             using (var container = CommonContainer.Build())
             {
                 server.Start();
@@ -44,7 +44,7 @@ namespace RalreLin.Common.Tests
             {
                 var service = container.Resolve<IAddressApiService>();
 
-                var error = Assert.Throws<ApiException>(() => service.GetStatus($"http://127.0.0.1:{TokenEndpoint.FreePort()}/"));
+                var error = Assert.Throws<ApiException>(() => service.GetStatus($"http://127.0.0.1:{LexStandIn.FreePort()}/"));
 
                 Assert.Equal(ApiErrorCode.ConnectionException, error.ErrorCode);
             }

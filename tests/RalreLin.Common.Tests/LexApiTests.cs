@@ -4,12 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using Autofac;
 using DocumentFormat.OpenXml.Packaging;
 using RalreLin.Common.Authentication;
 using RalreLin.Common.Links;
-using RalreLin.Common.Properties;
-using RalreLin.Common.Services;
 using RalreLin.Common.Services.LexApi;
 using Xunit;
 
@@ -160,44 +157,6 @@ namespace RalreLin.Common.Tests
                 var entries = lex.Api.GetBibliographyEntries(filter);
 
                 Assert.Equal(nros, string.Join("|", entries.Select(e => e.Nro).OrderBy(n => n)));
-            }
-        }
-
-        /// <summary>
-        /// The Lex API stand-in on a free loopback port, the LexApiUrl setting pointing at it and
-        /// Common's container, signed in as the data file's user unless told otherwise.
-        /// </summary>
-        private sealed class LexStandIn : IDisposable
-        {
-            public const string Login = "jan.kowalski";
-            public const string Password = "Haslo-1234";
-
-            private readonly LexApiServer.LexApiServer _server = new LexApiServer.LexApiServer(TokenEndpoint.FreePort());
-            private readonly IContainer _container;
-            private readonly string _previousUrl = Settings.Default.LexApiUrl;
-
-            public LexStandIn(bool signIn = true)
-            {
-                _server.Start();
-                Settings.Default.LexApiUrl = _server.ApiUrl;
-                _container = CommonContainer.Build();
-
-                if (signIn)
-                {
-                    Authentication.LogOn(Login, Password);
-                }
-            }
-
-            public ILexApiService Api => _container.Resolve<ILexApiService>();
-
-            public IAuthenticationContext Authentication => _container.Resolve<IAuthenticationContext>();
-
-            public void Dispose()
-            {
-                Authentication.Clear();
-                _container.Dispose();
-                Settings.Default.LexApiUrl = _previousUrl;
-                _server.Dispose();
             }
         }
     }

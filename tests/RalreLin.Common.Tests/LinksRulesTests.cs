@@ -28,7 +28,7 @@ namespace RalreLin.Common.Tests
         public void LinksWithoutUsableSignatureAreMarkedWithoutAsking()
         {
             var previous = Settings.Default.LexApiUrl;
-            Settings.Default.LexApiUrl = $"http://127.0.0.1:{TokenEndpoint.FreePort()}/api/";
+            Settings.Default.LexApiUrl = $"http://127.0.0.1:{LexStandIn.FreePort()}/api/";
             try
             {
                 using (var container = CommonContainer.Build())

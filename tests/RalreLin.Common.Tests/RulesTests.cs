@@ -93,7 +93,7 @@ namespace RalreLin.Common.Tests
             {
                 var service = container.Resolve<IAddressApiService>();
 
-                var error = Assert.Throws<ApiException>(() => service.GetStatus($"http://127.0.0.1:{TokenEndpoint.FreePort()}/adresy"));
+                var error = Assert.Throws<ApiException>(() => service.GetStatus($"http://127.0.0.1:{LexStandIn.FreePort()}/adresy"));
                 Assert.Equal(ApiErrorCode.ConnectionException, error.ErrorCode);
             }
         }
