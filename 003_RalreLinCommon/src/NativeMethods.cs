@@ -87,7 +87,6 @@ namespace RalreLin.Common
         /// <summary>
         /// Simple MAPI result codes: 0 success, 1 the user cancelled, 2 and above failures.
         /// </summary>
-        public const int SuccessSuccess = 0;
         public const int MapiUserAbort = 1;
         public const int MapiEFailure = 2;
 
