@@ -109,18 +109,6 @@ namespace RalreLin.Common.Tests
             Assert.All(changedUnit.Changes.Concat(otherUnit.Changes), c => Assert.Equal(new DateTime(2022, 3, 1), c.Date));
         }
 
-        [Fact]
-        public void ThesesOfAJudgmentComeWithTheirValidity()
-        {
-            using (var lex = new LexStandIn())
-            {
-                var theses = lex.Api.GetThesises(new Link { Nro = Judgment, HasThesis = true });
-
-                Assert.Equal(new[] { ObjectValidityType.Valid, ObjectValidityType.Repealed }, theses.Select(t => t.Validity).ToArray());
-                Assert.Contains("wymaga wykazania interesu prawnego", theses[0].Content);
-            }
-        }
-
         [Theory]
         [InlineData("I CSK 12/20", null)]
         [InlineData(null, "OSNC")]
@@ -142,7 +130,8 @@ namespace RalreLin.Common.Tests
                 Assert.Null(found.ErrorMessage);
                 Assert.Equal(Judgment, found.Nro);
                 Assert.Equal("Sądu Najwyższego", found.JudgmentHeader.Court);
-                Assert.Equal(2, found.Thesises.Count);
+                Assert.Equal(new[] { ObjectValidityType.Valid, ObjectValidityType.Repealed }, found.Thesises.Select(t => t.Validity).ToArray());
+                Assert.Contains("wymaga wykazania interesu prawnego", found.Thesises[0].Content);
             }
         }
 

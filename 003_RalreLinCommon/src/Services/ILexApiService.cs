@@ -43,8 +43,6 @@ namespace RalreLin.Common.Services
 
         string GetContent(string nro, long version, DateTime? pointInTime = null);
 
-        List<Thesis> GetThesises(Link link, DateTime? pointInTime = null);
-
         IList<BibliographyEntry> GetBibliographyEntries(string filter);
 
         /// <summary>

@@ -48,8 +48,6 @@ namespace RalreLin.Common.Services
 
         public string GetContent(string nro, long version, DateTime? pointInTime = null) => throw Disabled();
 
-        public List<Thesis> GetThesises(Link link, DateTime? pointInTime = null) => throw Disabled();
-
         public IList<BibliographyEntry> GetBibliographyEntries(string filter) => throw Disabled();
 
         public bool CheckIfUserIsAuthorized() => false;
