@@ -118,7 +118,7 @@ namespace RalreLin.Word
                     {
                         var mode = (string)relationship.Attribute("TargetMode") == "External" ? TargetMode.External : TargetMode.Internal;
                         var address = (string)relationship.Attribute("Target");
-                        // A path from the root ("/word/...", "/home/...") stays relative: Mono reads it
+                        // A path from the root ("/word/...") stays relative: Mono reads it
                         // as a file URI otherwise.
                         var target = new Uri(address, mode == TargetMode.Internal || address.StartsWith("/") ? UriKind.Relative : UriKind.RelativeOrAbsolute);
                         var type = (string)relationship.Attribute("Type");
