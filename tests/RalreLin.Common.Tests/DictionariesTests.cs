@@ -22,25 +22,18 @@ namespace RalreLin.Common.Tests
             Assert.True(units.GetUnit("artykul").Style.Bold);
         }
 
-        [Fact]
-        public void LinkUnitsRegexReadsTheLevelsOfAReference()
+        [Theory]
+        [InlineData("zgodnie z art. 5 ust. 2 pkt 3 lit. a ustawy", "Artykul=5 Ustep=2 Punkt=3 Litera=a")]
+        [InlineData("w § 4 rozporządzenia", "Paragraf=4")]
+        public void LinkUnitsRegexReadsTheLevelsOfAReference(string text, string levels)
         {
-            var match = new LinkUnits.LinkUnits().CreateRegex().Matches("zgodnie z art. 5 ust. 2 pkt 3 lit. a ustawy")
+            var match = new LinkUnits.LinkUnits().CreateRegex().Matches(text)
                 .Cast<System.Text.RegularExpressions.Match>().First(m => m.Length > 0);
 
-            Assert.Equal("5", match.Groups["Artykul"].Value);
-            Assert.Equal("2", match.Groups["Ustep"].Value);
-            Assert.Equal("3", match.Groups["Punkt"].Value);
-            Assert.Equal("a", match.Groups["Litera"].Value);
-        }
-
-        [Fact]
-        public void ParagraphSignCountsAsUnitName()
-        {
-            var match = new LinkUnits.LinkUnits().CreateRegex().Matches("w § 4 rozporządzenia")
-                .Cast<System.Text.RegularExpressions.Match>().First(m => m.Length > 0);
-
-            Assert.Equal("4", match.Groups["Paragraf"].Value);
+            foreach (var level in levels.Split(' ').Select(l => l.Split('=')))
+            {
+                Assert.Equal(level[1], match.Groups[level[0]].Value);
+            }
         }
 
         [Fact]

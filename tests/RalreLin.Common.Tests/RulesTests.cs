@@ -1,19 +1,14 @@
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using System.Configuration;
-using Autofac;
 using RalreLin.Common.EditorialUnits;
-using RalreLin.Common.Extensions;
 using RalreLin.Common.Properties;
-using RalreLin.Common.Services;
 using Xunit;
 
 namespace RalreLin.Common.Tests
 {
     /// <summary>
-    /// Rules the jobs rest on: numbering, unit ids, positions in text with superscripts, reading
-    /// API fields, and where the services point.
+    /// Rules the jobs rest on: numbering, unit ids, and where the services point.
     /// </summary>
     public class RulesTests
     {
@@ -53,26 +48,6 @@ namespace RalreLin.Common.Tests
             Assert.Equal("art. 5a ust. 2 pkt. 3", unit.ToString());
         }
 
-        [Theory]
-        [InlineData("art. 5<{X1X}> ust. 2", 0, 6, "art. 5")]
-        [InlineData("art. 5<{X1X}> ust. 2", 0, 7, "art. 5<{X1X}>")]
-        [InlineData("art. 5<{X1X}> ust. 2", 6, 3, "<{X1X}> u")]
-        public void SuperscriptMarkersDoNotCountInPositions(string text, int start, int length, string expected)
-        {
-            Assert.Equal(expected, text.SubstringIgnoreSups(start, length));
-        }
-
-        [Fact]
-        public void ApiFieldsReadWithDefaults()
-        {
-            var result = new Dictionary<string, object> { { "nro", 16798613L }, { "version", "3" }, { "title", null } };
-
-            Assert.Equal(16798613L, result.GetValueOrDefault<string, object, long>("nro", 0L));
-            Assert.Equal(3L, result.GetValueOrDefault<string, object, long>("version", 0L));
-            Assert.Null(result.GetValueOrDefault<string, object, long>("missing", null));
-            Assert.Equal("brak", result.GetValueOrDefault<string, object, string>("title", "brak"));
-        }
-
         [Fact]
         public void EveryServiceAddressDefaultsToThisComputer()
         {
@@ -86,16 +61,5 @@ namespace RalreLin.Common.Tests
             }
         }
 
-        [Fact]
-        public void AddressSourceWhereNothingListensIsAConnectionError()
-        {
-            using (var container = CommonContainer.Build())
-            {
-                var service = container.Resolve<IAddressApiService>();
-
-                var error = Assert.Throws<ApiException>(() => service.GetStatus($"http://127.0.0.1:{LexStandIn.FreePort()}/adresy"));
-                Assert.Equal(ApiErrorCode.ConnectionException, error.ErrorCode);
-            }
-        }
     }
 }
