@@ -62,20 +62,30 @@ namespace RalreLin.Word.Tests
             Assert.Equal(new[] { "2022-03-01", "2022-03-01", "2023-06-15" }, verified.Changes.Select(c => c.Date.ToString("yyyy-MM-dd")).OrderBy(d => d).ToArray());
         }
 
+        [Fact]
+        public void OnlyTheReferencesInTheSelectionAreLinkedAndItsMarkersLeave()
+        {
+            const string citations =
+                "Zgodnie z art. 5 ust. 1 ustawy (Dz. U. z 2020 r. poz. 1740) oraz art. 3 ustawy (Dz. U. z 1997 r. Nr 98, poz. 602), " +
+                "jak orzekł Sąd Najwyższy w wyroku I CSK 12/20, dane się udostępnia.";
+            var document = NewDocument(citations);
+            Find(document, "oraz art. 3 ustawy (Dz. U. z 1997 r. Nr 98, poz. 602)").Select();
+            var linksLogic = Resolve<ILinksLogic>();
+
+            var found = linksLogic.FindLinksInSelection(out var minIndex);
+            linksLogic.MapLinksToContentControlsInSelection(found.Values.SelectMany(l => l).ToList(), minIndex);
+
+            Assert.Equal(new[] { "art. 3 17100002" }, Resolve<IRalreLinDocument>().CurrentDocument.Links.Select(l => l.ContentControl.Range.Text + " " + l.Nro));
+            Assert.Equal(new[] { "art. 3", "Dz. U. z 1997 r. Nr 98, poz. 602" }, document.ContentControls.Select(c => c.Range.Text));
+            Assert.Equal(citations + "\r", document.Content.Text);
+            Assert.Empty(document.Bookmarks);
+        }
+
         void IDisposable.Dispose()
         {
             Settings.Default.LexApiUrl = _previousUrl;
             _server.Dispose();
             base.Dispose();
-        }
-
-        private static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }
