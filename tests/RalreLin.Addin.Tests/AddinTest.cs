@@ -79,8 +79,8 @@ namespace RalreLin.Addin.Tests
         }
 
         /// <summary>
-        /// Job 11's Word part, signed in to the Lex API stand-in: the references found in the
-        /// document, checked in Lex and marked as linked content controls.
+        /// Finding references in Word, signed in to the Lex API stand-in: the references found in
+        /// the document, checked in Lex and marked as linked content controls.
         /// </summary>
         protected void MarkLinks()
         {

@@ -16,7 +16,7 @@ using Document = NetOffice.WordApi.Document;
 namespace RalreLin.Addin.Tests
 {
     /// <summary>
-    /// Job 23: the document behaviours, executed as the add-in executes them and started by the
+    /// The document behaviours, executed as the add-in executes them and started by the
     /// stand-in Word's events, each checked on the document that results.
     /// </summary>
     public class BehavioursTests : AddinTest

@@ -4,7 +4,7 @@ using Xunit;
 namespace RalreLin.Addin.Tests
 {
     /// <summary>
-    /// Job 1: COM registration writes the keys Word loads the add-in by, in Mono's registry.
+    /// COM registration writes the keys Word loads the add-in by, in Mono's registry.
     /// </summary>
     public class RegistrationTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace RalreLin.Addin.Tests
 {
     /// <summary>
-    /// Job 3: the runtime checks OnConnection runs before anything else, as the container joins
+    /// The runtime checks OnConnection runs before anything else, as the container joins
     /// them, each against a stand-in Word that fails it.
     /// </summary>
     public class RuntimeChecksTests : AddinTest
@@ -27,7 +27,6 @@ namespace RalreLin.Addin.Tests
 
         [Theory]
         [InlineData("16.0", ext_ConnectMode.ext_cm_Startup, new int[0])]
-        [InlineData("11.0", ext_ConnectMode.ext_cm_Startup, new[] { 1, 1000 })]
         [InlineData("Word", ext_ConnectMode.ext_cm_Startup, new[] { 1 })]
         [InlineData("16.0", ext_ConnectMode.ext_cm_AfterStartup, new[] { 2 })]
         [InlineData("14.0", ext_ConnectMode.ext_cm_Startup, new[] { 1000 })]

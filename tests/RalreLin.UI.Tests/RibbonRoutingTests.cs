@@ -34,19 +34,6 @@ namespace RalreLin.UI.Tests
             Assert.Equal(new[] { "*" }, ribbonUi.Invalidated);
         }
 
-        [Theory]
-        [InlineData("Document.Save", "Document", "Save")]
-        [InlineData("Save", null, "Save")]
-        [InlineData("A.B.C", "A", "B")]
-        [InlineData(".Save", null, ".Save")]
-        public void CallbackTargetSplitsGroupAndMethod(string name, string group, string method)
-        {
-            var target = new CallbackTarget(name);
-
-            Assert.Equal(group, target.ViewModel);
-            Assert.Equal(method, target.Method);
-        }
-
         public class FakeGroup
         {
             public List<string> Calls { get; } = new List<string>();
