@@ -71,7 +71,7 @@ namespace RalreLin.Addin.Behaviours
                 using (new SuspendedEventsScope(_document))
                 {
                     LogExecution("ContentControlBeforeDelete");
-                    // Controls without a parsable tag, or whose tag type is not Linked, belong to
+                    // Controls without a parsable tag, or whose tag type is not Links, belong to
                     // other behaviours and are left alone.
                     var controlTag = TagData.TryParse(control.Tag, out var tagData);
                     if (!controlTag || tagData.Type != ContentControlType.Links)

@@ -44,7 +44,7 @@ namespace RalreLin.Addin.Behaviours
 					// switching the pane does not fire further events.
 					using (new SuspendedEventsScope(_document))
 					{
-						// Controls without a parseable tag, or whose tag type is not Link, are
+						// Controls without a parseable tag, or whose tag type is not Links, are
 						// ignored.
 						if (!TagData.TryParse(control.Tag, out TagData tag) || tag.Type != ContentControlType.Links)
 						{
