@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
 using RalreLin.Common.EditorialUnits;
 using RalreLin.Common.Notifications;
+using RalreLin.Word;
 using RalreLin.Word.Keys;
 using RalreLin.Word.Logic;
 using RalreLin.Word.Logic.Links;
@@ -113,6 +115,32 @@ namespace RalreLin.Addin.Tests
             signature.Delete();
 
             Assert.Empty(Current.Links);
+        }
+
+        [Fact]
+        public void TheFirstDocumentChecksForAnUpdateAndNotifiesIt()
+        {
+            var updateXml = Path.Combine(Folder, "update.xml");
+            File.WriteAllText(updateXml, "<item><version>99.0.0.0</version><url>RalreLin.msi</url></item>");
+            var updateUrl = Common.Properties.Settings.Default.UpdateUrl;
+            Common.Properties.Settings.Default.UpdateUrl = updateXml;
+            // The updaters of earlier tests' add-ins stay on the updater's static event and, under
+            // Mono, stop at DispatcherHelper before this add-in's updater is reached: only it stays.
+            var updates = typeof(AutoUpdaterDotNET.AutoUpdater).GetField("CheckForUpdateEvent", BindingFlags.NonPublic | BindingFlags.Static);
+            updates.SetValue(null, ((Delegate)updates.GetValue(null)).GetInvocationList().Last());
+            try
+            {
+                // Showing the update task pane goes through DispatcherHelper and WPF: only the
+                // flag and the notification set before it are checked.
+                NewDocument("Umowa");
+            }
+            finally
+            {
+                Common.Properties.Settings.Default.UpdateUrl = updateUrl;
+            }
+
+            Assert.True(Resolve<IRalreLinWindow>().UpdateAvailable);
+            Assert.Contains(Resolve<INotificationCenter>().CurrentNotifications, n => n.Type == NotificationType.Info);
         }
 
         [Fact]

@@ -37,6 +37,8 @@ namespace RalreLin.Common.Tests
 
         public IAuthenticationContext Authentication => _container.Resolve<IAuthenticationContext>();
 
+        public T Resolve<T>() => _container.Resolve<T>();
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
