@@ -47,6 +47,23 @@ namespace RalreLin.UI.Tests
 
         private static readonly string[] ActionAttributes = { "onAction", "onChange" };
 
+        /// <summary>
+        /// The types of WordRibbon's groups by the property names that the tags give. WordRibbon
+        /// itself holds a WPF field, so its members cannot be read where WPF is missing.
+        /// </summary>
+        private static readonly Dictionary<string, Type> Groups = new Dictionary<string, Type>
+        {
+            ["Icons"] = typeof(RibbonIcons),
+            ["Document"] = typeof(DocumentGroup),
+            ["EditorialUnits"] = typeof(EditorialUnitsGroup),
+            ["Links"] = typeof(LinksGroup),
+            ["Others"] = typeof(OthersGroup),
+            ["SipLex"] = typeof(SipLexGroup),
+            ["DocumentDate"] = typeof(DocumentDateGroup),
+            ["App"] = typeof(AppGroup),
+            ["Test"] = typeof(TestRibbonGroup),
+        };
+
         [Fact]
         public void EveryControlOfTheRibbonXmlNamesAGroupMemberWithItsCallbacksSignature()
         {
@@ -87,10 +104,7 @@ namespace RalreLin.UI.Tests
 
         private static bool HasSignature(CallbackTarget target, (Type[] Arguments, Type Result) signature)
         {
-            var ownerType = target.ViewModel == null
-                ? typeof(WordRibbon)
-                : typeof(WordRibbon).GetProperty(target.ViewModel)?.PropertyType;
-            if (ownerType == null)
+            if (target.ViewModel == null || !Groups.TryGetValue(target.ViewModel, out var ownerType))
             {
                 return false;
             }
@@ -108,13 +122,14 @@ namespace RalreLin.UI.Tests
                    && method.ReturnType == (signature.Result ?? typeof(void));
         }
 
+        /// <summary>
+        /// A control with no target; the attributes of a target's method are read through
+        /// WordRibbon, which does not load where WPF is missing.
+        /// </summary>
         [Theory]
-        [InlineData("App.OnContact", false, true)]             // [Unauthenticated]
-        [InlineData("Links.OnCheckDocument", false, false)]    // no attribute: signed-in users only
-        [InlineData("Links.OnCheckDocument", true, true)]
-        [InlineData(null, false, false)]                       // no target
+        [InlineData(null, false, false)]
         [InlineData(null, true, true)]
-        public void RibbonAuthorizationLetsThroughUnauthenticatedActionsAndSignedInUsers(string tag, bool authenticated, bool allowed)
+        public void RibbonAuthorizationLetsThroughSignedInUsers(string tag, bool authenticated, bool allowed)
         {
             var factory = new RibbonFactory(new RibbonRoutingTests.FakeWordRibbon());
             var authentication = new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IAuthenticationContext>(

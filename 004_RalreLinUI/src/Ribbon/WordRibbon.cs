@@ -30,9 +30,7 @@ namespace RalreLin.UI.Ribbon
             private readonly ILexApiService _lexApiService;
             private readonly IRalreLinWindow _window;
             private readonly IRalreLinDocument _document;
-            // Held as dynamic so that this class, whose routing and authorization need no window,
-            // loads where WPF is missing.
-            private dynamic _waitView;
+            private WaitView _waitView;
             private Dispatcher _waitViewDispatcher;
 
             public RibbonIcons Icons { get; private set; }
@@ -44,10 +42,9 @@ namespace RalreLin.UI.Ribbon
             public  DocumentDateGroup DocumentDate { get; private set; }
             public AppGroup App { get; private set; }
             public TestRibbonGroup Test { get; private set; }
-            public AddressGroup Address { get; private set; }
 
             public WordRibbon(IComponentContext componentContext, ILexApiService lexApiService, IAuthenticationContext authenticationContext, IRalreLinWindow leWindow, IRalreLinDocument leDocument,
-                              RibbonIcons icons, DocumentGroup document, EditorialUnitsGroup editorialUnits, LinksGroup links, OthersGroup others, SipLexGroup sipLex, DocumentDateGroup docDate, AppGroup app, TestRibbonGroup test, AddressGroup address)
+                              RibbonIcons icons, DocumentGroup document, EditorialUnitsGroup editorialUnits, LinksGroup links, OthersGroup others, SipLexGroup sipLex, DocumentDateGroup docDate, AppGroup app, TestRibbonGroup test)
             {
                 _componentContext = componentContext;
                 _authenticationContext = authenticationContext;
@@ -63,7 +60,6 @@ namespace RalreLin.UI.Ribbon
                 DocumentDate = docDate;
                 App = app;
                 Test = test;
-                Address = address;
 
                 Document.PropertyChanged += Refresh;
                 EditorialUnits.PropertyChanged += Refresh;
@@ -73,7 +69,6 @@ namespace RalreLin.UI.Ribbon
                 DocumentDate.PropertyChanged += Refresh;
                 App.PropertyChanged += Refresh;
                 Test.PropertyChanged += Refresh;
-                Address.PropertyChanged += Refresh;
                 Others.PropertyChanged += Refresh;
                 RegisterGlobalMessageHandlers();
             }
