@@ -46,8 +46,6 @@ namespace RalreLin.Common
                 builder.RegisterType<MockedLexApiService>().As<ILexApiService>().SingleInstance();
             }
 
-            builder.RegisterType<AddressApiService>().As<IAddressApiService>()
-                .InterceptedBy(typeof(CallLogger), typeof(TimeLogger));
             builder.RegisterType<SendDocumentByEmailLogic>().As<ISendDocumentByEmailLogic>()
                 .InterceptedBy(typeof(CallLogger), typeof(TimeLogger));
         }

@@ -46,7 +46,6 @@ namespace RalreLin.UI
             RegisterIntercepted(builder.RegisterType<OthersGroup>());
             RegisterIntercepted(builder.RegisterType<SipLexGroup>());
             RegisterIntercepted(builder.RegisterType<DocumentDateGroup>());
-            RegisterIntercepted(builder.RegisterType<AddressGroup>());
             builder.RegisterType<WordRibbon>().AsSelf().As<IWordRibbon>().SingleInstance();
             builder.RegisterType<RibbonFactory>().As<IRibbonFactory>().SingleInstance();
         }
