@@ -27,12 +27,8 @@ namespace LexApiServer
         private readonly DocumentsSearch _search;
 
         public LexApiServer(int port)
-            : this(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LexApiData.json"))
         {
-        }
-
-        public LexApiServer(int port, string dataFile)
-        {
+            var dataFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LexApiData.json");
             _data = new LexData(Parse(File.ReadAllText(dataFile, Encoding.UTF8)));
             _signIn = new SignIn(_data.User);
             _search = new DocumentsSearch(_data);
