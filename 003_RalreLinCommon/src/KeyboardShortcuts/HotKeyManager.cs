@@ -41,7 +41,15 @@ namespace RalreLin.Common.KeyboardShortcuts
 
             if (Handle != IntPtr.Zero)
             {
-                _hotKeys.ForEach(h => Native(() => NativeMethods.UnregisterHotKey(Handle, h.Id)));
+                try
+                {
+                    _hotKeys.ForEach(h => NativeMethods.UnregisterHotKey(Handle, h.Id));
+                }
+                catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+                {
+                    Logger.Warn("Hot keys are not available.", e);
+                }
+
                 ReleaseHandle();
             }
 
@@ -61,21 +69,6 @@ namespace RalreLin.Common.KeyboardShortcuts
                 {
                     Logger.Warn("Hot key " + hotKey.Modifiers + "+" + hotKey.Key + " not registered.", e);
                 }
-            }
-        }
-
-        /// <summary>
-        /// A system without user32's hot keys leaves the keys unregistered.
-        /// </summary>
-        private static void Native(Func<bool> call)
-        {
-            try
-            {
-                call();
-            }
-            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
-            {
-                Logger.Warn("Hot keys are not available.", e);
             }
         }
 

@@ -4,11 +4,6 @@ namespace RalreLin.Common.Links;
 
 public class LinkActProjectSignature : LinkSignature
 {
-    public LinkActProjectSignature()
-    {
-        Type = Signatures.SignatureType.ProjektAktu;
-    }
-
     public string Publisher { get; set; }
     public string Kad { get; set; }
     public string Number { get; set; }

@@ -23,11 +23,6 @@ namespace RalreLin.Common.Signatures
         /// <summary>
         /// A judgment by the place it was published, e.g. OSNC 2005, nr 1, poz. 5.
         /// </summary>
-        OrzeczenieMiejscePublikacji,
-
-        /// <summary>
-        /// A draft act by its term and print number.
-        /// </summary>
-        ProjektAktu
+        OrzeczenieMiejscePublikacji
     }
 }

@@ -45,17 +45,7 @@ namespace RalreLin.Common.Services.LexApi.Rest
 
         private HttpWebRequest Create(string path, string method)
         {
-            var request = (HttpWebRequest)WebRequest.Create(Settings.Default.LexApiUrl.WithTrailingSlash() + path);
-            request.Method = method;
-            request.Accept = "application/json";
-
-            var token = _authenticationContext.AccessToken;
-            if (!string.IsNullOrEmpty(token))
-            {
-                request.Headers[HttpRequestHeader.Authorization] = "Bearer " + token;
-            }
-
-            return request;
+            return JsonRequest.Create(Settings.Default.LexApiUrl.WithTrailingSlash() + path, method, _authenticationContext.AccessToken);
         }
     }
 }
