@@ -718,8 +718,6 @@ namespace NetOffice.WordApi
 
         internal override object Underlying => _part;
 
-        public bool Exists => true;
-
         public Range Range
         {
             get

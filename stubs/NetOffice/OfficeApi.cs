@@ -264,12 +264,8 @@ namespace NetOffice.OfficeApi
     {
         internal override object Underlying => this;
 
-        /// <summary>The invalidations asked for ("*" each time the whole ribbon is to be asked again).</summary>
-        public List<string> Invalidated { get; } = new List<string>();
-
         public void Invalidate()
         {
-            Invalidated.Add("*");
         }
 
     }

@@ -30,18 +30,6 @@ namespace NetOffice.WordApi.Tools
         {
             TaskPaneFactory = CTPFactoryInst as ICTPFactory;
         }
-
-        public virtual void OnAddInsUpdate(ref Array custom)
-        {
-        }
-
-        public virtual void OnStartupComplete(ref Array custom)
-        {
-        }
-
-        public virtual void OnBeginShutdown(ref Array custom)
-        {
-        }
     }
 
     public interface ITaskPane

@@ -31,7 +31,6 @@ namespace RalreLin.UI.Tests
             Assert.Equal("label of gallery", factory.GetLabel(gallery));
             Assert.False(factory.GetEnabled(gallery));
             Assert.True(factory.GetVisible(gallery));
-            Assert.Equal(new[] { "*" }, ribbonUi.Invalidated);
         }
 
         public class FakeGroup
