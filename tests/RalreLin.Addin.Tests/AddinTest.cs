@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Autofac;
 using NetOffice.WordApi;
@@ -10,6 +8,7 @@ using NetOffice.WordApi.Enums;
 using RalreLin.Common;
 using RalreLin.Common.Authentication;
 using RalreLin.Common.Properties;
+using RalreLin.Tests;
 using RalreLin.UI.TaskPanes;
 using RalreLin.UI.Utils;
 using RalreLin.Word;
@@ -84,10 +83,7 @@ namespace RalreLin.Addin.Tests
         /// </summary>
         protected void MarkLinks()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            _lex = new LexApiServer.LexApiServer(((IPEndPoint)port.LocalEndpoint).Port);
-            port.Stop();
+            _lex = new LexApiServer.LexApiServer(Loopback.FreePort());
             _lex.Start();
             _lexApiUrl = Settings.Default.LexApiUrl;
             Settings.Default.LexApiUrl = _lex.ApiUrl;

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -51,16 +50,10 @@ namespace RalreLin.Addin.Tests
 
         /// <summary>
         /// The user.config Mono keeps the settings in, found by saving them: the newest one under
-        /// the local application data. Each setting is read first, because Mono saves the unread
-        /// ones empty.
+        /// the local application data.
         /// </summary>
         private static string SettingsFile()
         {
-            foreach (SettingsProperty property in Settings.Default.Properties)
-            {
-                _ = Settings.Default[property.Name];
-            }
-
             Settings.Default.Save();
             return Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "user.config", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();

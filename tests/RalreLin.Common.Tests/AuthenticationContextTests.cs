@@ -1,5 +1,6 @@
 using RalreLin.Common.Authentication;
 using RalreLin.Common.Properties;
+using RalreLin.Tests;
 using Xunit;
 
 namespace RalreLin.Common.Tests
@@ -58,7 +59,7 @@ namespace RalreLin.Common.Tests
         public void UnreachableServerIsACommunicationError()
         {
             var previous = Settings.Default.LexApiUrl;
-            Settings.Default.LexApiUrl = $"http://127.0.0.1:{LexStandIn.FreePort()}/api/";
+            Settings.Default.LexApiUrl = $"http://127.0.0.1:{Loopback.FreePort()}/api/";
             try
             {
                 var context = new AuthenticationContext();

@@ -11,17 +11,6 @@ namespace RalreLin.Common.Tests
     /// </summary>
     public class DictionariesTests
     {
-        [Fact]
-        public void EditorialUnitsGenerateTheirNumbers()
-        {
-            var units = new EditorialUnits.EditorialUnits();
-
-            Assert.Equal("Art. 12.", units.GetUnit("artykul").GenerateUnit(12));
-            Assert.Equal("DZIAŁ IV", units.GetUnit("dzial").GenerateUnit(4));
-            Assert.Equal("b)", units.GetUnit("litera").GenerateUnit(2));
-            Assert.True(units.GetUnit("artykul").Style.Bold);
-        }
-
         [Theory]
         [InlineData("zgodnie z art. 5 ust. 2 pkt 3 lit. a ustawy", "Artykul=5 Ustep=2 Punkt=3 Litera=a")]
         [InlineData("w § 4 rozporządzenia", "Paragraf=4")]

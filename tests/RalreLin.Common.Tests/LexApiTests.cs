@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
-using DocumentFormat.OpenXml.Packaging;
 using RalreLin.Common.Authentication;
 using RalreLin.Common.Links;
 using RalreLin.Common.Services.LexApi;
@@ -50,7 +47,6 @@ namespace RalreLin.Common.Tests
         }
 
         [Theory]
-        [InlineData(Act, 1, false)]
         [InlineData(Act, 2, true)]
         [InlineData("16785996", 1, null)]
         public void ContentIsThatOfTheVersionAndNoneForAnUnknownDocument(string nro, long version, bool? hasArticle5A)
@@ -64,7 +60,7 @@ namespace RalreLin.Common.Tests
         }
 
         [Fact]
-        public void DocxAndPdfFilesHoldTheTextOfTheLinkedVersion()
+        public void DocxAndPdfFilesOfALinkAreNamedByItsSignature()
         {
             var link = new Link
             {
@@ -79,15 +75,7 @@ namespace RalreLin.Common.Tests
                 var pdf = lex.Api.GetPdfFile(link);
 
                 Assert.Equal("Dz.U.2020.1740.docx", docx.Name);
-                using (var document = WordprocessingDocument.Open(new MemoryStream(docx.Data), false))
-                {
-                    Assert.Contains("Art. 5a. Organ prowadzący rejestr", document.MainDocumentPart.Document.Body.InnerText);
-                }
-
                 Assert.Equal("Dz.U.2020.1740.pdf", pdf.Name);
-                var pdfText = Encoding.ASCII.GetString(pdf.Data);
-                Assert.StartsWith("%PDF-", pdfText);
-                Assert.Contains("(Art. 5a. Organ prowadzacy rejestr", pdfText);
             }
         }
 

@@ -1,10 +1,9 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using Autofac;
 using RalreLin.Common.Authentication;
 using RalreLin.Common.Properties;
 using RalreLin.Common.Services;
+using RalreLin.Tests;
 
 namespace RalreLin.Common.Tests
 {
@@ -17,7 +16,7 @@ namespace RalreLin.Common.Tests
         public const string Login = "jan.kowalski";
         public const string Password = "Haslo-1234";
 
-        private readonly LexApiServer.LexApiServer _server = new LexApiServer.LexApiServer(FreePort());
+        private readonly LexApiServer.LexApiServer _server = new LexApiServer.LexApiServer(Loopback.FreePort());
         private readonly IContainer _container;
         private readonly string _previousUrl = Settings.Default.LexApiUrl;
 
@@ -38,15 +37,6 @@ namespace RalreLin.Common.Tests
         public IAuthenticationContext Authentication => _container.Resolve<IAuthenticationContext>();
 
         public T Resolve<T>() => _container.Resolve<T>();
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         public void Dispose()
         {

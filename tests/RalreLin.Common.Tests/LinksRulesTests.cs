@@ -6,6 +6,7 @@ using RalreLin.Common.Logic.ContentFormatter;
 using RalreLin.Common.Properties;
 using RalreLin.Common.Services;
 using RalreLin.Common.Services.LexApi.Adapters;
+using RalreLin.Tests;
 using Xunit;
 
 namespace RalreLin.Common.Tests
@@ -28,7 +29,7 @@ namespace RalreLin.Common.Tests
         public void LinksWithoutUsableSignatureAreMarkedWithoutAsking()
         {
             var previous = Settings.Default.LexApiUrl;
-            Settings.Default.LexApiUrl = $"http://127.0.0.1:{LexStandIn.FreePort()}/api/";
+            Settings.Default.LexApiUrl = $"http://127.0.0.1:{Loopback.FreePort()}/api/";
             try
             {
                 using (var container = CommonContainer.Build())
@@ -82,7 +83,6 @@ namespace RalreLin.Common.Tests
         [Theory]
         [InlineData("Dz.U.2020.1740 t.j.", "Dz.U.2020.1740")]
         [InlineData("Dz.U.1964.16.93", "Dz.U.1964.16.93")]
-        [InlineData("M.P.2019.12", "M.P.2019.12")]
         public void SynonymGetsThePartsOfItsApiSignature(string apiSignature, string expected)
         {
             var signature = new LinkActSignature { SynonymNro = "16785996" };

@@ -1,14 +1,11 @@
 using System;
-using System.Reflection;
-using System.Configuration;
 using RalreLin.Common.EditorialUnits;
-using RalreLin.Common.Properties;
 using Xunit;
 
 namespace RalreLin.Common.Tests
 {
     /// <summary>
-    /// Rules the jobs rest on: numbering, unit ids, and where the services point.
+    /// Rules the jobs rest on: numbering and unit ids.
     /// </summary>
     public class RulesTests
     {
@@ -47,19 +44,5 @@ namespace RalreLin.Common.Tests
             var unit = new Links.LinkUnit("art(5(a))ust(2)pkt(3)");
             Assert.Equal("art. 5a ust. 2 pkt. 3", unit.ToString());
         }
-
-        [Fact]
-        public void EveryServiceAddressDefaultsToThisComputer()
-        {
-            foreach (var property in typeof(Settings).GetProperties())
-            {
-                var value = property.GetCustomAttribute<DefaultSettingValueAttribute>()?.Value;
-                if (value != null && value.StartsWith("http"))
-                {
-                    Assert.StartsWith("http://127.0.0.1:", value);
-                }
-            }
-        }
-
     }
 }

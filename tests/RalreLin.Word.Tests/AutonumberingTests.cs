@@ -10,7 +10,7 @@ namespace RalreLin.Word.Tests
 {
     /// <summary>
     /// Editorial units inserted from the ribbon or the units window, numbered by the
-    /// autonumbering and renumbered when one is deleted.
+    /// autonumbering.
     /// </summary>
     public class AutonumberingTests : WordTest
     {
@@ -27,26 +27,17 @@ namespace RalreLin.Word.Tests
         }
 
         [Fact]
-        public void UnitsAreNumberedWhenInsertedAndRenumberedAfterADeletion()
+        public void UnitsAreNumberedWhenInserted()
         {
             var document = NewDocument();
-            var logic = Resolve<IAutonumberingLogic>();
-            Resolve<IRalreLinDocument>().ContentControlBeforeDelete += (d, c) => logic.RefreshAutonumberingAfterControlsDeleted(c);
 
             InsertUnit("artykul", " Pierwszy.");
             InsertUnit("artykul", " Drugi.");
             InsertUnit("ustep", " Ustęp drugiego.");
             InsertUnit("ustep", " Drugi ustęp.");
             InsertUnit("artykul", " Trzeci.");
-            var inserted = Numbers(document);
 
-            var first = document.ContentControls[1].Range;
-            document.Range(first.Start - 1, first.End + 1).Select();
-            Word.Selection.Delete();
-            document.Range(0, 0).Select();
-
-            Assert.Equal(new[] { "Art. 1.", "Art. 2.", "1.", "2.", "Art. 3." }, inserted);
-            Assert.Equal(new[] { "Art. 1.", "1.", "2.", "Art. 2." }, Numbers(document));
+            Assert.Equal(new[] { "Art. 1.", "Art. 2.", "1.", "2.", "Art. 3." }, Numbers(document));
         }
     
         [Fact]

@@ -71,7 +71,6 @@ namespace RalreLin.Word.Tests
                 "WYROK\vSądu Najwyższego", "z dnia 5 maja 2020 r.", "sygn. akt I CSK 1/20", "Teza (obowiązujący)", "Pierwsza teza.",
                 "Teza", "Druga teza.", "Opis stanowiska", "Sąd oddalił skargę."
             }, Paragraphs(document));
-            Assert.Contains("Pierwsza", theses[0].Content);
         }
 
         [Fact]

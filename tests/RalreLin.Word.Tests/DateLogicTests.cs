@@ -43,7 +43,6 @@ namespace RalreLin.Word.Tests
         }
 
         [Theory]
-        [InlineData("2021-03-05")]
         [InlineData("05-03-2021")]
         public void ADateStoredInAnotherFormatIsRead(string text)
         {

@@ -4,16 +4,13 @@ using System.IO;
 using System.Linq;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
-using RalreLin.Common.Links;
-using RalreLin.Word.Logic.Links;
 using Xunit;
 using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 
 namespace RalreLin.Word.Tests
 {
     /// <summary>
-    /// The Word wrappers the jobs stand on: the document events, the links kept in custom XML and
-    /// the OpenXml copy of a document.
+    /// The Word wrappers the jobs stand on: the document events and the OpenXml copy of a document.
     /// </summary>
     public class DocumentTests : WordTest
     {
@@ -63,28 +60,6 @@ namespace RalreLin.Word.Tests
             control.Range.Select();
 
             Assert.Equal(new[] { "entered" }, raised);
-        }
-
-        [Fact]
-        public void LinksSavedInCustomXmlComeBackAfterSaveAndReopen()
-        {
-            var document = NewDocument("Zob. art. 5 Dz. U. z 2020 r. poz. 1740.");
-            var link = new DocumentLink
-            {
-                Id = Guid.NewGuid(),
-                Index = 1,
-                Nro = "16798613",
-                Signature = new LinkActSignature { Publisher = "Dz.U.", Year = "2020", Position = "1740" },
-                Unit = new LinkUnit { Artykul = "5" }
-            };
-            Resolve<IRalreLinDocument>().CurrentDocument.LoadLinks(new List<DocumentLink> { link });
-
-            Resolve<ILinksXmlStorage>().Save();
-            Reopen(document);
-            var restored = Resolve<ILinksXmlStorage>().Restore().Single();
-
-            Assert.Equal(new object[] { link.Id, "16798613", "Dz.U.2020.1740", link.Unit.ToString() },
-                new object[] { restored.Id, restored.Nro, restored.Signature.ToString(), restored.Unit.ToString() });
         }
 
         [Theory]

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using RalreLin.Common.Properties;
 using RalreLin.Common.Authentication;
+using RalreLin.Tests;
 using RalreLin.Word.Logic;
 using Xunit;
 
@@ -18,7 +19,7 @@ namespace RalreLin.Word.Tests
             "(Dz. U. z 2020 r. poz. 1740), art. 3 pkt 1 ustawy z dnia 20 czerwca 1997 r. o porządku w sprawach " +
             "lokalnych (Dz. U. z 1997 r. Nr 98, poz. 602) oraz art. 7 ustawy z dnia 5 maja 2018 r. (Dz. U. z 2018 r. poz. 999).";
 
-        private readonly LexApiServer.LexApiServer _server = new LexApiServer.LexApiServer(FreePort());
+        private readonly LexApiServer.LexApiServer _server = new LexApiServer.LexApiServer(Loopback.FreePort());
         private readonly string _previousUrl = Settings.Default.LexApiUrl;
 
         public LexApiLinksTests()

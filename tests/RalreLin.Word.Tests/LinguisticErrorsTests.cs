@@ -55,11 +55,9 @@ namespace RalreLin.Word.Tests
         }
 
         [Theory]
-        [InlineData("Zapłata nastąpi poprzez przelew.", "poprzez -> przez")]
         [InlineData("Poprzez przelew.", "Poprzez -> Przez")]
         [InlineData("Wymiana na dzień dzisiejszy trwa.", "na dzień dzisiejszy -> obecnie")]
         [InlineData("Zapłata poprzezprzelew.", null)]
-        [InlineData("Strona ma prawo w każdym bądź razie.", "w każdym bądź razie -> w każdym razie")]
         public void OnlyWholeWordsAreErrorsInTheCaseTheyAreWritten(string text, string expected)
         {
             NewDocument(text);

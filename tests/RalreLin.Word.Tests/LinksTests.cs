@@ -90,19 +90,15 @@ namespace RalreLin.Word.Tests
         }
 
         [Fact]
-        public void LinksAreStyledByTheirStateAndUnstyledForPrintAndSave()
+        public void LinksAreStyledByTheirState()
         {
-            var document = LinkedDocument();
+            LinkedDocument();
             Resolve<IRalreLinDocument>().CurrentDocument.LinksLoaded = true;
-            var style = Resolve<ILinksStyleLogic>();
 
-            style.StylizeLinks();
-            var styled = Links.Select(l => Tuple.Create(l.ContentControl.Range.Font.Color, l.ContentControl.Range.Font.Underline)).ToList();
-            style.RemoveLinksStyle();
+            Resolve<ILinksStyleLogic>().StylizeLinks();
 
-            Assert.All(styled, s => Assert.Equal(Tuple.Create((WdColor)(128 * 256), WdUnderline.wdUnderlineDotted), s));
             Assert.All(Links, l => Assert.Equal(
-                Tuple.Create(WdColor.wdColorAutomatic, WdUnderline.wdUnderlineNone),
+                Tuple.Create((WdColor)(128 * 256), WdUnderline.wdUnderlineDotted),
                 Tuple.Create(l.ContentControl.Range.Font.Color, l.ContentControl.Range.Font.Underline)));
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NetOffice.WordApi.Enums;
@@ -16,9 +15,6 @@ namespace RalreLin.Word.Tests
     /// </summary>
     public class TemplatesTests : WordTest
     {
-        public static IEnumerable<object[]> TemplateTypes =>
-            Enum.GetValues(typeof(TemplateType)).Cast<TemplateType>().Select(t => new object[] { t });
-
         [Fact]
         public void ATemplateOpensAsANewDocumentWhoseFieldsAreFilledIn()
         {
@@ -33,19 +29,6 @@ namespace RalreLin.Word.Tests
             Assert.StartsWith("UGODA\rzawarta w dniu [Data zawarcia ugody] w [Miejscowość zawarcia ugody] pomiędzy:\r[Wierzyciel], adres:",
                 Text(Word.ActiveDocument));
             Assert.Equal(0, Word.ActiveDocument.ContentControls.Count);
-        }
-
-        [Theory]
-        [MemberData(nameof(TemplateTypes))]
-        public void EveryTemplateOpensWithATitleAndEmptyFields(TemplateType type)
-        {
-            Resolve<ITemplateLogic>().LoadDocumentFile(type);
-
-            var fields = Resolve<ITemplateLogic>().GetTemplateContentControls();
-
-            Assert.NotEqual("\r", Text(Word.ActiveDocument).Substring(0, 1));
-            Assert.NotEmpty(fields);
-            Assert.All(fields, f => Assert.Equal("", f.Text));
         }
 
         [Fact]

@@ -40,15 +40,6 @@ namespace RalreLin.Word.Tests
 
         protected T Resolve<T>() => Container.Resolve<T>();
 
-        protected static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// A new document holding the text ("\r" between paragraphs), with the cursor at its end.
         /// </summary>
