@@ -368,7 +368,7 @@ namespace NetOffice.WordApi
                     p.Underline = new Underline { Val = UnderlineValues.None };
                 }
 
-                p.Underline.Color = value == WdColor.wdColorAutomatic ? null : Markup.HexFromColor(value);
+                p.Underline.Color = value == WdColor.wdColorAutomatic ? null : (StringValue)Markup.HexFromColor(value);
             });
         }
     }
