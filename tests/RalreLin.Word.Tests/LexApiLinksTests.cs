@@ -63,6 +63,22 @@ namespace RalreLin.Word.Tests
         }
 
         [Fact]
+        public void AfterAllLinksAreRemovedCheckingTheDocumentAgainLinksThemAgain()
+        {
+            var document = NewDocument(Text);
+            var linksLogic = Resolve<ILinksLogic>();
+            linksLogic.MapLinksToContentControlsInDocument(linksLogic.FindLinksInDocument().Values.SelectMany(l => l).ToList());
+            var linked = document.ContentControls.Select(c => c.Range.Text).ToArray();
+
+            Resolve<ILinksRemovalLogic>().RemoveAllLinks();
+            var left = document.ContentControls.Count;
+            linksLogic.MapLinksToContentControlsInDocument(linksLogic.FindLinksInDocument().Values.SelectMany(l => l).ToList());
+
+            Assert.Equal(0, left);
+            Assert.Equal(linked, document.ContentControls.Select(c => c.Range.Text));
+        }
+
+        [Fact]
         public void OnlyTheReferencesInTheSelectionAreLinkedAndItsMarkersLeave()
         {
             const string citations =

@@ -48,7 +48,7 @@ namespace RalreLin.Word.Tests
 
             Assert.Equal(new[] { "art. 7", "Dz. U. z 2020 r. poz. 1740" }, afterOne);
             Assert.Equal(0, lowestIndex);
-            Assert.Equal(new[] { "Dz. U. z 2020 r. poz. 1740" }, afterRange);
+            Assert.Empty(afterRange);
             Assert.Empty(Controls(document));
             Assert.Empty(Links);
             Assert.Equal(Original, Text(document));
@@ -67,7 +67,7 @@ namespace RalreLin.Word.Tests
 
             Assert.Equal(new[] { "art. 5", "art. 7", "Dz. U. z 2020 r. poz. 1740" }, afterInvalid);
             Assert.Empty(Links);
-            Assert.Equal(new[] { "Dz. U. z 2020 r. poz. 1740" }, Controls(document));
+            Assert.Empty(Controls(document));
         }
 
         [Fact]

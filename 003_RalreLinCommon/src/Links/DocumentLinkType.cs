@@ -12,13 +12,13 @@ public enum DocumentLinkType
     Link = 0,
     Document = Link,
     Outgoing = Link,
+    SignatureLegislation = Link,
 
     /// <summary>
     /// A reference to a whole document (a judgment, an act cited without units): the
     /// signature's content control is the link's.
     /// </summary>
     EditorialUnit = 1,
-    SignatureLegislation = EditorialUnit,
     Annexation = EditorialUnit,
     Valid = EditorialUnit
 }
