@@ -135,6 +135,19 @@ namespace RalreLin.Common.Tests
             }
         }
 
+        [Fact]
+        public void AJudgmentTheSearchFindsOnlyUnderAnotherSignatureIsNotFound()
+        {
+            IList<Link> links = new List<Link> { new Link { Signature = new LinkJudgmentSignature { CaseSignature = "I Csk 12/20" } } };
+
+            using (var lex = new LexStandIn())
+            {
+                var found = lex.Api.UpdateLinksData(ref links).Values.Single().Single();
+
+                Assert.Equal(Properties.Resources.LexApiService_ErrorMessage_JudgmentNotFound, found.ErrorMessage);
+            }
+        }
+
         [Theory]
         [InlineData("jan kowalski", "501|502")]
         [InlineData("REJESTR", "501|503")]

@@ -691,6 +691,7 @@ namespace RalreLin.Common.Services
                 if (responseParsed.Results != null && responseParsed.Results.Count == 0)
                 {
                     responseParsed.Results = null;
+                    responseParsed.Size = 0;
                 }
                 return responseParsed;
             }
