@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
+using RalreLin.Word.Extensions;
 
 namespace RalreLin.Word
 {
@@ -294,9 +295,22 @@ namespace RalreLin.Word
                 return;
             }
 
-            if (!_eventsSuspended)
+            if (!_eventsSuspended && ContentControlEntered != null)
             {
-                ContentControlEntered?.Invoke(CurrentDocument?.Document, control);
+                // A handler may delete the control (a copied link's); the handlers after it are
+                // not given the deleted control.
+                foreach (Action<Document, ContentControl> handler in ContentControlEntered.GetInvocationList())
+                {
+                    handler(CurrentDocument?.Document, control);
+                    try
+                    {
+                        _ = control.Tag;
+                    }
+                    catch (Exception e) when (e.IsComObjectDeleted())
+                    {
+                        return;
+                    }
+                }
             }
         }
 

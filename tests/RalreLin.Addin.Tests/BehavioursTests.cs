@@ -4,6 +4,9 @@ using System.Linq;
 using System.Reflection;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
+using log4net;
+using log4net.Appender;
+using log4net.Repository.Hierarchy;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
 using RalreLin.Common.EditorialUnits;
@@ -59,6 +62,11 @@ namespace RalreLin.Addin.Tests
             var end = document.Content.End - " też.\r".Length;
             var copy = document.ContentControls.Add(WdContentControlType.wdContentControlRichText, document.Range(end - "Art. 5 ust. 1".Length, end));
             copy.Tag = document.ContentControls.First().Tag;
+            // The behaviours after the removal are not given the deleted control to read.
+            var errors = new MemoryAppender { Threshold = log4net.Core.Level.Error };
+            var log = (Hierarchy)LogManager.GetRepository();
+            log.Root.AddAppender(errors);
+            log.Configured = true;
 
             if (save)
             {
@@ -69,6 +77,8 @@ namespace RalreLin.Addin.Tests
                 copy.Range.Select();
             }
 
+            log.Root.RemoveAppender(errors);
+            Assert.Empty(errors.GetEvents());
             Assert.Equal(linked, Texts(document));
             Assert.EndsWith("Art. 5 ust. 1 też.\r", document.Content.Text);
         }
