@@ -31,6 +31,19 @@ namespace RalreLin.Word.Tests
         }
 
         [Fact]
+        public void TheChosenOccurrenceIsIgnoredOnceAfterACorrectionInItsParagraph()
+        {
+            var document = NewDocument("Odnośnie zapłaty: poprzez przelew albo poprzez gotówkę.");
+            var logic = Resolve<ILinguisticErrorsLogic>();
+            var errors = logic.FindLinguisticErrors();
+
+            logic.UpdateDocument(errors.Take(1).ToList(), errors.Skip(1).Take(1).ToList());
+
+            Assert.Equal("W odniesieniu do zapłaty: poprzez przelew albo poprzez gotówkę.\r", Text(document));
+            Assert.Equal(new[] { "W odniesieniu do zapłaty: poprzez przelew albo " }, logic.FindLinguisticErrors().Select(e => e.ContextBefore));
+        }
+
+        [Fact]
         public void AWordIgnoredAlwaysStaysIgnoredInTheSavedDocument()
         {
             var document = NewDocument("Strona winna zapłacić poprzez przelew.");

@@ -83,8 +83,20 @@ namespace RalreLin.Word.Logic
             {
                 using (_wordProcessingDocumentFactory.CreateDocument(worker, false))
                 {
-                    ReplaceErrors(linguisticErrors);
-                    IgnoredErrors(ignoredLinguisticErrors);
+                    // Corrections and ignores go together from the last error to the first, so
+                    // neither moves the text of an error still to come in the same paragraph.
+                    foreach (var error in linguisticErrors.Concat(ignoredLinguisticErrors).OrderByDescending(e => e))
+                    {
+                        var one = new List<LinguisticError> { error };
+                        if (ignoredLinguisticErrors.Contains(error))
+                        {
+                            IgnoredErrors(one);
+                        }
+                        else
+                        {
+                            ReplaceErrors(one);
+                        }
+                    }
                 }
             }
         }

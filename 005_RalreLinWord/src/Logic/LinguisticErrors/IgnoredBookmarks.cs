@@ -60,7 +60,7 @@ namespace RalreLin.Word.Logic.LinguisticErrors
             var textElement = textElements[textElementIndex].Item1;
             var textRest = textElement.Text.Substring(indexOfIncorrectValue);
             var currentIndexOfIncorrectValue =
-                textElement.Text.LastIndexOf(errorPhrase, StringComparison.OrdinalIgnoreCase);
+                textElement.Text.IndexOf(errorPhrase, indexOfIncorrectValue, StringComparison.OrdinalIgnoreCase);
             // The whole phrase lies inside this one text, so it is split out of a single run.
             if (currentIndexOfIncorrectValue > -1)
             {
