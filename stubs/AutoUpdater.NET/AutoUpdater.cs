@@ -1,6 +1,7 @@
 // Stand-in for the AutoUpdater.NET package (not served here): only what RalreLin.AutoUpdater calls.
 // It reads the update XML (<item><version/><url/></item>) at a file path or URL, compares its
-// version with the entry assembly's, raises CheckForUpdateEvent, and fetches the file on request.
+// version with the entry assembly's, raises CheckForUpdateEvent (with no update when the XML cannot
+// be read), and fetches the file on request.
 using System;
 using System.Globalization;
 using System.IO;
@@ -33,7 +34,18 @@ namespace AutoUpdaterDotNET
 
         public static void Start(string appCast)
         {
-            var item = XDocument.Parse(Fetch(appCast)).Root;
+            XElement item;
+            try
+            {
+                item = XDocument.Parse(Fetch(appCast)).Root;
+            }
+            catch (Exception)
+            {
+                // A feed that cannot be read (nothing answering, a 404) comes as no update.
+                CheckForUpdateEvent?.Invoke(new UpdateInfoEventArgs());
+                return;
+            }
+
             var entry = Assembly.GetEntryAssembly() ?? Assembly.GetCallingAssembly();
             var args = new UpdateInfoEventArgs
             {

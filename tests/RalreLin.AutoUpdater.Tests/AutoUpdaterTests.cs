@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace RalreLin.AutoUpdater.Tests
@@ -19,6 +21,22 @@ namespace RalreLin.AutoUpdater.Tests
             updater.CheckUpdates(xml);
 
             Assert.Equal(raised ? version : null, seen);
+        }
+
+        [Fact]
+        public void AFeedThatCannotBeReadIsNoUpdate()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/update/update.xml";
+            port.Stop();
+            var updater = new AutoUpdater();
+            var raised = false;
+            updater.UpdateAvailable += u => raised = true;
+
+            updater.CheckUpdates(url);
+
+            Assert.False(raised);
         }
     }
 }
