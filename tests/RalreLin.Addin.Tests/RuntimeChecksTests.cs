@@ -36,6 +36,16 @@ namespace RalreLin.Addin.Tests
         }
 
         [Fact]
+        public void AnUnsupportedWordIsToldTheOldestVersionSupported()
+        {
+            Word.Version = "11.0";
+
+            var error = Resolve<RuntimeChecks.RuntimeChecks>().CheckForErrors().Single(e => e.Code == RuntimeErrorCode.UnsupportedWordVersion);
+
+            Assert.Equal("LEX plugin does not support WORD versions older than 12.", error.Description);
+        }
+
+        [Fact]
         public void ABrokenSettingsFileIsReportedAndDeleted()
         {
             var file = SettingsFile();

@@ -26,7 +26,7 @@ namespace RalreLin.Addin.RuntimeChecks
             // any locale. A version below 12, or one that cannot be parsed, is reported.
             if (!float.TryParse(_application.Version, NumberStyles.Any, CultureInfo.InvariantCulture, out wordVersion) || wordVersion < 12)
             {
-                errors.Add(new RuntimeError(RuntimeErrorCode.UnsupportedWordVersion, Resources.RuntimeError_UnsupportedWordVersion));
+                errors.Add(new RuntimeError(RuntimeErrorCode.UnsupportedWordVersion, string.Format(Resources.RuntimeError_UnsupportedWordVersion, 12)));
             }
 
             return errors;

@@ -72,7 +72,7 @@ namespace RalreLin.UI.Ribbon
 
                 Messenger.Default.Send(new ShowMessageBoxMessage
                 {
-                    Message = Resources.SipLexGroup_SelectionTooSmall,
+                    Message = string.Format(Resources.SipLexGroup_SelectionTooSmall, 3, selectionText.Length),
                     Icon = MessageBoxImage.Error
                 });
             }
@@ -92,7 +92,7 @@ namespace RalreLin.UI.Ribbon
 
                             Messenger.Default.Send(new ShowMessageBoxMessage
                             {
-                                Message = Resources.SipLexGroup_SelectionTooBig,
+                                Message = string.Format(Resources.SipLexGroup_SelectionTooBig, 2000, url.Length),
                                 Icon = MessageBoxImage.Error
                             });
                         }
