@@ -4,7 +4,7 @@ using System.Net.Sockets;
 namespace RalreLin.Tests
 {
     /// <summary>
-    /// This computer's loopback address, where the tests start the Lex API stand-in.
+    /// This computer's loopback address, where the tests start their servers.
     /// </summary>
     internal static class Loopback
     {

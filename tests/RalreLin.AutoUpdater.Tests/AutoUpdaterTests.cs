@@ -1,6 +1,5 @@
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
+using RalreLin.Tests;
 using Xunit;
 
 namespace RalreLin.AutoUpdater.Tests
@@ -26,10 +25,7 @@ namespace RalreLin.AutoUpdater.Tests
         [Fact]
         public void AFeedThatCannotBeReadIsNoUpdate()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/update/update.xml";
-            port.Stop();
+            var url = $"http://127.0.0.1:{Loopback.FreePort()}/update/update.xml";
             var updater = new AutoUpdater();
             var raised = false;
             updater.UpdateAvailable += u => raised = true;

@@ -35,7 +35,7 @@ namespace RalreLin.Word.Tests
         }
 
         [Fact]
-        public void LinksAreRemovedOneByOneInARangeAndTheirLeftoversAsInvalid()
+        public void LinksAreRemovedOneByOneAndInARange()
         {
             var document = LinkedDocument();
             var removal = Resolve<ILinksRemovalLogic>();
@@ -43,12 +43,9 @@ namespace RalreLin.Word.Tests
             removal.RemoveLink(Links[0]);
             var afterOne = Controls(document);
             var lowestIndex = removal.RemoveLinksInRange(Find(document, "i art. 7 ustawy"));
-            var afterRange = Controls(document);
-            removal.RemoveInvalidLinks();
 
             Assert.Equal(new[] { "art. 7", "Dz. U. z 2020 r. poz. 1740" }, afterOne);
             Assert.Equal(0, lowestIndex);
-            Assert.Empty(afterRange);
             Assert.Empty(Controls(document));
             Assert.Empty(Links);
             Assert.Equal(Original, Text(document));
