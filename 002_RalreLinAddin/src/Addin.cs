@@ -152,7 +152,7 @@ namespace RalreLin.Addin
 
                     foreach (var error in runtimeErrors)
                     {
-                        errorsDescription += "- " + error.Description;
+                        errorsDescription += "- " + error.Description + Environment.NewLine;
                         runtimeCheckResult += ((int)error.Code) + ", ";
                     }
 
@@ -216,14 +216,13 @@ namespace RalreLin.Addin
             try
             {
                 // Each step is null-guarded because connection may have stopped early in test mode
-                // or after a critical check. The exceptions are _application and Global.Container,
-                // which are dereferenced directly.
+                // or after a critical check.
                 if (_taskPanesManager != null)
                 {
                     _taskPanesManager.RemoveTaskPanes();
                 }
 
-                if (_application.Application != null)
+                if (_application?.Application != null)
                 {
                     _application.Application.Dispose();
                 }
@@ -239,7 +238,7 @@ namespace RalreLin.Addin
                 _ribbonFactory = null;
 
                 // Disposing the container also disposes the components it owns.
-                Global.Container.Dispose();
+                Global.Container?.Dispose();
 
                 Log.Info("Addin disconnected.");
             }

@@ -51,9 +51,9 @@ namespace RalreLin.Addin
         {
             var regPath = GetRegistryPath();
 
-            // CreateSubKey makes sure the key exists, and the reopen gives a writable handle. That
-            // returned handle is not closed.
-            Registry.LocalMachine.CreateSubKey(regPath);
+            // CreateSubKey makes sure the key exists, and the reopen gives a writable handle. The
+            // handle CreateSubKey returns is closed at once.
+            Registry.LocalMachine.CreateSubKey(regPath).Close();
 
             return Registry.LocalMachine.OpenSubKey(regPath, true);
         }
@@ -62,7 +62,7 @@ namespace RalreLin.Addin
         {
             var regPath = GetRegistryPath();
 
-            Registry.CurrentUser.CreateSubKey(regPath);
+            Registry.CurrentUser.CreateSubKey(regPath).Close();
 
             return Registry.CurrentUser.OpenSubKey(regPath, true);
         }

@@ -244,9 +244,10 @@ namespace RalreLin.Addin.Behaviours
         {
             LogExecution("DisplayWarning");
 
-            // Nothing was collected, so the flag is left as it is.
+            // Nothing was collected: the batch ends here all the same.
             if (_removedLinks.Count == 0)
             {
+                _collectingRemovedLinks = false;
                 return;
             }
 
