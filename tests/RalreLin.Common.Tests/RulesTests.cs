@@ -38,6 +38,17 @@ namespace RalreLin.Common.Tests
             Assert.Equal(expected, unit.ConvertLinkUnitsToApiIdFormat());
         }
 
+        [Theory]
+        [InlineData("b", "art(5)ust(1)pkt(2)lit(b)")]
+        [InlineData("a-c", "art(5)ust(1)pkt(2)lit(a)")]
+        public void LetterIsPartOfTheApiIdAndTheUnitUrl(string letter, string expected)
+        {
+            var unit = new Links.LinkUnit { Artykul = "5", Ustep = "1", Punkt = "2", Litera = letter };
+
+            Assert.Equal(expected, unit.ConvertLinkUnitsToApiIdFormat());
+            Assert.Equal("/api/eli/akt/DU/2025/123?unitId=" + expected, unit.UrlToEditorialUnit("/api/eli/akt/DU/2025/123"));
+        }
+
         [Fact]
         public void ApiIdsBecomeUnits()
         {

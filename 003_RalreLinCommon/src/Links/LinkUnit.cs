@@ -186,7 +186,8 @@ public class LinkUnit
     }
     
     /// <summary>
-    /// Writes art, par, ust and pkt in that order. Litera is not written here.
+    /// Writes art, par, ust, pkt and lit in that order. A letter is written as it is, lit(a); of a
+    /// range a-c only its start, as for the other levels.
     /// </summary>
     public string ConvertLinkUnitsToApiIdFormat()
     {
@@ -209,6 +210,11 @@ public class LinkUnit
         if (!string.IsNullOrWhiteSpace(Punkt))
         {
             AppendUnit(sb, "pkt", Punkt);
+        }
+
+        if (!string.IsNullOrWhiteSpace(Litera))
+        {
+            sb.Append("lit(").Append(Regex.Match(Litera, "[a-z]+", RegexOptions.None, TimeSpan.FromSeconds(1)).Value).Append(")");
         }
 
         return sb.ToString();
