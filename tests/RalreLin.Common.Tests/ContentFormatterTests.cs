@@ -47,6 +47,39 @@ namespace RalreLin.Common.Tests
             }
         }
 
+        [Theory]
+        [InlineData("<div class=\"a_pkt\" id=\"art(5)ust(1)pkt(2)\"><span>2) </span><span></span>" +
+                    "<div class=\"a_lit\" id=\"art(5)ust(1)pkt(2)lit(a)\"><span>a) </span><span>w celu szkody;</span></div></div>", "2)|a) w celu szkody;")]
+        [InlineData("<div class=\"a_pkt\" id=\"art(5)ust(1)pkt(2)\"><span>w celu szkody;</span></div>", "w celu szkody;")]
+        public void UnitWithoutOwnTextOrWithoutLabelIsShown(string unit, string lines)
+        {
+            using (var container = CommonContainer.Build())
+            {
+                var html = "<html xmlns=\"http://www.w3.org/1999/xhtml\"><body>" + unit + "</body></html>";
+                var document = container.Resolve<ISimpleContentFormatterLogic>().GetParsedDocument(html, null);
+                var preview = container.Resolve<IHtmlConverter>().Convert(document.GetElementById("art(5)ust(1)pkt(2)").GetBuildingBlocks());
+
+                Assert.Equal(lines, preview.Replace(System.Environment.NewLine, "|"));
+            }
+        }
+
+        [Theory]
+        [InlineData("<tr><td colspan=\"2\"><p>A</p></td><td><p>B</p></td></tr><tr><td><p>C</p></td><td colspan=\"2\"><p>D</p></td></tr>", 2, "A|B|C|D")]
+        [InlineData("<tr><td colspan=\"2\" rowspan=\"2\"><p>A</p></td><td><p>B</p></td></tr><tr><td><p>C</p></td></tr>", 2, "A|B|C")]
+        [InlineData("<tr><td><p>A</p><table><tr><td><p>X</p></td></tr></table></td><td><p>B</p></td></tr>", 1, "A|X|B")]
+        public void TableKeepsEachCellOnceInItsRow(string rows, int rowCount, string cells)
+        {
+            using (var container = CommonContainer.Build())
+            {
+                var html = "<html xmlns=\"http://www.w3.org/1999/xhtml\"><body><table>" + rows + "</table></body></html>";
+                var document = container.Resolve<ISimpleContentFormatterLogic>().GetParsedDocument(html, null);
+                var table = Assert.IsType<Table>(document.GetBuildingBlocks().Single());
+
+                Assert.Equal(rowCount, table.GetInternalBuildingBlocks().Count());
+                Assert.Equal(cells, container.Resolve<IHtmlConverter>().Convert(new[] { table }).Replace(System.Environment.NewLine, "|"));
+            }
+        }
+
         [Fact]
         public void PreviewMarksBoldAndSuperscript()
         {

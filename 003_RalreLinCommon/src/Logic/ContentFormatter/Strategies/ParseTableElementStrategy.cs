@@ -12,8 +12,8 @@ namespace RalreLin.Common.Logic.ContentFormatter.Strategies
         {
             var table = new Table();
 
-            // The matrix is [cell slot, row]: a table of 3 rows with at most 4 cells per row gives
-            // TableCell[4, 3].
+            // The matrix is [column slot, row]: a table of 3 rows covering at most 4 columns per row
+            // gives TableCell[4, 3].
             var cells = PrepareCellsMatrix(element);
 
             // The matrix must be filled completely before rows are built, since a rowspan writes
@@ -26,16 +26,17 @@ namespace RalreLin.Common.Logic.ContentFormatter.Strategies
         }
 
         /// <summary>
-        /// "rows" counts the most cells in any tr and "columns" counts the tr elements, matching
+        /// "rows" counts the most columns any tr covers (a cell covers its colspan) and "columns"
+        /// counts the tr elements of this table, not those of a table nested in a cell, matching
         /// the [slot, row] layout.
         /// </summary>
         private TableCell[,] PrepareCellsMatrix(XElement element)
         {
             var rows = 0;
             var columns = 0;
-            foreach (var rowElement in element.Descendants("{http://www.w3.org/1999/xhtml}tr"))
+            foreach (var rowElement in element.Descendants("{http://www.w3.org/1999/xhtml}tr").Where(r => r.Ancestors("{http://www.w3.org/1999/xhtml}table").First() == element))
             {
-                var currentTdCount = rowElement.Elements().Count();
+                var currentTdCount = rowElement.Elements().Sum(cell => System.Math.Max(1, cell.GetIntAttribute("colspan")));
                 if (currentTdCount > rows)
                 {
                     rows = currentTdCount;
@@ -72,7 +73,7 @@ namespace RalreLin.Common.Logic.ContentFormatter.Strategies
         private void ParseTable(XElement element, TableCell[,] cells)
         {
             var rowNumber = 0;
-            foreach (var rowElement in element.Descendants("{http://www.w3.org/1999/xhtml}tr"))
+            foreach (var rowElement in element.Descendants("{http://www.w3.org/1999/xhtml}tr").Where(r => r.Ancestors("{http://www.w3.org/1999/xhtml}table").First() == element))
             {
                 ParseRow(rowElement, cells, rowNumber);
                 rowNumber++;

@@ -108,10 +108,13 @@ namespace RalreLin.Common.Logic.ContentFormatter.Document.Parts
 
         private void AddLowerOrderUnitParagraph(List<BuildingBlock> buildingBlocks)
         {
-            var labelParagraph = new TextParagraph(TextAttributes.Default, Label);
+            var labelParagraph = Label == null ? new TextParagraph(TextAttributes.Default) : new TextParagraph(TextAttributes.Default, Label);
             // Content follows the label in the same paragraph, such as a letter label and then its
             // text.
-            labelParagraph.AddContent(Content);
+            if (Content != null)
+            {
+                labelParagraph.AddContent(Content);
+            }
             labelParagraph.Indent = Level;
             buildingBlocks.Add(labelParagraph);
         }
