@@ -36,12 +36,14 @@ namespace RalreLin.Common.Tests
             }
         }
 
-        [Fact]
-        public void AccessCheckRefusesTheSignedInUser()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AccessCheckRefusesTheSignedInUserAndOneTheApiAnswers401(bool signIn)
         {
-            using (var lex = new LexStandIn())
+            using (var lex = new LexStandIn(signIn))
             {
-                Assert.True(lex.Authentication.Authenticated);
+                Assert.Equal(signIn, lex.Authentication.Authenticated);
                 Assert.False(lex.Api.CheckIfUserIsAuthorized());
             }
         }

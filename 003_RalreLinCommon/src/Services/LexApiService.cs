@@ -444,7 +444,8 @@ namespace RalreLin.Common.Services
             {
                 // GetResponse throws WebException for error status codes. Taking the response from
                 // the exception lets the status be logged and mapped by HandleResponseStatus
-                // instead of escaping here. If no response arrived at all, this is null.
+                // instead of escaping here. If no response arrived at all, the exception escapes.
+                if (exception.Response == null) throw;
                 response = (HttpWebResponse)exception.Response;
             }
 
@@ -570,13 +571,18 @@ namespace RalreLin.Common.Services
         public bool CheckIfUserIsAuthorized()
         {
             // Authorization is probed by looking up the signature of a fixed nro. Only
-            // UnauthorizedAccessException means not authorized; other failures propagate.
+            // UnauthorizedAccessException or a 401 answer means not authorized; other failures
+            // propagate.
             try
             {
                 this.GetSignature("16785996");
                 return true;
             }
             catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+            catch (WebException exception) when ((exception.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
             {
                 return false;
             }
