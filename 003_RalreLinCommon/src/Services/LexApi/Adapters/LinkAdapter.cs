@@ -89,7 +89,7 @@ namespace RalreLin.Common.Services.LexApi.Adapters
 
         /// <summary>
         /// The text shown for the link in the links pane: for a judgment its heading and theses,
-        /// otherwise the text of the unit (with its letter, when the document has one), or the
+        /// otherwise the text of the unit (down to its letter), or the
         /// beginning of the whole document.
         /// </summary>
         public string CreateContentPreview(string content, Link link)
@@ -109,13 +109,7 @@ namespace RalreLin.Common.Services.LexApi.Adapters
                     return _htmlConverter.Convert(document.GetBuildingBlocks().Take(DocumentPreviewBlocks));
                 }
 
-                IDocumentPart part = null;
-                if (!string.IsNullOrEmpty(link.Unit.Litera))
-                {
-                    part = document.GetElementById($"{unitId}lit({link.Unit.Litera})");
-                }
-
-                part = part ?? document.GetElementById(unitId);
+                var part = document.GetElementById(unitId);
 
                 return part == null
                     ? Resources.SimpleContentFormatterLogic_CantReadUnit
