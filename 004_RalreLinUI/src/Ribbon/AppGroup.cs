@@ -19,6 +19,7 @@ using RalreLin.Common.Notifications;
 using RalreLin.Common.Services;
 using RalreLin.Common.Statistics;
 using RalreLin.UI.About;
+using RalreLin.UI.Helpers;
 using RalreLin.UI.Messages;
 using RalreLin.UI.Properties;
 using RalreLin.UI.Ribbon.Factory;
@@ -376,13 +377,21 @@ namespace RalreLin.UI.Ribbon
             // run.
             DelayedAction(async () =>
             {
-                CheckForUpdateInfo();
-                await _authenticationContext.AutoLogOn();
+                // async void, so an exception is handled here; none could reach a caller.
+                try
+                {
+                    CheckForUpdateInfo();
+                    await _authenticationContext.AutoLogOn();
 
-                NativeMethods.SetForegroundWindow(_window.ActiveWindowHandle);
+                    NativeMethods.SetForegroundWindow(_window.ActiveWindowHandle);
 
-                RaisePropertyChanged();
-                Messenger.Default.Send(new RefreshRibbonMessage());
+                    RaisePropertyChanged();
+                    Messenger.Default.Send(new RefreshRibbonMessage());
+                }
+                catch (Exception e)
+                {
+                    ExceptionHandler.HandleUiException(this, e);
+                }
             });
 
             return true;
@@ -439,28 +448,42 @@ namespace RalreLin.UI.Ribbon
             // set before Start because the apartment cannot be changed once the thread is running.
             var wrapperThread = new Thread(new ParameterizedThreadStart((object w) =>
             {
-                var logDirctoryPath = Logger.GetPath();
-                var sendTime = DateTime.Now;
-                var fileName = string.Format(Resources.AppGroup_RaportEmailMessage, 
-                                             sendTime.ToString("dd.MM.yyyy"), 
-                                             sendTime.ToString("HH:mm:ss"),
-                                             Global.Version,
-                                             _authenticationContext.Login,
-                                             logDirctoryPath);
-                // The wait cursor is reset only after the send call returns. An exception in
-                // SendZipFileFromDirectory would skip the reset.
-                Mouse.OverrideCursor = Cursors.Wait;
-                var sendingResult = _sendByEmail.SendZipFileFromDirectory(
-                    Resources.SendingEmail_Raport_Subject,
-                    fileName,
-                    logDirctoryPath,
-                    Resources.AboutView_HelpDeskEmail,
-                    _companyName);
-                Mouse.OverrideCursor = null;
-                // Only results greater than 1 are reported as an email client error.
-                if (sendingResult > 1)
+                try
                 {
-                    Messenger.Default.Send(new ShowMessageBoxMessage { Icon = MessageBoxImage.Error, Message = Resources.EmailClient_Error });
+                    var logDirctoryPath = Logger.GetPath();
+                    var sendTime = DateTime.Now;
+                    var fileName = string.Format(Resources.AppGroup_RaportEmailMessage, 
+                                                 sendTime.ToString("dd.MM.yyyy"), 
+                                                 sendTime.ToString("HH:mm:ss"),
+                                                 Global.Version,
+                                                 _authenticationContext.Login,
+                                                 logDirctoryPath);
+                    // The cursor belongs to the UI thread, so it is set and reset through its
+                    // dispatcher; the reset runs even when the send throws.
+                    _dispatcher.Invoke(() => Mouse.OverrideCursor = Cursors.Wait);
+                    int sendingResult;
+                    try
+                    {
+                        sendingResult = _sendByEmail.SendZipFileFromDirectory(
+                            Resources.SendingEmail_Raport_Subject,
+                            fileName,
+                            logDirctoryPath,
+                            Resources.AboutView_HelpDeskEmail,
+                            _companyName);
+                    }
+                    finally
+                    {
+                        _dispatcher.Invoke(() => Mouse.OverrideCursor = null);
+                    }
+                    // Only results greater than 1 are reported as an email client error.
+                    if (sendingResult > 1)
+                    {
+                        Messenger.Default.Send(new ShowMessageBoxMessage { Icon = MessageBoxImage.Error, Message = Resources.EmailClient_Error });
+                    }
+                }
+                catch (Exception e)
+                {
+                    ExceptionHandler.HandleUiException(this, e);
                 }
             }));
 
