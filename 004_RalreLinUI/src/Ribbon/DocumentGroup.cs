@@ -227,6 +227,7 @@ namespace RalreLin.UI.Ribbon
                         Icon = MessageBoxImage.Error,
                         Message = Resources.DocTemplates_FindTemplatesError
                     });
+                    return;
                 }
                 var dialog = new OpenFileDialog
                 {
@@ -315,21 +316,34 @@ namespace RalreLin.UI.Ribbon
             }
             // For example, "Contract.docx" becomes "Contract.pdf" in the user's temp folder,
             // overwriting any file of that name.
-            var filename = currentDocument.Name.Replace(".docx", ".pdf");
+            var filename = Path.ChangeExtension(currentDocument.Name, ".pdf");
             var path = Path.Combine(Path.GetTempPath(), filename);
 
             // Removing and restoring link styling edits the document. Restoring Saved afterwards
             // stops the user being asked to save changes they never made.
             var saved = currentDocument.Saved;
-            using (new SuspendedEventsScope(_document))
+            try
             {
-                // Link styling is stripped only for the export and then reapplied. Events are
-                // suspended so these edits do not reach document handlers.
-                _linksStyleLogic.RemoveLinksStyle();
-                _document.CurrentDocument.Document.ExportAsFixedFormat(path, WdExportFormat.wdExportFormatPDF, false, WdExportOptimizeFor.wdExportOptimizeForPrint);
-                _linksStyleLogic.StylizeLinks();
+                using (new SuspendedEventsScope(_document))
+                {
+                    // Link styling is stripped only for the export and then reapplied, also when
+                    // the export fails. Events are suspended so these edits do not reach document
+                    // handlers.
+                    _linksStyleLogic.RemoveLinksStyle();
+                    try
+                    {
+                        _document.CurrentDocument.Document.ExportAsFixedFormat(path, WdExportFormat.wdExportFormatPDF, false, WdExportOptimizeFor.wdExportOptimizeForPrint);
+                    }
+                    finally
+                    {
+                        _linksStyleLogic.StylizeLinks();
+                    }
+                }
             }
-            currentDocument.Saved = saved;
+            finally
+            {
+                currentDocument.Saved = saved;
+            }
 
             SendDocument(path, filename);
         }
@@ -345,6 +359,8 @@ namespace RalreLin.UI.Ribbon
                 if (_enabledSendEmail)
                 {
                     _enabledSendEmail = false;
+                    // Taken here, on the UI thread; the worker thread has no dispatcher of its own.
+                    var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
                     var thread = new System.Threading.Thread(s =>
                     {
                         try
@@ -354,7 +370,7 @@ namespace RalreLin.UI.Ribbon
                             // client error.
                             if (code > 1)
                             {
-                                System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
+                                dispatcher.Invoke(() =>
                                 {
                                     Messenger.Default.Send(new ShowMessageBoxMessage
                                     {
