@@ -3,6 +3,7 @@ using GalaSoft.MvvmLight.Messaging;
 using RalreLin.Common.Authentication;
 using RalreLin.Common.Logging;
 using RalreLin.Common.Services;
+using RalreLin.UI.Helpers;
 using RalreLin.UI.Messages;
 using RalreLin.UI.Ribbon.Factory;
 using RalreLin.UI.Wait;
@@ -112,24 +113,31 @@ namespace RalreLin.UI.Ribbon
 
             /// <summary>
             /// async void: the sender's Send returns at the first await and does not wait for
-            /// sign-in to finish.
+            /// sign-in to finish, so an exception is handled here.
             /// </summary>
             private async void AuthenticationRequestHandler(AuthenticationRequestMessage message)
             {
-                  // Silent sign-in comes first. The interactive OAuth flow runs only if it did not
-                  // authenticate.
-                  await _authenticationContext.AutoLogOn();
-                  if (!_authenticationContext.Authenticated)
+                  try
                   {
-                    await _authenticationContext.LogOnWithOAuth();
-                    // Brings Word back to the front after the OAuth window.
-                    Common.NativeMethods.SetForegroundWindow(_window.ActiveWindowHandle);
+                        // Silent sign-in comes first. The interactive OAuth flow runs only if it
+                        // did not authenticate.
+                        await _authenticationContext.AutoLogOn();
+                        if (!_authenticationContext.Authenticated)
+                        {
+                          await _authenticationContext.LogOnWithOAuth();
+                          // Brings Word back to the front after the OAuth window.
+                          Common.NativeMethods.SetForegroundWindow(_window.ActiveWindowHandle);
+                        }
+                        if (_authenticationContext.Authenticated && !_lexApiService.CheckIfUserIsAuthorized())
+                        {
+                              // A signed-in user without access is signed out again, so GetEnabled
+                              // treats them as unauthenticated.
+                              _authenticationContext.Clear();
+                        }
                   }
-                  if (_authenticationContext.Authenticated && !_lexApiService.CheckIfUserIsAuthorized())
+                  catch (Exception e)
                   {
-                        // A signed-in user without access is signed out again, so GetEnabled
-                        // treats them as unauthenticated.
-                        _authenticationContext.Clear();
+                        ExceptionHandler.HandleUiException(this, e);
                   }
             }
 
@@ -177,9 +185,15 @@ namespace RalreLin.UI.Ribbon
             private void WaitDialogProgressChanged(int progress)
             {
                   // Invoke is synchronous, so the reporting thread waits until the model is
-                  // updated.
-                  _waitViewDispatcher.Invoke(() =>
+                  // updated. A finish message clears both fields; progress reported after it, or
+                  // queued behind it, has no dialog to go to.
+                  var dispatcher = _waitViewDispatcher;
+                  if (dispatcher == null)
+                        return;
+                  dispatcher.Invoke(() =>
                   {
+                        if (_waitView == null)
+                              return;
                         var model = (IWaitViewModel)_waitView.DataContext;
 
                         model.Progress = progress;
@@ -208,7 +222,7 @@ namespace RalreLin.UI.Ribbon
                   var handler = PropertyChanged;
                   if (handler != null)
                   {
-                        handler(this, new PropertyChangedEventArgs((string)null));
+                        handler(this, new PropertyChangedEventArgs(propertyName));
                   }
             }
         }
