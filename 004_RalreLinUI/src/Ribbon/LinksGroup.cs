@@ -200,8 +200,9 @@ namespace RalreLin.UI.Ribbon
 
         /// <summary>
         /// Loads saved links once per document. The LinksLoaded flag is set before the refresh, so
-        /// a failed refresh is not retried on the next click. The document's Saved flag is put back
-        /// on every path, so restoring alone never marks the document as modified.
+        /// a failed refresh is not retried on the next click; a failed restore leaves it unset, so
+        /// the restore is. The document's Saved flag is put back on every path, so restoring alone
+        /// never marks the document as modified.
         /// </summary>
         private void RestoreLinks()
         {
@@ -210,8 +211,7 @@ namespace RalreLin.UI.Ribbon
 
             var wasSaved = _document.CurrentDocument.Document.Saved;
 
-            RestoreSavedLinks();
-            _document.CurrentDocument.LinksLoaded = true;
+            _document.CurrentDocument.LinksLoaded = RestoreSavedLinks();
 
             // With no links there is nothing to refresh online, so the pane is neither reloaded
             // nor shown.
@@ -273,17 +273,22 @@ namespace RalreLin.UI.Ribbon
             }
         }
 
-        private void RestoreSavedLinks()
+        /// <summary>
+        /// False when the restore failed.
+        /// </summary>
+        private bool RestoreSavedLinks()
         {
             try
             {
                 _linksLogic.RestoreSavedLinks();
+                return true;
             }
-            catch (InvalidOperationException)
+            catch (InvalidOperationException e)
             {
                 // Only InvalidOperationException is absorbed here. Other exceptions from restoring
                 // propagate to the caller.
-                MessageBox.Show("Error", "Name", MessageBoxButton.OK, MessageBoxImage.Error);
+                ExceptionHandler.HandleException(e, Logger);
+                return false;
             }
 
         }
@@ -332,7 +337,7 @@ namespace RalreLin.UI.Ribbon
             return true;
         }
 
-        [Statistics("JednostkaRedWstawZalacznik", "Start")]
+        [Statistics("SprawdzanieDokUsunLinki", "Start")]
         public virtual void OnDeleteLinksButton(IRibbonControl control)
         {
             if (!_hyperlinkLogic.AnyLinksToLexHyperlinksExists())
