@@ -719,7 +719,7 @@ namespace RalreLin.UI.TaskPanes.Links
         {
             Execute(() =>
             {
-                _enabledSendEmail = false;
+                SetEnabledSendEmail(false);
                 var thread = new Thread(w =>
                 {
                     try
@@ -743,11 +743,25 @@ namespace RalreLin.UI.TaskPanes.Links
                     }
                     finally
                     {
-                        _enabledSendEmail = true;
+                        SetEnabledSendEmail(true);
                     }
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
+            });
+        }
+
+        /// <summary>
+        /// Sets the flag behind both send commands and tells their controls, on the UI thread, to
+        /// query it again.
+        /// </summary>
+        private void SetEnabledSendEmail(bool enabled)
+        {
+            _enabledSendEmail = enabled;
+            Dispatcher.Invoke(() =>
+            {
+                SendPdfDocumentByEmailCommand.RaiseCanExecuteChanged();
+                SendDocxDocumentByEmailCommand.RaiseCanExecuteChanged();
             });
         }
 
@@ -769,7 +783,7 @@ namespace RalreLin.UI.TaskPanes.Links
                     _selectedLink.Thesises,
                     ConvertFileType.Docx);
 
-                _enabledSendEmail = false;
+                SetEnabledSendEmail(false);
                 var thread = new Thread(w =>
                 {
                     try
@@ -793,17 +807,15 @@ namespace RalreLin.UI.TaskPanes.Links
                     }
                     finally
                     {
-                        _enabledSendEmail = true;
+                        SetEnabledSendEmail(true);
                         try
                         {
-                            // A failed delete is logged and then rethrown on the background
-                            // thread, where no handler catches it.
+                            // A failed delete is only logged; the file stays in the temp folder.
                             System.IO.File.Delete(documentPath);
                         }
                         catch (Exception ex)
                         {
                             Logger.Error(ex);
-                            throw;
                         }
                     }
                 });
