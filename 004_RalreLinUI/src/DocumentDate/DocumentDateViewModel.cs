@@ -69,9 +69,9 @@ namespace RalreLin.UI.DocumentDate
             _longActionFactory = longActionFactory;
             _ralreLinDocument = document;
             _statisticsService = statisticsService;
-            // Falls back to the current time, time part included, when no date is stored, whereas
-            // GetDocumentDate falls back to today's date only.
-            SelectedDate = dateLogic.GetDocumentDate() ?? DateTime.Now;
+            // Falls back to today's date, without a time part, when no date is stored, as
+            // GetDocumentDate does.
+            SelectedDate = dateLogic.GetDocumentDate() ?? DateTime.Now.Date;
             SaveSelectedDateCommand = new RelayCommand(SaveSelectedDate);
             SaveActualDateCommand = new RelayCommand(SaveActualDate);
         }
