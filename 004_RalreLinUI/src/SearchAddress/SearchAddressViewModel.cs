@@ -186,11 +186,12 @@ namespace RalreLin.UI.SearchAddress
 
         /// <summary>
         /// Clears old results first so a failed search leaves the list empty. A new token source
-        /// replaces the previous one on every search.
+        /// replaces the previous one on every search, and the previous search is cancelled.
         /// </summary>
         private void SearchAddress()
         {
             Addresses = null;
+            _cancellationTokenSource?.Cancel();
             _cancellationTokenSource = new CancellationTokenSource();
 
             // Sources needing login go through the authenticated invoker, which is also used again
@@ -276,7 +277,8 @@ namespace RalreLin.UI.SearchAddress
         {
             IsSearchingInProgress = true;
             // The token is passed to StartNew as well as checked inside, so a search cancelled
-            // before starting never runs.
+            // before starting never runs. It is this search's own token, not that of a later one.
+            var token = _cancellationTokenSource.Token;
             Task.Factory.StartNew(() =>
             {
                 List<Entry> entries = null;
@@ -307,7 +309,7 @@ namespace RalreLin.UI.SearchAddress
                 {
                     // If the view was closed meanwhile, cancellation ends the task silently
                     // instead of showing an error dialog.
-                    _cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                    token.ThrowIfCancellationRequested();
                     var apiException = ex as ApiException;
 
                     _dispatcher.Invoke(() =>
@@ -318,6 +320,9 @@ namespace RalreLin.UI.SearchAddress
                     });
                 }
 
+                // Results and the busy flag of a cancelled search are discarded rather than
+                // assigned to a closed view or over those of a newer search.
+                token.ThrowIfCancellationRequested();
                 // After a handled failure success stays false, so the busy flag is cleared here
                 // too; clearing it twice is harmless.
                 if (!success)
@@ -326,16 +331,13 @@ namespace RalreLin.UI.SearchAddress
                 }
                 else
                 {
-                    // Results arriving after cancellation are discarded rather than assigned to a
-                    // closed view.
-                    _cancellationTokenSource.Token.ThrowIfCancellationRequested();
                     _dispatcher.Invoke(() =>
                     {
                         Addresses = entries;
                         IsSearchingInProgress = false;
                     });
                 }
-            }, _cancellationTokenSource.Token);
+            }, token);
         }
 
         private bool CanDoSearch()
