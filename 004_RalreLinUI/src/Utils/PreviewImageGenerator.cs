@@ -43,28 +43,32 @@ namespace RalreLin.UI.Utils
             // and the text keeps the same pixel size as at 96 DPI.
             float dpix = GetDpiFactor();
             int titleHeight = TitleHeight;
-            Font strongFont = new Font(StrongFont.FontFamily, StrongFont.Size * dpix, StrongFont.Style);
-            Font font = new Font(DefaultFont.FontFamily, DefaultFont.Size * dpix, DefaultFont.Style);
+            using Font strongFont = new Font(StrongFont.FontFamily, StrongFont.Size * dpix, StrongFont.Style);
+            using Font font = new Font(DefaultFont.FontFamily, DefaultFont.Size * dpix, DefaultFont.Style);
 
             var bitmap = new Bitmap(width, height);
             // For a 200x100 bitmap the title strip covers y 80 to 100 and the text area covers y 0
             // to 80.
             var titleRect = new RectangleF(0, height - titleHeight, width, titleHeight);
             var textRect =  new RectangleF(0, 0, width, height - titleHeight);
-            var stringFormat = new StringFormat()
+            using var stringFormat = new StringFormat()
             {
                 Alignment = StringAlignment.Center,
                 LineAlignment = StringAlignment.Center
             };
 
-            Graphics graphics = Graphics.FromImage(bitmap);
+            // Everything but the bitmap is released when the method returns.
+            using Graphics graphics = Graphics.FromImage(bitmap);
+            using var borderPen = new Pen(BorderColor);
+            using var titleBrush = new SolidBrush(TitleColor);
+            using var textBrush = new SolidBrush(ForegroundColor);
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
             graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
             graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
             graphics.Clear(BackgroundColor);
-            graphics.DrawRectangle(new Pen(BorderColor), new Rectangle(0, 0, width, height));
-            graphics.DrawString(unit.Name, strongFont, new SolidBrush(TitleColor), titleRect, stringFormat);
-            graphics.DrawString(GetEditorialUnitPreviewText(unit), font, new SolidBrush(ForegroundColor), textRect, stringFormat);
+            graphics.DrawRectangle(borderPen, new Rectangle(0, 0, width, height));
+            graphics.DrawString(unit.Name, strongFont, titleBrush, titleRect, stringFormat);
+            graphics.DrawString(GetEditorialUnitPreviewText(unit), font, textBrush, textRect, stringFormat);
             graphics.Flush();
 
             return bitmap;
