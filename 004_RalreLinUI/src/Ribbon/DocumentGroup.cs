@@ -227,7 +227,6 @@ namespace RalreLin.UI.Ribbon
                         Icon = MessageBoxImage.Error,
                         Message = Resources.DocTemplates_FindTemplatesError
                     });
-                    return;
                 }
                 var dialog = new OpenFileDialog
                 {

@@ -201,7 +201,7 @@ namespace RalreLin.UI.Ribbon
         /// <summary>
         /// Loads saved links once per document. The LinksLoaded flag is set before the refresh, so
         /// a failed refresh is not retried on the next click; a failed restore leaves it unset, so
-        /// the restore is. The document's Saved flag is put back on every path, so restoring alone
+        /// the next click restores again. The document's Saved flag is put back on every path, so restoring alone
         /// never marks the document as modified.
         /// </summary>
         private void RestoreLinks()

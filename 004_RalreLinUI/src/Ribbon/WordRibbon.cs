@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Messaging;
 using RalreLin.Common.Authentication;
 using RalreLin.Common.Logging;
 using RalreLin.Common.Services;
-using RalreLin.UI.Helpers;
 using RalreLin.UI.Messages;
 using RalreLin.UI.Ribbon.Factory;
 using RalreLin.UI.Wait;
@@ -113,31 +112,24 @@ namespace RalreLin.UI.Ribbon
 
             /// <summary>
             /// async void: the sender's Send returns at the first await and does not wait for
-            /// sign-in to finish, so an exception is handled here.
+            /// sign-in to finish.
             /// </summary>
             private async void AuthenticationRequestHandler(AuthenticationRequestMessage message)
             {
-                  try
+                  // Silent sign-in comes first. The interactive OAuth flow runs only if it did not
+                  // authenticate.
+                  await _authenticationContext.AutoLogOn();
+                  if (!_authenticationContext.Authenticated)
                   {
-                        // Silent sign-in comes first. The interactive OAuth flow runs only if it
-                        // did not authenticate.
-                        await _authenticationContext.AutoLogOn();
-                        if (!_authenticationContext.Authenticated)
-                        {
-                          await _authenticationContext.LogOnWithOAuth();
-                          // Brings Word back to the front after the OAuth window.
-                          Common.NativeMethods.SetForegroundWindow(_window.ActiveWindowHandle);
-                        }
-                        if (_authenticationContext.Authenticated && !_lexApiService.CheckIfUserIsAuthorized())
-                        {
-                              // A signed-in user without access is signed out again, so GetEnabled
-                              // treats them as unauthenticated.
-                              _authenticationContext.Clear();
-                        }
+                    await _authenticationContext.LogOnWithOAuth();
+                    // Brings Word back to the front after the OAuth window.
+                    Common.NativeMethods.SetForegroundWindow(_window.ActiveWindowHandle);
                   }
-                  catch (Exception e)
+                  if (_authenticationContext.Authenticated && !_lexApiService.CheckIfUserIsAuthorized())
                   {
-                        ExceptionHandler.HandleUiException(this, e);
+                        // A signed-in user without access is signed out again, so GetEnabled
+                        // treats them as unauthenticated.
+                        _authenticationContext.Clear();
                   }
             }
 
