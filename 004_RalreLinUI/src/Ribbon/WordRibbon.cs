@@ -177,9 +177,15 @@ namespace RalreLin.UI.Ribbon
             private void WaitDialogProgressChanged(int progress)
             {
                   // Invoke is synchronous, so the reporting thread waits until the model is
-                  // updated.
-                  _waitViewDispatcher.Invoke(() =>
+                  // updated. A finish message clears both fields; progress reported after it, or
+                  // queued behind it, has no dialog to go to.
+                  var dispatcher = _waitViewDispatcher;
+                  if (dispatcher == null)
+                        return;
+                  dispatcher.Invoke(() =>
                   {
+                        if (_waitView == null)
+                              return;
                         var model = (IWaitViewModel)_waitView.DataContext;
 
                         model.Progress = progress;
@@ -208,7 +214,7 @@ namespace RalreLin.UI.Ribbon
                   var handler = PropertyChanged;
                   if (handler != null)
                   {
-                        handler(this, new PropertyChangedEventArgs((string)null));
+                        handler(this, new PropertyChangedEventArgs(propertyName));
                   }
             }
         }
