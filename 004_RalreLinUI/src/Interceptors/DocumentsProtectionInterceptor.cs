@@ -24,17 +24,14 @@ namespace RalreLin.UI.Interceptors
         /// </remarks>
         public void Intercept(IInvocation invocation)
         {
-            // The first argument is taken as the ribbon control. When present,
-            // DocumentProtectedMessage is always sent; a visible context proceeds directly, while
-            // no sender or a hidden context goes through the protected invoker.
+            // The first argument is taken as the ribbon control. A hidden context proceeds
+            // directly, while no sender or a visible context goes through the protected invoker.
             var sender = invocation.Arguments.FirstOrDefault();
             if (sender != null)
             {
-                Messenger.Default.Send(new DocumentProtectedMessage());
-
                 // Context is read dynamically, so Visible is bound at runtime; a sender that is
                 // not an IRibbonControl throws InvalidCastException.
-                if (((dynamic)((IRibbonControl)sender).Context).Visible)
+                if (!((dynamic)((IRibbonControl)sender).Context).Visible)
                 {
                     invocation.Proceed();
                     return;                 

@@ -14,15 +14,15 @@ namespace RalreLin.UI.Utils
             Action action, 
             Action errorAction = null)
         {
-            CheckForDocumentIsProtected(action);
+            CheckForDocumentIsProtected(action, errorAction);
         }
 
-        private void CheckForDocumentIsProtected(Action action)
+        private void CheckForDocumentIsProtected(Action action, Action errorAction)
         {
             var message = new DocumentProtectedMessage();
             // Send is synchronous, so IsProtected has been set by the receivers before it is read.
             Messenger.Default.Send(message);
-            if (message.IsProtected) { /* do nothing */ }
+            if (message.IsProtected) errorAction?.Invoke();
             else action.Invoke();
         }
     }
