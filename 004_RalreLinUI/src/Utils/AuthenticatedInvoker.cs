@@ -35,7 +35,7 @@ namespace RalreLin.UI.Utils
 
         public void InvokeWithoutRetry(Action action)
         {
-            Invoke(action, null, 3);
+            Invoke(action, null, 0);
         }
 
         public void Invoke(Action action, Action errorAction=null, int retryCount=3)
