@@ -72,7 +72,7 @@ namespace RalreLin.UI.TaskPanes
             foreach (var taskPaneType in taskPaneTypes)
             {
                 // skip this type if a pane of it already exists for the active window
-                if (taskPanes.Any(t => t.Type == taskPaneType.Item1 && t.Pane.Window == activeWindow))
+                if (taskPanes.Any(t => t.Type == taskPaneType.Item1 && t.Pane != null && (WordApi.Window)t.Pane.Window == activeWindow))
                 {
                     TaskPanesManager.Logger.DebugFormat("TaskPanesFactory.AddToCollection: >>> pane found, skipping.");
                     continue;
@@ -139,9 +139,13 @@ namespace RalreLin.UI.TaskPanes
             var sourceWindow = windows.First();
 
             // Matches by the runtime type of the content control, i.e. the same TaskPaneHost
-            // subclass. First throws InvalidOperationException if the first window has no such
-            // pane.
-            var sourceTaskPaneCollectionPane = taskPanes.First(t => t.Pane != null && t.Pane.Window == sourceWindow && t.Pane.ContentControl.GetType() == taskPane.ContentControl.GetType());
+            // subclass. Nothing is attached if the first window has no such pane.
+            var sourceTaskPaneCollectionPane = taskPanes.FirstOrDefault(t => t.Pane != null && (WordApi.Window)t.Pane.Window == sourceWindow && t.Pane.ContentControl.GetType() == taskPane.ContentControl.GetType());
+            if (sourceTaskPaneCollectionPane == null)
+            {
+                return;
+            }
+
             var sourcePaneContentControl = sourceTaskPaneCollectionPane.Pane.ContentControl as TaskPaneHost;
             var destinationPaneContentControl = taskPane.ContentControl as TaskPaneHost;
             // The same view-model object is now the DataContext of both views, so changes show in

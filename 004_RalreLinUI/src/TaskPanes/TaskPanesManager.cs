@@ -261,6 +261,7 @@ namespace RalreLin.UI.TaskPanes
                 }
             }
 
+            window = window ?? _wordApplication.Window;
             return _addin.AddinTaskPanes.Any(t => (WordApi.Window)t.Pane.Window == window && t.Pane.ContentControl is TaskPaneHost);
         }
 
@@ -395,9 +396,9 @@ namespace RalreLin.UI.TaskPanes
                 }
                 finally
                 {
-                    // Runs even when disposing or deleting threw, so a broken pane still leaves
-                    // the collection.
-                    taskPane.Pane.Dispose();
+                    // Runs even when disposing or deleting threw, so a broken pane, or an entry
+                    // whose pane was never created, still leaves the collection.
+                    taskPane.Pane?.Dispose();
                     innerList.Remove(taskPane);
                 }
             }
@@ -480,7 +481,7 @@ namespace RalreLin.UI.TaskPanes
             {
                 try
                 {
-                    if (taskPane.Pane.Window == window)
+                    if ((WordApi.Window)taskPane.Pane.Window == window)
                     {
                         taskPanesToRemove.Add(taskPane);
                     }
