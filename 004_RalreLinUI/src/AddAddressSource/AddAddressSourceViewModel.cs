@@ -163,7 +163,7 @@ namespace RalreLin.UI.AddAddressSource
             var message = new OpenDialogMessage
             {
                 DialogType = typeof(OpenFileDialog),
-                InitialDirectory = DefinitionFilePath ?? Environment.SpecialFolder.MyComputer.ToString(),
+                InitialDirectory = string.IsNullOrEmpty(DefinitionFilePath) ? Environment.GetFolderPath(Environment.SpecialFolder.MyComputer) : DefinitionFilePath,
                 WindowTitle = Resources.AddAddressSource_InstallDirOfKPorKN,
                 DefaultExt = extension,
                 Filter = string.Format("{0}({1})|{1}", Resources.AddAddressSource_FileDialogFilterFileDescription, settings.AddressApiDefinitionFilename)
@@ -245,7 +245,7 @@ namespace RalreLin.UI.AddAddressSource
 
         private void LoadSourceDefinitionFile()
         {
-            using (var fsource = new FileStream(DefinitionFilePath, FileMode.Open))
+            using (var fsource = new FileStream(DefinitionFilePath, FileMode.Open, FileAccess.Read))
             using (var sr = new StreamReader(fsource))
             {
                 var apiDefinition = JsonConvert.DeserializeObject<ApiDefinition>(sr.ReadToEnd(), JsonSettings.CreateNonPublicJsonSettings());
@@ -270,13 +270,13 @@ namespace RalreLin.UI.AddAddressSource
                 return;
             }
 
-            // A new source for each attempt; Close cancels only this one.
-            _cancellationTokenSource = new CancellationTokenSource();
+            // A new source for each attempt; Close and Reset cancel only this one.
+            var cancellationTokenSource = _cancellationTokenSource = new CancellationTokenSource();
             Task.Factory.StartNew(() =>
             {
                 var isConnectionValid = CheckConnectionWithApi();
 
-                _cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
                 // Property changes and the settings write must run on the UI thread.
                 _dispatcher.Invoke(() =>
@@ -298,6 +298,8 @@ namespace RalreLin.UI.AddAddressSource
 
         private void Reset()
         {
+            // A check still running must not save the cleared fields or switch to Result mode.
+            _cancellationTokenSource?.Cancel();
             SetDefaultValues();
             ChangeMode(ViewMode.Simple);
         }
