@@ -368,12 +368,16 @@ namespace RalreLin.UI.Links
                     () =>
                     {
                         // Error path of the invoker: removes whatever links were already stored
-                        // and closes the dialog.
+                        // and closes the dialog, then reconnects the document events. They are
+                        // disconnected first, as the action may have failed before disconnecting
+                        // them, and connecting twice would handle each event twice.
                         _dispatcher.Invoke(() =>
                         {
                             UndoChanges();
                             RaiseRequestClose();
                         });
+                        _ralreLinDocument.DisconnectEvents();
+                        _ralreLinDocument.ConnectEvents();
                     }, 3);
                 }
                 catch (Exception e)
@@ -381,6 +385,9 @@ namespace RalreLin.UI.Links
                     // The message defaults to the generic error text; an ApiException supplies its
                     // own message and a WebException selects the connection-error text.
                     ExceptionHandler.HandleException(e, Logger, false);
+                    // As on the invoker's error path, the document events are reconnected once.
+                    _ralreLinDocument.DisconnectEvents();
+                    _ralreLinDocument.ConnectEvents();
                     string msg = UI.Properties.Resources.LinksView_Error_Exception;
                     if (e is ApiException)
                         msg = ExceptionHandler.GetMessageForException((ApiException)e);
@@ -486,7 +493,7 @@ namespace RalreLin.UI.Links
 
         /// <summary>
         /// Polish plural of the word for links. Examples: 1 gives the single form; 3 few; 12 many;
-        /// 22 few; 25 many; 0 many, since its last digit is 0.
+        /// 22 few; 25 many; 112 many; 0 many, since its last digit is 0.
         /// </summary>
         private string GetLinkWordForm(int count)
         {
@@ -499,7 +506,7 @@ namespace RalreLin.UI.Links
             else
             {
                 var lastDigit = count % 10;
-                if (lastDigit >= 2 && lastDigit <= 4)
+                if (lastDigit >= 2 && lastDigit <= 4 && (count % 100 < 12 || count % 100 > 14))
                     return UI.Properties.Resources.LinksView_Summary_FewLinks;
                 else
                     return UI.Properties.Resources.LinksView_Summary_MultipleLinks;
