@@ -71,7 +71,7 @@ namespace RalreLin.UI.Behaviors
 
         private static object OnCoerceDefaultDataTemplate(DependencyObject o, object basevalue)
         {
-            return ((ChangeSelectedItemTemplateBehavior)o).OnCoerceSelectedItemDataTemplate(basevalue);
+            return ((ChangeSelectedItemTemplateBehavior)o).OnCoerceDefaultDataTemplate(basevalue);
         }
 
         protected virtual object OnCoerceDefaultDataTemplate(object newValue)
@@ -105,7 +105,7 @@ namespace RalreLin.UI.Behaviors
 
         private static object OnCoerceTarget(DependencyObject o, object basevalue)
         {
-            return ((ChangeSelectedItemTemplateBehavior)o).OnCoerceSelectedItemDataTemplate(basevalue);
+            return ((ChangeSelectedItemTemplateBehavior)o).OnCoerceTarget(basevalue);
         }
 
         #region Target virtual properties.

@@ -14,15 +14,17 @@ namespace RalreLin.UI.Behaviors
 
         protected override void OnAttached()
         {
-            _parentWindow = Window.GetWindow(AssociatedObject);
-
-            if (_parentWindow == null)
-            {
-                return;
-            }
-
             AssociatedObject.MouseLeftButtonDown += (sender, e) =>
             {
+                // Looked up at each press, as the element may not be in a window yet when the
+                // behavior is attached.
+                _parentWindow = Window.GetWindow(AssociatedObject);
+
+                if (_parentWindow == null)
+                {
+                    return;
+                }
+
                 _mouseStartPosition = e.GetPosition(_parentWindow);
                 // Focus is cleared while dragging and the element focused before is restored on
                 // release.

@@ -64,9 +64,9 @@ namespace RalreLin.UI.Extensions
         private static void lv_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             ListView listView = sender as ListView;
-            // Resizing is skipped until the ListView is loaded; the Loaded handler performs the
-            // first sizing.
-            if (listView.IsLoaded)
+            // Resizing is skipped until the ListView is loaded, the Loaded handler performing the
+            // first sizing, and while Stretch is false.
+            if (listView.IsLoaded && GetStretch(listView))
             {
                 SetColumnWidths(listView);
             }
@@ -76,7 +76,10 @@ namespace RalreLin.UI.Extensions
         private static void lv_Loaded(object sender, RoutedEventArgs e)
         {
             ListView listView = sender as ListView;
-            SetColumnWidths(listView);
+            if (GetStretch(listView))
+            {
+                SetColumnWidths(listView);
+            }
         }
 
         // Sets the column widths

@@ -21,6 +21,9 @@ namespace RalreLin.UI.TaskPanes.Sample
     {
         public SampleTaskPaneViewModel(IAuthenticatedInvoker authenticatedInvoker) : base(authenticatedInvoker)
         {
+            ClearLogCommand = new RelayCommand(ClearLog);
+            _borgEnabled = Settings.Default.BorgEnabled;
+            _lexApiEnabled = Settings.Default.LexApiEnabled;
         }
 
         /// <summary>
