@@ -68,6 +68,32 @@ namespace RalreLin.Word.Tests
         }
 
         [Theory]
+        [InlineData("Poprzez\tprzelew.", "Przez\tprzelew.\r")]
+        [InlineData("Zapłata poprzez\vprzelew.", "Zapłata przez\vprzelew.\r")]
+        [InlineData("Strona winna\tzapłacić.", "Strona powinna\tzapłacić.\r")]
+        public void ACorrectionKeepsTheTabsAndBreaksAroundTheError(string text, string corrected)
+        {
+            var document = NewDocument(text);
+            var logic = Resolve<ILinguisticErrorsLogic>();
+
+            logic.UpdateDocument(logic.FindLinguisticErrors(), new List<LinguisticError>());
+
+            Assert.Equal(corrected, Text(document));
+        }
+
+        [Fact]
+        public void AnErrorIgnoredOnceBeforeATabKeepsItsPlace()
+        {
+            var document = NewDocument("Strona winna\tzapłacić.");
+            var logic = Resolve<ILinguisticErrorsLogic>();
+
+            logic.UpdateDocument(new List<LinguisticError>(), logic.FindLinguisticErrors());
+
+            Assert.Equal("Strona winna\tzapłacić.\r", Text(document));
+            Assert.Empty(Found());
+        }
+
+        [Theory]
         [InlineData("Poprzez przelew.", "Poprzez -> Przez")]
         [InlineData("Wymiana na dzień dzisiejszy trwa.", "na dzień dzisiejszy -> obecnie")]
         [InlineData("Zapłata poprzezprzelew.", null)]

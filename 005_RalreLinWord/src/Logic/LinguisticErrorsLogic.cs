@@ -274,8 +274,8 @@ namespace RalreLin.Word.Logic
         }
 
         /// <summary>
-        /// Only applies when the correct value contains the incorrect one. A hit strictly inside an
-        /// occurrence of the correct value is part of correct text.
+        /// Only applies when the correct value contains the incorrect one. A hit inside an
+        /// occurrence of the correct value, its start included, is part of correct text.
         /// </summary>
         private bool LinguisticErrorIsInCorrectWord(string text, string incorrectValue, string correctValue, int pos)
         {
@@ -283,7 +283,7 @@ namespace RalreLin.Word.Logic
             var positionsInParent = text.AllIndexesOf(correctValue);
             foreach (var index in positionsInParent)
             {
-                if (pos > index && pos < index + correctValue.Length)
+                if (pos >= index && pos < index + correctValue.Length)
                 {
                     return true;
                 }
@@ -351,7 +351,7 @@ namespace RalreLin.Word.Logic
                     // this, ToDictionary would throw on the null key.
                     if (ignoredErrors.Count == 1 && ignoredErrors.First().BookmarkName == null)
                     {
-                        return;
+                        ignoredErrors.Clear();
                     }
 
                     // Bookmark names must be unique here, or ToDictionary throws.
@@ -469,8 +469,15 @@ namespace RalreLin.Word.Logic
             }
 
             // The tail goes into a new run after the original, copying its run properties so
-            // formatting is kept.
+            // formatting is kept. What follows the text in its run moves after the tail, so the
+            // order stays.
             var newTextEntry = CreateTextSibling(text.Item1);
+            foreach (var sibling in text.Item1.ElementsAfter().ToList())
+            {
+                sibling.Remove();
+                newTextEntry.Parent.AppendChild(sibling);
+            }
+
             var textContent = text.Item1.Text;
             text.Item1.Text = textContent.Substring(0, splitPosition);
             newTextEntry.Text = textContent.Substring(splitPosition);
@@ -518,6 +525,10 @@ namespace RalreLin.Word.Logic
             // The whole suggestion is written into the first piece, so it takes that piece's
             // formatting. The other pieces are deleted.
             var firstText = textElementsToChange.First().Item1;
+            var lastText = textElementsToChange.Last().Item1;
+            // Tabs and breaks following the first text in its run count only up to the error's
+            // last text; those after the error stay.
+            var followingSiblings = firstText.ElementsAfter().Where(e => e.IsBefore(lastText)).ToList();
 
             var parentText = firstText.Parent;
             foreach (var textEntry in textElementsToChange)
@@ -538,9 +549,7 @@ namespace RalreLin.Word.Logic
                 }
             }
 
-            // Tabs and breaks following the first text in its run are removed before the
-            // suggestion is written.
-            var followingSiblings = firstText.ElementsAfter().ToList();
+            // Tabs and breaks within the error are removed before the suggestion is written.
             foreach (var el in followingSiblings.Where(e => e is TabChar || e is Break))
             {
                 el.Remove();

@@ -124,7 +124,7 @@ namespace RalreLin.Word.Logic.LinguisticErrors
         {
             var correctRun = new Run();
             // correctRun receives the error phrase and errorRun the text after it; no after-run is
-            // added when that text is empty.
+            // added when that text is empty and nothing follows it in the run.
             var errorRun = new Run();
             var parentRunCurrentTextElement = textElement.Parent;
             var errorText = new Text(textElement.Text.Substring(indexOfIncorrectValue, errorPhrase.Length));
@@ -132,6 +132,18 @@ namespace RalreLin.Word.Logic.LinguisticErrors
                 { Space = XmlPreserveSpace };
             
             CreateRunsHierarchy(correctRun, errorRun, parentRunCurrentTextElement, errorText, correctText);
+
+            // What follows the text in its run moves into the after-run, so the order stays.
+            foreach (var sibling in textElement.ElementsAfter().ToList())
+            {
+                sibling.Remove();
+                errorRun.AppendChild(sibling);
+            }
+
+            if (errorRun.Parent == null && errorRun.HasChildren)
+            {
+                correctRun.InsertAfterSelf(errorRun);
+            }
 
             AddIgnoredBookmarks(correctRun, correctRun, errorPhrase);
 
@@ -144,19 +156,21 @@ namespace RalreLin.Word.Logic.LinguisticErrors
 
         private void AddIgnoredBookmarks(OpenXmlElement runStart, OpenXmlElement runEnd, string errorPhrase)
         {
-            // One 32-digit GUID serves as id for both ends and as the name suffix, pairing start
-            // with end.
+            // A 32-digit GUID serves as the name suffix. The id, which must be a decimal number,
+            // is one past the highest in the body and pairs start with end.
             var id = Guid.NewGuid();
+            var bookmarkId = (runStart.Ancestors<Body>().First().Descendants<BookmarkStart>()
+                .Select(b => int.TryParse(b.Id?.Value, out var number) ? number : 0).DefaultIfEmpty(0).Max() + 1).ToString();
             
             var bookmarkStart = new BookmarkStart()
             {
-                Id = id.ToString("N"),
+                Id = bookmarkId,
                 Name = $"{LinguisticErrorBookmarkName}{id.ToString("N")}"
             };
             
             var bookmarkEnd = new BookmarkEnd
             {
-                Id = id.ToString("N")
+                Id = bookmarkId
             };
 
             // Start goes before the first run and end after the last, so both runs are covered.
