@@ -52,6 +52,33 @@ namespace RalreLin.Word.Tests
         }
 
         [Fact]
+        public void FindingLinksInASelectionLeavesTheLinksAfterIt()
+        {
+            var document = LinkedDocument();
+            Find(document, "Zgodnie z ").Select();
+
+            Resolve<ILinksLogic>().FindLinksInSelection(out var minIndex);
+
+            Assert.Equal(int.MaxValue, minIndex);
+            Assert.Equal(new[] { "art. 5", "art. 7" }, Links.Select(l => l.ContentControl.Range.Text));
+            Assert.Equal(new[] { "art. 5", "art. 7", "Dz. U. z 2020 r. poz. 1740" }, Controls(document));
+            Assert.Equal(Original, Text(document));
+        }
+
+        [Theory]
+        [InlineData("1.\tZgodnie z art. 5 ustawy (Dz. U. z 2020 r. poz. 1740) strony mogą.")]
+        [InlineData("Zgodnie z art. 5 ustawy (Dz. U. z 2020 r. poz. 1740)\tstrony\vmogą.")]
+        public void LinksAreFoundInARunWithTabsAndBreaks(string text)
+        {
+            var document = NewDocument(text);
+
+            Resolve<ILinksLogic>().FindLinksInDocument();
+
+            Assert.Equal(new[] { "art. 5", "Dz. U. z 2020 r. poz. 1740" }, Controls(document));
+            Assert.Equal(text + "\r", Text(document));
+        }
+
+        [Fact]
         public void AllLinksAreRemovedAndAControlNoLinkOwnsIsInvalid()
         {
             var document = LinkedDocument();

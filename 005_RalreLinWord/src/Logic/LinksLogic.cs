@@ -270,9 +270,13 @@ namespace RalreLin.Word.Logic
 
         public void UnmarkSelection(Selection selection)
         {
-            // Removes every marker inside the selection, case-sensitively. The selection must
-            // still span both markers when this runs.
-            ReplaceTextInRange(selection.Range, MarkSelectionSymbol, string.Empty);
+            // Removes every marker from the selection's start to the document's end,
+            // case-sensitively. Content controls made between the markers push the end marker
+            // past the selection's end, so the selection alone may no longer hold it.
+            using (Range range = selection.Document.Range(selection.Start, selection.Document.Content.End))
+            {
+                ReplaceTextInRange(range, MarkSelectionSymbol, string.Empty);
+            }
 
             // Deletes every bookmark with this fixed name, not only the one added by
             // MarkSelection.
@@ -380,6 +384,8 @@ namespace RalreLin.Word.Logic
         {
             RaiseProgressChanged(8);
             RaiseProgressInfoChanged(Resources.LinksLogic_FindLinks_LoadDocument);
+            // Cleared for each search, so the timer warns again on a big document.
+            _documentLoaded = false;
             StartAsyncTimedWork();
             Dictionary<Link, List<DocumentLink>> result;
             using (SingleWordProcessingDocumentScope _ = new SingleWordProcessingDocumentScope(_application))
@@ -665,10 +671,8 @@ namespace RalreLin.Word.Logic
         {
             selection.InsertAfter(MarkSelectionSymbol);
             selection.InsertBefore(MarkSelectionSymbol);
-            // Extends the end by one marker length so that both markers lie inside the selection.
-            // UnmarkSelection only replaces text within selection.Range, so a marker outside it
-            // would stay in the document.
-            selection.SetRange(selection.Start, selection.End + MarkSelectionSymbol.Length);
+            // Each insert grows the selection to hold its marker, so both markers lie inside it
+            // and the selection covers nothing beyond them.
         }
 
         private void InsertBookmarkAfterBeforeSelection(Selection selection, string bookmarkName)

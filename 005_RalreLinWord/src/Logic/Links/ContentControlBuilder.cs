@@ -23,6 +23,11 @@ namespace RalreLin.Word.Logic.Links
 
         public void PutIntoContentControl(LinkPart linkPart)
         {
+            // The steps below take the start text for the first text of its run and the end text
+            // for the last, so a run they share with tabs, breaks or other texts is split first.
+            IsolateText(linkPart.TextRange.StartText.OpenXmlText);
+            IsolateText(linkPart.TextRange.EndText.OpenXmlText);
+
             // Collects the paragraph's top-level children (runs or hyperlinks) from the one
             // holding the start text up to the one holding the end text. Both texts must sit in
             // the same paragraph, with the end one at or after the start one.
@@ -68,6 +73,40 @@ namespace RalreLin.Word.Logic.Links
             for (var i = linkParts.Count - 1; i >= 0; i--)
             {
                 PutIntoContentControl(linkParts[i]);
+            }
+        }
+
+        /// <summary>
+        /// Gives the text a run of its own: what precedes and what follows it in its run moves into
+        /// new runs with the same properties, placed just before and after that run.
+        /// </summary>
+        private void IsolateText(Text text)
+        {
+            if (text.Parent is not Run run)
+            {
+                return;
+            }
+
+            var before = text.ElementsBefore().Where(e => e is not RunProperties).ToList();
+            var after = text.ElementsAfter().ToList();
+            foreach (var siblings in new[] { before, after }.Where(s => s.Count > 0))
+            {
+                var newRun = new Run();
+                if (run.RunProperties != null)
+                {
+                    newRun.Append(run.RunProperties.CloneNode(true));
+                }
+
+                siblings.ForEach(e => e.Remove());
+                newRun.Append(siblings);
+                if (siblings == before)
+                {
+                    run.InsertBeforeSelf(newRun);
+                }
+                else
+                {
+                    run.InsertAfterSelf(newRun);
+                }
             }
         }
 
@@ -189,9 +228,10 @@ namespace RalreLin.Word.Logic.Links
             foreach (var run in contentControlRuns)
             {
                 // Only RunProperties and Text survive in each copy. Preserve keeps edge spaces of
-                // the cut fragments from being dropped.
+                // the cut fragments from being dropped. The children are listed first, as each
+                // Remove would end a lazy walk.
                 var clonedRun = run.CloneNode(true);
-                var elements = clonedRun.Elements();
+                var elements = clonedRun.Elements().ToList();
                 foreach (var element in elements)
                 {
                     if (element is RunProperties)
