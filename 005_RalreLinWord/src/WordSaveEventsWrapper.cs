@@ -104,10 +104,7 @@ namespace RalreLin.Word
         {
             // A newer save cancels the wait of the previous one, so its polling returns false and
             // no AfterSave is raised for it.
-            if (_cancellationTokenSource != null)
-            {
-                _cancellationTokenSource.Cancel();
-            }
+            _cancellationTokenSource?.Cancel();
 
             // This blocks until the previous background task sets the event in its finally block.
             // The event starts signaled, so the first save never blocks.
@@ -118,7 +115,7 @@ namespace RalreLin.Word
 
             // An autosave returns before the Reset below, so the event stays signaled and state
             // from the last save is kept.
-            if (IsAutoSave())
+            if (IsAutoSave(ui))
             {
                 Logger.Debug("Autosave, skipping events.");
                 return;
@@ -172,7 +169,7 @@ namespace RalreLin.Word
             _isFirstSave = _document != null && string.IsNullOrWhiteSpace(_document.Path);
         }
 
-        private bool IsAutoSave()
+        private bool IsAutoSave(bool ui)
         {
             // Version 15 and later expose IsInAutosave. Older versions go through late-bound
             // WordBasic.
@@ -208,9 +205,10 @@ namespace RalreLin.Word
             }
 
             Logger.Warn("Cannot determine if autosave.");
-            // This reads _isFirstSave and _isUi still left from the previous save. The throw
+            // The first-save flag is taken for this save, and ui is this save's own. The throw
             // happens before the event is reset, so later saves are not blocked.
-            if (_isFirstSave && !_isUi)
+            SetFirstSave();
+            if (_isFirstSave && !ui)
             {
                 return true;
             }
@@ -220,7 +218,7 @@ namespace RalreLin.Word
 
         private void Reset()
         {
-            _isAutoSave = _isUi = _isDialogCanceled = false;
+            _isAutoSave = _isUi = _isDialogCanceled = _isDialogDestroyed = false;
             _dialogHandle = IntPtr.Zero;
         }
 
