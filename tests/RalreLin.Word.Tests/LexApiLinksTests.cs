@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using NetOffice.WordApi.Enums;
 using RalreLin.Common.Properties;
 using RalreLin.Common.Authentication;
 using RalreLin.Tests;
@@ -32,10 +33,11 @@ namespace RalreLin.Word.Tests
         [Fact]
         public void LinksFoundAreCheckedInLexMarkedAsContentControlsAndVerifiedAgain()
         {
-            NewDocument(Text);
+            var document = NewDocument(Text);
             var linksLogic = Resolve<ILinksLogic>();
 
             var found = linksLogic.FindLinksInDocument().Values.SelectMany(l => l).ToList();
+            var marked = document.ContentControls.First();
 
             var act = found.Single(l => l.Signature.ToString() == "Dz.U.2020.1740");
             Assert.Equal(("17100001", 2L), (act.Nro, act.Version));
@@ -47,6 +49,8 @@ namespace RalreLin.Word.Tests
             Assert.False(act.Incorrect || otherAct.Incorrect);
             Assert.True(unknown.Incorrect);
             Assert.NotEmpty(unknown.ErrorMessage);
+            // The light green the finder gives a unit it marks.
+            Assert.Equal(("art. 5 ust. 2", (WdColor)(0x36 + 0xB0 * 256 + 0x4B * 65536)), (marked.Range.Text, marked.Range.Font.Color));
 
             linksLogic.MapLinksToContentControlsInDocument(found);
 

@@ -8,7 +8,7 @@ using log4net;
 using RalreLin.Common.Logging;
 using static RalreLin.Word.Logic.LinksStyleLogic;
 using RalreLin.Word.Utils;
-using Color = DocumentFormat.OpenXml.Office2013.Word.Color;
+using Color = DocumentFormat.OpenXml.Wordprocessing.Color;
 
 namespace RalreLin.Word.Extensions
 {
