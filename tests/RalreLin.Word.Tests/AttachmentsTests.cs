@@ -63,6 +63,40 @@ namespace RalreLin.Word.Tests
         }
 
         [Fact]
+        public void AttachmentPathsBecomeAbsoluteInTheGivenDocumentWhileAnotherIsActive()
+        {
+            var document = NewDocument("Umowa ");
+            var logic = Resolve<IAttachmentsLogic>();
+            var file = AttachmentFile("a.pdf");
+            Save(document, "umowa.docx");
+            logic.InsertAttachment(1, "A", file);
+            logic.UpdateAttachmentsPaths();
+            NewDocument("Inny");
+
+            logic.ConvertAllToAbsolutePaths(document, document.Path);
+
+            Assert.Equal(new[] { "Załącznik nr 1: A -> " + file }, Links(document));
+        }
+
+        [Fact]
+        public void AnAttachmentInAHyperlinkFieldIsCounted()
+        {
+            var document = NewDocument();
+            document.Content.InsertXML(
+                "<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body><w:p>" +
+                "<w:r><w:fldChar w:fldCharType=\"begin\"/></w:r>" +
+                "<w:r><w:instrText xml:space=\"preserve\"> HYPERLINK \"zalaczniki/a.pdf\" </w:instrText></w:r>" +
+                "<w:r><w:fldChar w:fldCharType=\"separate\"/></w:r>" +
+                "<w:r><w:t>Załącznik nr 3: A</w:t></w:r>" +
+                "<w:r><w:fldChar w:fldCharType=\"end\"/></w:r>" +
+                "</w:p></w:body></w:document>");
+            var logic = Resolve<IAttachmentsLogic>();
+
+            Assert.True(logic.DocumentContainsAttachments());
+            Assert.Equal(4, logic.GetNextHyperlinkNumber());
+        }
+
+        [Fact]
         public void ADocumentCannotBeAttachedToItselfNorAnEmptyPath()
         {
             var document = NewDocument("Umowa ");

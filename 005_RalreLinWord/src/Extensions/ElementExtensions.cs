@@ -146,14 +146,15 @@ namespace RalreLin.Word.Extensions
             // The FieldCode's parent is the Run, the complex field must come here in the following order:
             // 1. The first (previous) sibling Run contains a descending FieldChar with a type of FieldCharValues.Begin
             Run previousRun = fieldCode.Parent.PreviousSibling<Run>();
-            // 2. The last (next) sibling Run contains a descending FieldChar with a type of FieldCharValues.End
+            // 2. The next sibling Run contains a descending FieldChar with a type of FieldCharValues.Separate
+            //    (the field's result follows) or FieldCharValues.End
             Run nextRun = fieldCode.Parent.NextSibling<Run>();
 
             // Only the directly adjacent runs are checked, so the code run must sit right between
-            // the Begin and End runs.
+            // the Begin run and the Separate or End run.
             if (previousRun != null && nextRun != null &&
             previousRun.Descendants<FieldChar>().Any(x => x.FieldCharType == FieldCharValues.Begin) &&
-            nextRun.Descendants<FieldChar>().Any(x => x.FieldCharType == FieldCharValues.End))
+            nextRun.Descendants<FieldChar>().Any(x => x.FieldCharType == FieldCharValues.Separate || x.FieldCharType == FieldCharValues.End))
             {
                 return true;
             }

@@ -97,7 +97,7 @@ namespace RalreLin.Word.Logic
         {
             using (var document = _wordApplication.Document)
             {
-                var hyperlinks = GetHyperlinksByTextToDisplay(AttachmentTagRegex);
+                var hyperlinks = GetHyperlinksByTextToDisplay(document, AttachmentTagRegex);
                 var documentPath = string.Concat(document.Path, Path.DirectorySeparatorChar, document.Name);
                 foreach (var hyperlink in hyperlinks)
                 {
@@ -115,11 +115,11 @@ namespace RalreLin.Word.Logic
             }
         }
 
-        private IEnumerable<Hyperlink> GetHyperlinksByTextToDisplay(Regex regex)
+        private IEnumerable<Hyperlink> GetHyperlinksByTextToDisplay(Document document, Regex regex)
         {
             var matchingHyperlinks = new List<Hyperlink>();
 
-            foreach (Hyperlink hyperlink in _wordApplication.Document.Hyperlinks)
+            foreach (Hyperlink hyperlink in document.Hyperlinks)
             {
                 // Any exception while reading or matching one link skips only that link, so the
                 // scan continues.
@@ -195,7 +195,7 @@ namespace RalreLin.Word.Logic
         /// </summary>
         public void ConvertAllToAbsolutePaths(Document document, string basePath)
         {
-            var hyperlinks = GetHyperlinksByTextToDisplay(AttachmentTagRegex);
+            var hyperlinks = GetHyperlinksByTextToDisplay(document, AttachmentTagRegex);
             foreach (var hyperlink in hyperlinks)
             {
                 var attachmentPath = hyperlink.Address;
