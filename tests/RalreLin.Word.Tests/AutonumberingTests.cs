@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using NetOffice.WordApi;
+using NetOffice.WordApi.Enums;
 using RalreLin.Common.EditorialUnits;
 using RalreLin.Word.Logic;
 using Xunit;
+using Indentation = DocumentFormat.OpenXml.Wordprocessing.Indentation;
 
 namespace RalreLin.Word.Tests
 {
@@ -56,6 +58,39 @@ namespace RalreLin.Word.Tests
             Assert.Throws<InvalidDataException>(() => logic.InsertEditorialUnit(_units.GetUnit("punkt")));
 
             Assert.Equal(new[] { "Art. 1.", "1." }, Numbers(document));
+        }
+
+        [Fact]
+        public void AnIndentedUnitIsIndentedByWholeTwips()
+        {
+            var document = NewDocument();
+            InsertUnit("artykul", " Pierwszy.");
+            InsertUnit("punkt", " Punkt pierwszy.");
+
+            using (var wrapper = Resolve<IWordProcessingDocumentFactory>().CreateDocument(document, true))
+            {
+                Assert.Equal(new[] { "284" }, wrapper.Content.Body.Descendants<Indentation>().SelectMany(i => i.GetAttributes()).Select(a => a.Value));
+            }
+        }
+
+        [Fact]
+        public void AUnitDeletedAfterOtherControlsWereDeletedRenumbersTheRest()
+        {
+            var document = NewDocument();
+            InsertUnit("artykul", " Pierwszy.");
+            InsertUnit("artykul", " Drugi.");
+            InsertUnit("artykul", " Trzeci.");
+            var logic = Resolve<IAutonumberingLogic>();
+            Resolve<IRalreLinDocument>().ContentControlBeforeDelete += (d, c) => logic.RefreshAutonumberingAfterControlsDeleted(c);
+            var other = document.ContentControls.Add(WdContentControlType.wdContentControlRichText, Find(document, "Drugi")).Range;
+
+            document.Range(other.Start - 1, other.End + 1).Select();
+            Word.Selection.Delete();
+            document.Range(0, Find(document, " Pierwszy.").End + 1).Select();
+            Word.Selection.Delete();
+            document.Range(0, 0).Select();
+
+            Assert.Equal(new[] { "Art. 1.", "Art. 2." }, Numbers(document));
         }
     }
 }

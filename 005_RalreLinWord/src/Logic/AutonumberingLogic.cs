@@ -136,7 +136,8 @@ namespace RalreLin.Word.Logic
         /// <summary>
         /// Called once per deleted control. The first call of a batch records how many controls the
         /// selection holds. When that many calls have arrived and at least one autonumbering
-        /// control was among them, renumbering is deferred to the next selection change.
+        /// control was among them, renumbering is deferred to the next selection change; otherwise
+        /// the batch ends with nothing to do.
         /// </summary>
         public void RefreshAutonumberingAfterControlsDeleted(NetOffice.WordApi.ContentControl contentControl)
         {
@@ -165,6 +166,11 @@ namespace RalreLin.Word.Logic
                 _updateAutonumberingInProgress = true;
                 _wordApplication.Word.WindowSelectionChangeEvent += UpdateAutonumberingSelectionChangeEvent;
             }
+            else if (_controlsDeleted == _deletingControlsCount)
+            {
+                // A batch without autonumbering controls is over; the next deletion starts a new one.
+                ResetDeletingVariables();
+            }
         }
 
         public void InsertEditorialUnit(EditorialUnit unit)
@@ -181,6 +187,7 @@ namespace RalreLin.Word.Logic
                 // leaves the content untouched.
                 CheckCursorPosition(selection);
                 RemoveSelectionContent(selection);
+                var moveCursor = ChangeCursorPosition(selection);
 
                 var newContentControl = CreateContentControl(unit, document);
 
@@ -190,7 +197,7 @@ namespace RalreLin.Word.Logic
                 }
 
                 UpdateAutonumbering(true, newContentControl);
-                RestoreCursorPosition(newContentControl, unit, ChangeCursorPosition(selection));
+                RestoreCursorPosition(newContentControl, unit, moveCursor);
             }
         }
 

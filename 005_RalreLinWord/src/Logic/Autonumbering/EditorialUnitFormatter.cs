@@ -16,7 +16,7 @@ namespace RalreLin.Word.Logic.Autonumbering
     {
         /// <summary>
         /// Twips per centimetre, used for indentation. For example, 1.5 cm becomes 1.5 * 567 =
-        /// 850.5.
+        /// 850.5, written as the whole number 850.
         /// </summary>
         private const int CmConverter = 567;
         private readonly ContentControls _contentControls;
@@ -125,8 +125,9 @@ namespace RalreLin.Word.Logic.Autonumbering
             }
             if (style.ParagraphStyle.LeftIndentation != null)
             {
-                // Converting cm to dxa, which is how OpenXML represents left and right indentation
-                var indentation = (Math.Round(style.ParagraphStyle.LeftIndentation.Value * (double)CmConverter, 2)).ToString(CultureInfo.InvariantCulture);
+                // Converting cm to dxa, which is how OpenXML represents left and right indentation;
+                // the attribute takes whole twips only
+                var indentation = (Math.Round(style.ParagraphStyle.LeftIndentation.Value * (double)CmConverter)).ToString(CultureInfo.InvariantCulture);
                 paragraphProperties.Indentation = new Indentation { Left = indentation };
             }
         }
