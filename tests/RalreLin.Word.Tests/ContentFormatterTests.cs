@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using DocumentFormat.OpenXml.Validation;
 using NetOffice.WordApi;
 using RalreLin.Common.Links;
 using RalreLin.Word.Logic;
 using Xunit;
+using Table = DocumentFormat.OpenXml.Wordprocessing.Table;
+using TableCell = DocumentFormat.OpenXml.Wordprocessing.TableCell;
+using TableRow = DocumentFormat.OpenXml.Wordprocessing.TableRow;
 
 namespace RalreLin.Word.Tests
 {
@@ -71,6 +75,30 @@ namespace RalreLin.Word.Tests
                 "WYROK\vSądu Najwyższego", "z dnia 5 maja 2020 r.", "sygn. akt I CSK 1/20", "Teza (obowiązujący)", "Pierwsza teza.",
                 "Teza", "Druga teza.", "Opis stanowiska", "Sąd oddalił skargę."
             }, Paragraphs(document));
+        }
+
+        [Fact]
+        public void ATableNestedInACellIsWrittenAtTheCursorAndATableIntoAGivenDocument()
+        {
+            var nested = DocumentWithCursorOnAnEmptyLine();
+            Resolve<IContentFormatterLogic>().InsertDocumentContent(
+                "<html xmlns=\"http://www.w3.org/1999/xhtml\"><body><table><tr><td><p>Zewnętrzna</p>" +
+                "<table><tr><td><p>Wewnętrzna</p></td></tr></table><p>Za tabelą</p></td><td><p>Obok</p></td></tr></table></body></html>");
+            var given = NewDocument();
+            Resolve<IContentFormatterLogic>().InsertJudgmentContent(
+                "<html xmlns=\"http://www.w3.org/1999/xhtml\"><body><table><tr><td><p>Strona</p></td><td><p>Kwota</p></td></tr></table></body></html>",
+                null, null, given);
+
+            var factory = Resolve<IWordProcessingDocumentFactory>();
+            using (var wrapper = factory.CreateDocument(nested, true))
+            {
+                var outer = wrapper.Content.Body.Elements<Table>().Single();
+                var cells = outer.Elements<TableRow>().First().Elements<TableCell>().ToList();
+                Assert.Equal(new[] { "ZewnętrznaWewnętrznaZa tabelą", "Obok" }, cells.Select(c => c.InnerText));
+                Assert.Single(cells[0].Elements<Table>());
+                Assert.DoesNotContain(new OpenXmlValidator().Validate(wrapper.WordProcessingDocument), e => e.Path.XPath.Contains("tblPr"));
+            }
+            Assert.Equal(new[] { "Opis stanowiska", "Strona", "Kwota" }, Paragraphs(given));
         }
 
         [Fact]

@@ -203,21 +203,21 @@ namespace RalreLin.Word.Logic
                 {
                     var table = buildingBlock as Table;
                     contentBuilder.BeginTable();
-                    BuildContent(table.GetInternalBuildingBlocks());
+                    BuildContent(table.GetInternalBuildingBlocks(), contentBuilder);
                     contentBuilder.EndTable();
                 }
                 if (buildingBlock is TableRow)
                 {
                     var tableRow = buildingBlock as TableRow;
                     contentBuilder.BeginTableRow();
-                    BuildContent(tableRow.GetInternalBuildingBlocks());
+                    BuildContent(tableRow.GetInternalBuildingBlocks(), contentBuilder);
                     contentBuilder.EndTableRow();
                 }
                 if (buildingBlock is TableCell)
                 {
                     var tableCell = buildingBlock as TableCell;
                     contentBuilder.BeginTableCell(tableCell.ColumnSpan, tableCell.VerticalMerge, tableCell.FirstCellInMerge);
-                    BuildContent(tableCell.GetInternalBuildingBlocks());
+                    BuildContent(tableCell.GetInternalBuildingBlocks(), contentBuilder);
                     contentBuilder.EndTableCell();
                 }
             }

@@ -129,12 +129,12 @@ namespace RalreLin.Word.Logic.ContentFormatter
                     Val = new EnumValue<BorderValues>(BorderValues.Single),
                     Size = 12u
                 },
-                new BottomBorder
+                new LeftBorder
                 {
                     Val = new EnumValue<BorderValues>(BorderValues.Single),
                     Size = 12u
                 },
-                new LeftBorder
+                new BottomBorder
                 {
                     Val = new EnumValue<BorderValues>(BorderValues.Single),
                     Size = 12u
@@ -153,17 +153,17 @@ namespace RalreLin.Word.Logic.ContentFormatter
                 {
                     Val = new EnumValue<BorderValues> (BorderValues.Single),
                     Size = 12u
-                },
-                new TableWidth()
-                {
-                     Width ="0",
-                     Type = TableWidthUnitValues.Pct
                 }
             }
             );
 
 
-            var tPr = new TableProperties(borders);
+            // The width goes before the borders, as the schema orders table properties.
+            var tPr = new TableProperties(new TableWidth()
+            {
+                 Width ="0",
+                 Type = TableWidthUnitValues.Pct
+            }, borders);
             _currentTable.AppendChild(tPr);
         }
 
@@ -174,9 +174,12 @@ namespace RalreLin.Word.Logic.ContentFormatter
             if (_activeElement != _currentTable)
                 throw new InvalidOperationException("Missing BeginTable call.");
 
-            // Returns to the body even if the table was begun inside a cell.
-            _activeElement = _body;
-            _currentTable = null;
+            // Returns to where the table was begun: the body, or the cell of an outer table, whose
+            // row and table become current again.
+            _activeElement = _currentTable.Parent;
+            _currentTableCell = _activeElement as TableCell;
+            _currentTableRow = _currentTableCell?.Parent as TableRow;
+            _currentTable = _currentTableRow?.Parent as Table;
         }
 
         public void BeginTableRow()
