@@ -5,6 +5,7 @@ using NetOffice.WordApi.Enums;
 using RalreLin.Word.Enums;
 using RalreLin.Word.Logic;
 using RalreLin.Word.Templates;
+using RalreLin.Word.Utils;
 using Xunit;
 
 namespace RalreLin.Word.Tests
@@ -29,6 +30,23 @@ namespace RalreLin.Word.Tests
             Assert.StartsWith("UGODA\rzawarta w dniu [Data zawarcia ugody] w [Miejscowość zawarcia ugody] pomiędzy:\r[Wierzyciel], adres:",
                 Text(Word.ActiveDocument));
             Assert.Equal(0, Word.ActiveDocument.ContentControls.Count);
+        }
+
+        [Fact]
+        public void AFilledFieldKeepsTheFormattingOfItsText()
+        {
+            var document = NewDocument("Wierzyciel: [nazwa]");
+            var control = document.ContentControls.Add(WdContentControlType.wdContentControlRichText, Find(document, "[nazwa]"));
+            control.Tag = TagData.GetTagNamePrefix(ContentControlType.Template) + "Wierzyciel";
+            control.Range.Font.Color = WdColor.wdColorRed;
+            var logic = Resolve<ITemplateLogic>();
+
+            var fields = logic.GetTemplateContentControls();
+            fields.ForEach(f => f.Text = "Jan Kowalski");
+            logic.ReplaceContentControls(fields);
+
+            Assert.Equal("Wierzyciel: Jan Kowalski\r", Text(document));
+            Assert.Equal(WdColor.wdColorRed, Find(document, "Jan Kowalski").Font.Color);
         }
 
         [Fact]

@@ -218,8 +218,7 @@ namespace RalreLin.Word.Logic
                 // Cloned because an Open XML element can have only one parent, and the original
                 // stays in the control.
                 style = (DocumentFormat.OpenXml.Wordprocessing.RunProperties)style.CloneNode(true);
-                run.AppendChild(
-                    new DocumentFormat.OpenXml.Wordprocessing.RunProperties(style));
+                run.AppendChild(style);
             }
         }
     }
