@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
+using RalreLin.Word.Utils;
 using Xunit;
 using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 
@@ -60,6 +61,25 @@ namespace RalreLin.Word.Tests
             control.Range.Select();
 
             Assert.Equal(new[] { "entered" }, raised);
+        }
+
+        [Fact]
+        public void EachSuspendedEventsScopeGivesBackTheRevisionTrackingOfItsOwnDocument()
+        {
+            var ralreLinDocument = Resolve<IRalreLinDocument>();
+            var first = NewDocument("Pierwszy");
+            first.TrackRevisions = true;
+            var outer = new SuspendedEventsScope(ralreLinDocument);
+            var second = NewDocument("Drugi");
+            second.TrackRevisions = true;
+            var inner = new SuspendedEventsScope(ralreLinDocument);
+            var suspended = new[] { first.TrackRevisions, second.TrackRevisions };
+
+            inner.Dispose();
+            outer.Dispose();
+
+            Assert.Equal(new[] { false, false }, suspended);
+            Assert.Equal(new[] { true, true }, new[] { first.TrackRevisions, second.TrackRevisions });
         }
 
         [Theory]

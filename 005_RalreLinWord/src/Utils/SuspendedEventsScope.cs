@@ -16,16 +16,19 @@ namespace RalreLin.Word.Utils
         /// </summary>
         private static int _refsCount;
         private bool _trackRevisions;
+        private NetOffice.WordApi.Document _trackedDocument;
 
         public SuspendedEventsScope(IRalreLinDocument document)
         {
             _document = document;
-            // Revision tracking is switched off by every scope, nested or not. It is restored only
-            // when the last scope is disposed, using that scope's saved value.
+            // Revision tracking is switched off by every scope, nested or not. Each scope restores
+            // its saved value on the document it was opened on, so a nested scope on the same
+            // document gives back the outer scope's "off" and the outer scope the original value.
             if (CanReadTrackRevisionProperty())
             {
-                _trackRevisions = _document.CurrentDocument.Document.TrackRevisions;
-                _document.CurrentDocument.Document.TrackRevisions = false;
+                _trackedDocument = _document.CurrentDocument.Document;
+                _trackRevisions = _trackedDocument.TrackRevisions;
+                _trackedDocument.TrackRevisions = false;
             }
 
             int refCount = _refsCount;
@@ -65,12 +68,12 @@ namespace RalreLin.Word.Utils
         {
             Interlocked.Decrement(ref _refsCount);
             int refCount = _refsCount;
+            if (_trackedDocument != null && CanReadTrackRevisionProperty())
+            {
+                _trackedDocument.TrackRevisions = _trackRevisions;
+            }
             if (refCount == 0)
             {
-                if (CanReadTrackRevisionProperty())
-                {
-                    _document.CurrentDocument.Document.TrackRevisions = _trackRevisions;
-                }
                 _document.ResumeEvents();
             }
 
