@@ -97,10 +97,9 @@ namespace RalreLin.Word.Utils
         /// <param name="tag">SDT Tag</param>
         public SdtElement GetContentControl(WordProcessingDocumentWrapper document, string tag)
         {
-            // The tag is matched anywhere inside a control. Descendants runs in document order, so
-            // an outer control that holds a matching nested control is returned before the nested
-            // one.
-            return document.Content.Body.Descendants<SdtElement>().FirstOrDefault(x => x.Descendants<Tag>().Any(t => t.Val == tag));
+            // The tag is matched on each control's own properties, so an outer control that holds a
+            // matching nested control is not taken for it.
+            return document.Content.Body.Descendants<SdtElement>().FirstOrDefault(x => GetTag(x) == tag);
         }
 
         public IEnumerable<SdtElement> GetContentControlsFromBody(WordProcessingDocumentWrapper document, ContentControlType type)
@@ -135,15 +134,11 @@ namespace RalreLin.Word.Utils
 
         public DocumentPartType GetContentControlLocation(SdtElement control)
         {
-            // Only a control placed directly in a header or footer, or in a paragraph placed
-            // directly in one, is detected. Anything deeper, such as inside a table cell, is
-            // reported as Body.
+            // The root of the control's part tells the location, however deep the control sits,
+            // such as inside a table cell or another control.
             DocumentPartType primaryLocation = DocumentPartType.Body;
 
-            var parent = control.Parent;
-
-            if (parent is Paragraph)
-                parent = parent.Parent;
+            var parent = control.Ancestors().LastOrDefault();
 
             if (parent is Header)
                 primaryLocation = DocumentPartType.Header;
@@ -172,12 +167,12 @@ namespace RalreLin.Word.Utils
         /// </summary>
         public void SetContentControlTag(SdtElement control, string newTag)
         {
-            var tagElement = control.Descendants<Tag>().FirstOrDefault();
+            var tagElement = control.SdtProperties?.GetFirstChild<Tag>();
             if (tagElement == null)
             {
                 tagElement = new Tag() { Val = newTag };
 
-                var sdtProps = control.Descendants<SdtProperties>().FirstOrDefault();
+                var sdtProps = control.SdtProperties;
                 if (sdtProps != null)
                     sdtProps.AppendChild(tagElement);
                 else

@@ -53,17 +53,18 @@ namespace RalreLin.Word.Utils
         }
 
         /// <summary>
-        /// True only when an end with the same id as the named start is also found among the
-        /// element's descendants.
+        /// True only when the element lies between the named start and the end with the same id,
+        /// both found in the element's document.
         /// </summary>
         private bool IsInBookmark(OpenXmlElement element, string bookmarkName)
         {
-            var bookmarkStart = element.Descendants<BookmarkStart>().FirstOrDefault(x => x.Name == bookmarkName);
+            var root = element.Ancestors().Last();
+            var bookmarkStart = root.Descendants<BookmarkStart>().FirstOrDefault(x => x.Name == bookmarkName);
             if (bookmarkStart == null)
                 return false;
 
-            var bookmarkEnd = element.Descendants<BookmarkEnd>().FirstOrDefault(x => x.Id == bookmarkStart.Id);
-            return bookmarkEnd != null;
+            var bookmarkEnd = root.Descendants<BookmarkEnd>().FirstOrDefault(x => x.Id?.Value == bookmarkStart.Id?.Value);
+            return bookmarkEnd != null && element.IsAfter(bookmarkStart) && element.IsBefore(bookmarkEnd);
         }
     }
 }

@@ -90,7 +90,8 @@ namespace RalreLin.Word.Utils
             {
                 stringBuilder.Append(item.Key).Append("=").Append(item.Value).Append("&");
             }
-            stringBuilder.Remove(stringBuilder.Length - 1, 1);
+            if (_data.Count > 0)
+                stringBuilder.Remove(stringBuilder.Length - 1, 1);
 
             return stringBuilder.ToString();
         }
