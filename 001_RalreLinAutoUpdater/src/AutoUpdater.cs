@@ -57,7 +57,7 @@ namespace RalreLin.AutoUpdater
             // Reflection on private runtime fields: if either field is not found, the matching
             // step is skipped and the entry assembly stays unchanged, with no error raised.
             var domainManager = new AppDomainManager();
-            var fi = domainManager.GetType().GetField(
+            var entryAssemblyField = domainManager.GetType().GetField(
                 "m_entryAssembly",
                 BindingFlags.NonPublic | BindingFlags.Instance
             );
@@ -66,7 +66,7 @@ namespace RalreLin.AutoUpdater
                 "_domainManager",
                 BindingFlags.NonPublic | BindingFlags.Instance
             );
-            if (fi != null) fi.SetValue(domainManager, assembly);
+            if (entryAssemblyField != null) entryAssemblyField.SetValue(domainManager, assembly);
             if (domainManagerField != null) domainManagerField.SetValue(domain, domainManager);
         }
     }
