@@ -9,7 +9,7 @@ namespace RalreLin.UI.AddressSources
         /// sources when it closes.
         /// </summary>
         public AddressSourcesView(IApplication application, IRalreLinWindow window, IAddressSourcesViewModel viewModel)
-            : base(application, window, (IViewModelBase)viewModel)
+            : base(application, window, viewModel)
         {
             InitializeComponent();
         }

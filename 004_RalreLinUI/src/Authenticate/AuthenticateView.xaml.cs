@@ -7,7 +7,7 @@ namespace RalreLin.UI.Authenticate
     public partial class AuthenticateView : ViewBase
     {
         public AuthenticateView(IApplication application, IRalreLinWindow window, IAuthenticateViewModel viewModel)
-            : base(application, window, (IViewModelBase)viewModel)
+            : base(application, window, viewModel)
         {
             InitializeComponent();
 

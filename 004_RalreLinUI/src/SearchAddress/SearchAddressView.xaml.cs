@@ -10,10 +10,10 @@ namespace RalreLin.UI.SearchAddress
     {
         /// <summary>
         /// Resolved by the ribbon's address group and shown as a modal dialog; the view model comes
-        /// in through its interface and is cast for the base class.
+        /// in through its interface.
         /// </summary>
         public SearchAddressView(IComponentContext componentContext, IApplication application, IRalreLinWindow window, ISearchAddressViewModel viewModel)
-            : base(componentContext, application, window, (IViewModelBase)viewModel)
+            : base(componentContext, application, window, viewModel)
         {
             InitializeComponent();
 
