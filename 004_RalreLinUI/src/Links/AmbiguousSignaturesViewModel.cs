@@ -86,9 +86,9 @@ namespace RalreLin.UI.Links
             }
         }
 
-        private List<AmbiguousSignature> SortByUnselectedSignature(List<AmbiguousSignature> documentLinks)
+        private List<AmbiguousSignature> SortByUnselectedSignature(List<AmbiguousSignature> ambiguousSignatures)
         {
-            return documentLinks.OrderBy(x => x.Links.Any(y => y.IsChecked)).ToList();
+            return ambiguousSignatures.OrderBy(x => x.Links.Any(y => y.IsChecked)).ToList();
         }
 
         private void ShowInLex(string url)

@@ -292,12 +292,12 @@ namespace RalreLin.UI.Links
             // thread, where Cancel sets it.
             _linksLogic.CancelledRequested += () =>
             {
-                bool res = false;
+                bool cancelled = false;
                 _dispatcher.Invoke(() =>
                 {
-                    res = _cancelled;
+                    cancelled = _cancelled;
                 });
-                return res;
+                return cancelled;
             };
 
             // Raised by the search logic to disable the cancel button; the change is applied on
@@ -388,11 +388,11 @@ namespace RalreLin.UI.Links
                     // As on the invoker's error path, the document events are reconnected once.
                     _ralreLinDocument.DisconnectEvents();
                     _ralreLinDocument.ConnectEvents();
-                    string msg = UI.Properties.Resources.LinksView_Error_Exception;
+                    string message = UI.Properties.Resources.LinksView_Error_Exception;
                     if (e is ApiException)
-                        msg = ExceptionHandler.GetMessageForException((ApiException)e);
+                        message = ExceptionHandler.GetMessageForException((ApiException)e);
                     if (e is WebException)
-                        msg = UI.Properties.Resources.LinksView_Error_ConnectionException;
+                        message = UI.Properties.Resources.LinksView_Error_ConnectionException;
 
                     _dispatcher.Invoke(() =>
                     {
@@ -400,7 +400,7 @@ namespace RalreLin.UI.Links
                         {
                             Icon = MessageBoxImage.Error,
                             Title = UI.Properties.Resources.Name,
-                            Message = msg
+                            Message = message
                         });
 
                         RaiseRequestClose();
@@ -419,19 +419,19 @@ namespace RalreLin.UI.Links
             // throws ArgumentException if two entries produce equal keys.
             var result = new Dictionary<Link, List<DocumentLink>>();
 
-            foreach (var l in foundLinks)
+            foreach (var foundLink in foundLinks)
             {
-                if (l.Key.Signature == null || l.Key.Signature.IsAct)
+                if (foundLink.Key.Signature == null || foundLink.Key.Signature.IsAct)
                 {
                     // If the link doesn't refer to the signature, just add links to the result list.
                     // It doesn't matter that there can be many links on one key, because all logic for filtering
                     // for the result should do the same thing with every link.
-                    foreach (var documentLink in l.Value)
+                    foreach (var documentLink in foundLink.Value)
                         result.Add(documentLink, new List<DocumentLink>() { documentLink });
                 }
                 else
                 {
-                    result.Add(l.Key, l.Value);
+                    result.Add(foundLink.Key, foundLink.Value);
                 }
             }
 
