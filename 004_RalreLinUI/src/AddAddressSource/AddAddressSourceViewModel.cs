@@ -132,7 +132,7 @@ namespace RalreLin.UI.AddAddressSource
             // Guarantees a non-null list, so SaveSource can call Add without checking.
             Settings.Default.AddressApiDefinitions = Settings.Default.AddressApiDefinitions ?? new List<ApiDefinition>();
 
-            SelectDefinitionFilePathCommand = new RelayCommand(SelectedSourcePath, () => { return !IsInProgress; });
+            SelectDefinitionFilePathCommand = new RelayCommand(SelectDefinitionFilePath, () => { return !IsInProgress; });
             EnableAdvancedModeCommand = new RelayCommand(() => ChangeMode(ViewMode.Advanced), () => { return !IsInProgress; });
             // Disabled in Result mode and while a check runs, so one entry cannot be submitted
             // twice.
@@ -156,7 +156,7 @@ namespace RalreLin.UI.AddAddressSource
 
         #region Methods
 
-        private void SelectedSourcePath()
+        private void SelectDefinitionFilePath()
         {
             var settings = Settings.Default;
             var extension = Path.GetExtension(settings.AddressApiDefinitionFilename);
@@ -184,9 +184,9 @@ namespace RalreLin.UI.AddAddressSource
             IsInProgress = false;
         }
 
-        private void ChangeMode(ViewMode type)
+        private void ChangeMode(ViewMode mode)
         {
-            Mode = (int)type;
+            Mode = (int)mode;
         }
 
         private void ShowErrorMessage(string errorMsg)
@@ -245,10 +245,10 @@ namespace RalreLin.UI.AddAddressSource
 
         private void LoadSourceDefinitionFile()
         {
-            using (var fsource = new FileStream(DefinitionFilePath, FileMode.Open, FileAccess.Read))
-            using (var sr = new StreamReader(fsource))
+            using (var fileStream = new FileStream(DefinitionFilePath, FileMode.Open, FileAccess.Read))
+            using (var reader = new StreamReader(fileStream))
             {
-                var apiDefinition = JsonConvert.DeserializeObject<ApiDefinition>(sr.ReadToEnd(), JsonSettings.CreateNonPublicJsonSettings());
+                var apiDefinition = JsonConvert.DeserializeObject<ApiDefinition>(reader.ReadToEnd(), JsonSettings.CreateNonPublicJsonSettings());
                 Name = apiDefinition.Name;
                 Url = apiDefinition.Url;
                 IsAuthRequired = apiDefinition.AuthRequired;

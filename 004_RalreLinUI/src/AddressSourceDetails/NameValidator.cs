@@ -23,18 +23,18 @@ namespace RalreLin.UI.AddressSourceDetails
 
       value = value.Trim();
 
-      var objToCompare = (ApiDefinition)null;
+      ApiDefinition editedSource = null;
       var addressSourceDetailsViewModel = obj as AddressSourceDetailsViewModel;
 
       if (addressSourceDetailsViewModel != null)
       {
         // The entry being edited is excluded by reference so that keeping its current name passes.
-        objToCompare = addressSourceDetailsViewModel.AddressSource;
+        editedSource = addressSourceDetailsViewModel.AddressSource;
       }
 
       // Names must be unique ignoring case under the current culture; the stored names are
       // compared without trimming.
-      if (Settings.Default.AddressApiDefinitions.Any(d => d != objToCompare && string.Compare(d.Name, value, StringComparison.CurrentCultureIgnoreCase) == 0))
+      if (Settings.Default.AddressApiDefinitions.Any(d => d != editedSource && string.Compare(d.Name, value, StringComparison.CurrentCultureIgnoreCase) == 0))
       {
         return Resources.AddressSourceDetailsView_Error_NameAlreadyUsed;
       }

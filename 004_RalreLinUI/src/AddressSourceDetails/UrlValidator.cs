@@ -23,17 +23,17 @@ namespace RalreLin.UI.AddressSourceDetails
 
       value = value.Trim();
 
-      var objToCompare = (ApiDefinition)null;
+      ApiDefinition editedSource = null;
       var addressSourceDetailsViewModel = obj as AddressSourceDetailsViewModel;
 
       if (addressSourceDetailsViewModel != null)
       {
         // When editing, the source being edited is skipped so its own unchanged address does not
         // count as a duplicate; any other caller compares against every entry.
-        objToCompare = addressSourceDetailsViewModel.AddressSource;
+        editedSource = addressSourceDetailsViewModel.AddressSource;
       }
 
-      if (Settings.Default.AddressApiDefinitions.Any(d => d != objToCompare && string.Compare(d.Url, value, StringComparison.CurrentCultureIgnoreCase) == 0))
+      if (Settings.Default.AddressApiDefinitions.Any(d => d != editedSource && string.Compare(d.Url, value, StringComparison.CurrentCultureIgnoreCase) == 0))
       {
         return Resources.AddressSourceDetailsView_Error_UrlAlreadyUsed;
       }
