@@ -92,18 +92,18 @@ namespace RalreLin.UI.Behaviors
                 {
                     // Takes the inner text from the next element and skips it, so it is not added
                     // again as plain text.
-                    var warpedText = split[i + 1];
+                    var wrappedText = split[i + 1];
                     i++;
 
                     // Checked in this order, and the first match wins. A tag matching none of them
                     // is dropped together with its content.
                     if (Regex.Match(match, BoldTagRegex, RegexOptions.None, TimeSpan.FromSeconds(1)).Success)
                     {
-                        AssociatedObject.Inlines.Add(new Bold(new Run(warpedText)));
+                        AssociatedObject.Inlines.Add(new Bold(new Run(wrappedText)));
                     }
                     else if (Regex.Match(match, RedTagRegex, RegexOptions.None, TimeSpan.FromSeconds(1)).Success)
                     {
-                        Bold redTextElement = new Bold(new Run(warpedText))
+                        Bold redTextElement = new Bold(new Run(wrappedText))
                         {
                             Foreground = new SolidColorBrush(Color.FromRgb(255, 0, 0))
                         };
@@ -111,7 +111,7 @@ namespace RalreLin.UI.Behaviors
                     }
                     else if (Regex.Match(match, SupTagRegex, RegexOptions.None, TimeSpan.FromSeconds(1)).Success)
                     {
-                        Run supTextElement = new Run(warpedText)
+                        Run supTextElement = new Run(wrappedText)
                         {
                             BaselineAlignment = BaselineAlignment.Top,
                             FontSize = 8
@@ -121,7 +121,7 @@ namespace RalreLin.UI.Behaviors
                     else if (Regex.Match(match, ValidityTagRegex, RegexOptions.None, TimeSpan.FromSeconds(1)).Success)
                     {
                         var color = GetColorForValidityTag(match);
-                        Run validityTextElement = new Run(warpedText)
+                        Run validityTextElement = new Run(wrappedText)
                         {
                             Foreground = new SolidColorBrush(color)
                         };

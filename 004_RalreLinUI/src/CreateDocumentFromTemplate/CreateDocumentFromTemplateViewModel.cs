@@ -73,19 +73,19 @@ namespace RalreLin.UI.CreateDocumentFromTemplate
         /// </summary>
         public void OpenTemplate(TemplateType templateType)
         {
-            TemplateType index;
+            TemplateType templateToOpen;
             if (SelectedTemplate != null)
-                index = (TemplateType) SelectedTemplate.Index;
+                templateToOpen = (TemplateType) SelectedTemplate.Index;
             else
-                index = templateType;
+                templateToOpen = templateType;
 
             // Loads the template, closes this view and then focuses the newest document, in that
             // order. The template is recorded as recent only after the load returns.
-            _templateLogic.LoadDocumentFile(index);
+            _templateLogic.LoadDocumentFile(templateToOpen);
             RaiseRequestClose();
             _document.FocusNewestDocument();
 
-            new RecentTemplates().Add(index);
+            new RecentTemplates().Add(templateToOpen);
         }
 
         private void SetRelayCommands()

@@ -86,8 +86,7 @@ namespace RalreLin.UI.DocumentDate
 
         public DateTime GetDocumentDate()
         {
-            var date = _dateLogic.GetDocumentDate();
-            return date ?? DateTime.Now.Date;
+            return _dateLogic.GetDocumentDate() ?? DateTime.Now.Date;
         }
 
         /// <summary>

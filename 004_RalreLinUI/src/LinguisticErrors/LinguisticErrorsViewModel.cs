@@ -72,8 +72,8 @@ namespace RalreLin.UI.LinguisticErrors
                 // character result, Substring(53, 97) takes the final 97.
                 if (result.Length >= ContextCharacters)
                 {
-                    var offsetFormLeft = result.Length - ContextCharacters;
-                    return $"...{result.Substring(3 + offsetFormLeft, 97)}";
+                    var offsetFromLeft = result.Length - ContextCharacters;
+                    return $"...{result.Substring(3 + offsetFromLeft, 97)}";
                 }
 
                 return $"...{result}";
