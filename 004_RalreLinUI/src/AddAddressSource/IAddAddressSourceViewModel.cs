@@ -6,7 +6,7 @@ namespace RalreLin.UI.AddAddressSource
   public interface IAddAddressSourceViewModel : IViewModelBase, IDataErrorInfo
   {
     /// <summary>
-    /// Set in advanced mode; Name, Url and IsAuthRequired serve the simple mode.
+    /// Set in simple mode; Name, Url and IsAuthRequired serve the advanced mode.
     /// </summary>
     string DefinitionFilePath { get; set; }
     string Name { get; set; }
