@@ -47,16 +47,16 @@ public class DocumentLink : Link, IDisposable
 
     public void SetProperty(string propertyName, object value)
     {
-        object obj = this;
+        object target = this;
         // The name is looked up on the link first, then on Unit. Unit must be set for the
         // fallback. An unknown name changes nothing.
-        PropertyInfo pi = GetType().GetProperty(propertyName);
-        if (pi == null)
+        PropertyInfo property = GetType().GetProperty(propertyName);
+        if (property == null)
         {
-            obj = Unit;
-            pi = obj.GetType().GetProperty(propertyName);
+            target = Unit;
+            property = target.GetType().GetProperty(propertyName);
         }
 
-        pi?.SetValue(obj, value, null);
+        property?.SetValue(target, value, null);
     }
 }

@@ -63,13 +63,13 @@ public class DocumentLinkStyle
     /// <summary>
     /// Deserializes object from JSON converted to base64 string
     /// </summary>
-    public static DocumentLinkStyle DeserializeBase64(string s)
+    public static DocumentLinkStyle DeserializeBase64(string base64)
     {
         // Invalid base64, invalid JSON or a null string yields a default style instead of an
         // exception.
         try
         {
-            byte[] data = Convert.FromBase64String(s);
+            byte[] data = Convert.FromBase64String(base64);
             return JsonConvert.DeserializeObject<DocumentLinkStyle>(Encoding.ASCII.GetString(data));
         }
         catch (Exception)
@@ -99,8 +99,6 @@ public class DocumentLinkStyle
             NumberStyles.HexNumber);
 
         // Word packs colours blue-green-red: FF8000 → 255 + 256·128 + 65536·0 = 33023.
-        WdColor wdColor = (WdColor)(red + (256 * green) + (65536 * blue));
-
-        return wdColor;
+        return (WdColor)(red + (256 * green) + (65536 * blue));
     }
 }
