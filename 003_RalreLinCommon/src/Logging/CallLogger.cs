@@ -17,9 +17,9 @@ namespace RalreLin.Common.Logging
             
             // True only if the name contains none of the prefixes anywhere in it, so property and
             // event accessors are not logged.
-            bool excludeMethod = _prefixes.All(p => !method.Contains(p));
+            bool logMethod = _prefixes.All(p => !method.Contains(p));
 
-            if (excludeMethod)
+            if (logMethod)
             {
                 log.Debug(method + ".");
             }

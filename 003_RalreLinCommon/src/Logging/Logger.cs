@@ -32,10 +32,10 @@ namespace RalreLin.Common.Logging
                 if (File.Exists(Path.Combine(GetPath(), "debug.txt")))
                 {
                     var log = LogManager.GetLogger(RequestsLoggerName);
-                    var l = (log4net.Repository.Hierarchy.Logger)log.Logger;
+                    var requestsLogger = (log4net.Repository.Hierarchy.Logger)log.Logger;
                     // Messages sent here also reach the root appenders, because log4net loggers
                     // are additive by default.
-                    l.AddAppender(CreateBadRequestsAppender());
+                    requestsLogger.AddAppender(CreateBadRequestsAppender());
                     hierarchy.Root.AddAppender(CreateDebugAppender());
 
                     InfoAppender = CreateInfoMemoryAppender();
@@ -63,9 +63,7 @@ namespace RalreLin.Common.Logging
 
         public static ILog GetBadRequestsLogger()
         {
-            var requestsLogger = LogManager.GetLogger(RequestsLoggerName);
-
-            return requestsLogger;
+            return LogManager.GetLogger(RequestsLoggerName);
         }
 
         public static string GetPath()
@@ -77,7 +75,7 @@ namespace RalreLin.Common.Logging
         /// Returns a folder, not a file. If the folder cannot be created, the Personal folder is
         /// used instead. debug.txt is still looked for under GetPath().
         /// </summary>
-        private static string PrepareFileName()
+        private static string PrepareLogFolder()
         {
             string path = GetPath();
 
@@ -107,7 +105,7 @@ namespace RalreLin.Common.Logging
             var appender = new RollingFileAppender
             {
                 AppendToFile = true,
-                File = PrepareFileName() + "\\",
+                File = PrepareLogFolder() + "\\",
                 Layout = layout,
                 MaxSizeRollBackups = 10,
                 RollingStyle = RollingFileAppender.RollingMode.Date,
@@ -133,7 +131,7 @@ namespace RalreLin.Common.Logging
             var appender = new RollingFileAppender
             {
                 AppendToFile = true,
-                File = PrepareFileName() + "\\",
+                File = PrepareLogFolder() + "\\",
                 Layout = CreatePatternLayout(),
                 MaxSizeRollBackups = 10,
                 RollingStyle = RollingFileAppender.RollingMode.Date,
@@ -161,7 +159,7 @@ namespace RalreLin.Common.Logging
             var appender = new RollingFileAppender
             {
                 AppendToFile = true,
-                File = PrepareFileName() + "\\",
+                File = PrepareLogFolder() + "\\",
                 Layout = CreatePatternLayout(),
                 MaxSizeRollBackups = 10,
                 RollingStyle = RollingFileAppender.RollingMode.Date,
