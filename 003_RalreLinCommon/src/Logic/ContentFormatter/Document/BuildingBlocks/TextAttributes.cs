@@ -73,16 +73,16 @@ namespace RalreLin.Common.Logic.ContentFormatter.Document.BuildingBlocks
         /// </summary>
         public override bool Equals(object obj)
         {
-            var id = obj as TextAttributes;
-            if (id == null)
+            var other = obj as TextAttributes;
+            if (other == null)
                 return false;
 
-            return this.Center == id.Center &&
-                   this.Justify == id.Justify &&
-                   this.Bold == id.Bold &&
-                   this.Superscript == id.Superscript &&
-                   this.SmallFont == id.SmallFont &&
-                   this.Private == id.Private;
+            return this.Center == other.Center &&
+                   this.Justify == other.Justify &&
+                   this.Bold == other.Bold &&
+                   this.Superscript == other.Superscript &&
+                   this.SmallFont == other.SmallFont &&
+                   this.Private == other.Private;
         }
 
         /// <summary>
