@@ -26,26 +26,26 @@ namespace RalreLin.Common.Logic.ContentFormatter.Strategies
         }
 
         /// <summary>
-        /// "rows" counts the most columns any tr covers (a cell covers its colspan) and "columns"
-        /// counts the tr elements of this table, not those of a table nested in a cell, matching
-        /// the [slot, row] layout.
+        /// "columnCount" counts the most columns any tr covers (a cell covers its colspan) and
+        /// "rowCount" counts the tr elements of this table, not those of a table nested in a cell,
+        /// matching the [slot, row] layout.
         /// </summary>
         private TableCell[,] PrepareCellsMatrix(XElement element)
         {
-            var rows = 0;
-            var columns = 0;
+            var columnCount = 0;
+            var rowCount = 0;
             foreach (var rowElement in element.Descendants("{http://www.w3.org/1999/xhtml}tr").Where(r => r.Ancestors("{http://www.w3.org/1999/xhtml}table").First() == element))
             {
                 var currentTdCount = rowElement.Elements().Sum(cell => System.Math.Max(1, cell.GetIntAttribute("colspan")));
-                if (currentTdCount > rows)
+                if (currentTdCount > columnCount)
                 {
-                    rows = currentTdCount;
+                    columnCount = currentTdCount;
                 }
 
-                columns += 1;
+                rowCount += 1;
             }
 
-            return new TableCell[rows, columns];
+            return new TableCell[columnCount, rowCount];
         }
 
         /// <summary>
@@ -54,15 +54,15 @@ namespace RalreLin.Common.Logic.ContentFormatter.Strategies
         /// </summary>
         private void BuildTableStructure(Table table, TableCell[,] cells)
         {
-            for (var col = 0; col < cells.GetLength(1); col++)
+            for (var row = 0; row < cells.GetLength(1); row++)
             {
                 var tableRow = new TableRow();
 
-                for (var row = 0; row < cells.GetLength(0); row++)
+                for (var col = 0; col < cells.GetLength(0); col++)
                 {
-                    if (cells[row, col] != null)
+                    if (cells[col, row] != null)
                     {
-                        tableRow.AddPart(cells[row, col]);
+                        tableRow.AddPart(cells[col, row]);
                     }
                 }
 
