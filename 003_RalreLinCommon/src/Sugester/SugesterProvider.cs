@@ -40,8 +40,7 @@ namespace RalreLin.Common.Sugester
             // Base64 can contain '+', '/' and '=', so they are escaped for the query string.
             string encodedEmail = HttpUtility.UrlEncode(Convert.ToBase64String(cipherText), Encoding.UTF8);
             string encodedSignature = HttpUtility.UrlEncode(Convert.ToBase64String(signature), Encoding.UTF8);
-            string multiPassUrl = string.Format("{0}login?multipass={1}&signature={2}", AppendSlashAtTheEndIfNeeded(sugesterUrl), encodedEmail, encodedSignature);
-            return multiPassUrl;
+            return string.Format("{0}login?multipass={1}&signature={2}", AppendSlashAtTheEndIfNeeded(sugesterUrl), encodedEmail, encodedSignature);
         }
 
         public byte[] EncryptText(string plainText, byte[] encryptionKey, byte[] initializationVector)
@@ -54,8 +53,7 @@ namespace RalreLin.Common.Sugester
                 aesProvider.IV = initializationVector;
                 aesProvider.Mode = CipherMode.CBC;
                 aesProvider.Padding = PaddingMode.PKCS7;
-                byte[] cipherText = EncryptStringToBytes(plainText, aesProvider.Key, aesProvider.IV);
-                return cipherText;
+                return EncryptStringToBytes(plainText, aesProvider.Key, aesProvider.IV);
             }
         }
 
@@ -102,11 +100,11 @@ namespace RalreLin.Common.Sugester
             return encrypted;
         }
 
-        private byte[] CombineArrays(byte[] a1, byte[] a2)
+        private byte[] CombineArrays(byte[] first, byte[] second)
         {
-            byte[] combined = new byte[a1.Length + a2.Length];
-            Array.Copy(a1, 0, combined, 0, a1.Length);
-            Array.Copy(a2, 0, combined, a1.Length, a2.Length);
+            byte[] combined = new byte[first.Length + second.Length];
+            Array.Copy(first, 0, combined, 0, first.Length);
+            Array.Copy(second, 0, combined, first.Length, second.Length);
             return combined;
         }
 
