@@ -83,9 +83,9 @@ namespace RalreLin.Common.LinkUnits
 
             // The texts go into a character class unescaped, so each character is added on its
             // own.
-            string evalRegex = string.Join(string.Empty, boundaryInflections);
-            string nonWordRegex = _nonwordCharacters.Replace("{0}", evalRegex);
-            string wordRegex = _wordCharacters.Replace("{0}", evalRegex);
+            string boundaryCharacters = string.Join(string.Empty, boundaryInflections);
+            string nonWordRegex = _nonwordCharacters.Replace("{0}", boundaryCharacters);
+            string wordRegex = _wordCharacters.Replace("{0}", boundaryCharacters);
 
             var boundary = _boundary.Replace("\\w", wordRegex).Replace("\\W", nonWordRegex);
 
