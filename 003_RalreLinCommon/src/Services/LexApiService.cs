@@ -29,7 +29,7 @@ namespace RalreLin.Common.Services
     {
         private readonly ILexApiRestFactory _restFactory;
         private readonly ISimpleContentFormatterLogic _contentFormatter;
-        private readonly IAuthenticationContext _authorizationContext;
+        private readonly IAuthenticationContext _authenticationContext;
         private readonly BibliographyAuthors _bibliographyAuthors;
         private readonly PublicationPlaces _publicationPlaces;
         private readonly IHtmlConverter _htmlConverter;
@@ -42,11 +42,11 @@ namespace RalreLin.Common.Services
         /// The author list, publication places and HTML converter are created per instance, so
         /// cached lookups last as long as this service.
         /// </summary>
-        public LexApiService(ILexApiRestFactory restFactory, ISimpleContentFormatterLogic contentFormatter, IAuthenticationContext authorizationContext)
+        public LexApiService(ILexApiRestFactory restFactory, ISimpleContentFormatterLogic contentFormatter, IAuthenticationContext authenticationContext)
         {
             _restFactory = restFactory;
             _contentFormatter = contentFormatter;
-            _authorizationContext = authorizationContext;
+            _authenticationContext = authenticationContext;
             _bibliographyAuthors = new BibliographyAuthors();
             _publicationPlaces = new PublicationPlaces();
             _htmlConverter = new HtmlConverter();
@@ -201,7 +201,7 @@ namespace RalreLin.Common.Services
 
             for (var i = 0; i < links.Count; i++)
             {
-                var link = (Link)links[i];
+                var link = links[i];
 
                 try
                 {
@@ -210,14 +210,14 @@ namespace RalreLin.Common.Services
                     if (link.Signature == null)
                     {
                         link.SetError(Properties.Resources.LexApiService_ErrorMessage_ActNotFound);
-                        allLinks[link].Add((Link)link.Clone());
+                        allLinks[link].Add(link.Clone());
                         continue;
                     }
 
                     if (link.Signature.Incorrect)
                     {
                         link.SetError(link.Signature.ErrorMessage);
-                        allLinks[link].Add((Link)link.Clone());
+                        allLinks[link].Add(link.Clone());
                         continue;
                     }
 
@@ -248,11 +248,11 @@ namespace RalreLin.Common.Services
                         {
                             // Every result expands a fresh clone of the link over the ranges found
                             // in the content. The original link is left as the dictionary key.
-                            var linkWithNewRange = linkAdapter.GetLinksFromRange(linkContents[signature], link.Clone());
+                            var rangeLinks = linkAdapter.GetLinksFromRange(linkContents[signature], link.Clone());
                             
-                            foreach(var rangeLink in linkWithNewRange)
+                            foreach(var rangeLink in rangeLinks)
                             {
-                                allLinks[link].Add((Link)rangeLink);
+                                allLinks[link].Add(rangeLink);
                                 
                                 if (!linkAdapter.Adapt(result, linkEditorialUnits[signature], rangeLink))
                                 {
@@ -279,7 +279,7 @@ namespace RalreLin.Common.Services
                         {
                             link.SetError(Properties.Resources.LexApiService_ErrorMessage_ActNotFound);
                         }
-                        allLinks[link].Add((Link)link.Clone());
+                        allLinks[link].Add(link.Clone());
                     }
 
                     if (i % 10 == 0)
@@ -291,7 +291,7 @@ namespace RalreLin.Common.Services
                 {
                     Logger.Error("Unexpected error while trying to adapt link", e);
                     link.SetError(Properties.Resources.LexApiService_ErrorMessage_UnknownError);
-                    allLinks[link].Add((Link)link.Clone());
+                    allLinks[link].Add(link.Clone());
                 }
             }
 
@@ -469,8 +469,7 @@ namespace RalreLin.Common.Services
         public File GetPdfFile(Link link)
         {
             var request = _restFactory.CreatePdfDocumentRequest(link);
-            var acceptHeader = "application/pdf";
-            return GetFile(link, request, acceptHeader, "pdf");
+            return GetFile(link, request, "application/pdf", "pdf");
         }
 
         public string GetContent(Link link, DateTime? pointInTime = null)
@@ -491,8 +490,7 @@ namespace RalreLin.Common.Services
             {
                 string data = stream.ReadToEnd();
                 Response responseData = JsonConvert.DeserializeObject<Response>(data);
-                string content = responseData.GetResult<string>(0, "content");
-                return content;
+                return responseData.GetResult<string>(0, "content");
             }
         }
 
@@ -902,10 +900,10 @@ namespace RalreLin.Common.Services
                     // The page count is worked out once, from the first response with more than 45
                     // documents, and capped at 10 pages. For example, 100 documents give 100 / 45
                     // = 2 with remainder 10, so 3 pages.
-                    if (maxPages <= 1 && responseData != null && responseData.AllDocumentCount > 45)
+                    if (maxPages <= 1 && responseData != null && responseData.AllDocumentCount > SearchFactory.BibliographyPageSize)
                     {
-                        var remainder = responseData.AllDocumentCount % 45;
-                        maxPages = responseData.AllDocumentCount / 45;
+                        var remainder = responseData.AllDocumentCount % SearchFactory.BibliographyPageSize;
+                        maxPages = responseData.AllDocumentCount / SearchFactory.BibliographyPageSize;
                         if (remainder > 0) maxPages++;
                         maxPages = Math.Min(maxPages, 10);
                     }
@@ -930,7 +928,7 @@ namespace RalreLin.Common.Services
 
             // A full first page or more of adapted entries marks the filter as too broad for the
             // caller.
-            if (entriesAdapted.Count >= 45)
+            if (entriesAdapted.Count >= SearchFactory.BibliographyPageSize)
             {
                 vagueFilter = true;
             }
