@@ -56,9 +56,9 @@ namespace RalreLin.Common.Logging
             return LogManager.GetLogger(type);
         }
 
-        public static ILog GetLoggerInstance(string type)
+        public static ILog GetLoggerInstance(string name)
         {
-            return LogManager.GetLogger(type);
+            return LogManager.GetLogger(name);
         }
 
         public static ILog GetBadRequestsLogger()
