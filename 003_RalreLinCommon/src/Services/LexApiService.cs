@@ -342,9 +342,9 @@ namespace RalreLin.Common.Services
 
             // The page size here is one, so every distinct nro gets its own series of requests,
             // and the date split below is repeated for each of them.
-            var howManyPerPage = requestNros.Count / 1;
+            var pageCount = requestNros.Count / 1;
 
-            for (var i = 0; i < howManyPerPage; i++)
+            for (var i = 0; i < pageCount; i++)
             {
                 int pageSize = requestNros.Count - i >= 1 ? 1 : requestNros.Count - i;
                 var range = requestNros.GetRange(i, pageSize);
