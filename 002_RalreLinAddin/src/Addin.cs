@@ -35,11 +35,11 @@ namespace RalreLin.Addin
     /// breaks existing registrations.
     /// </summary>
     [ComVisible(true)]
-    [ProgId(ProdId)]
+    [ProgId(ProgId)]
     [Guid("19549CF5-7F5D-4740-A1C5-3B38ABB975EA")]
     public class Addin : NetOffice.WordApi.Tools.COMAddin, IDTExtensibility2, IAddin
     {
-        internal const string ProdId = "RalreLin.Addin";
+        internal const string ProgId = "RalreLin.Addin";
         internal const string FriendlyName = "RalreLin";
         internal const string Description = "RalreLin Word Addin by Solritia Dalnovik Polska SA";
 
@@ -247,12 +247,12 @@ namespace RalreLin.Addin
                 // Any exception during unload is shown in a message box and not rethrown, so Word
                 // still unloads.
                 string message = string.Format("An error occured.{0}{0}{1}", Environment.NewLine, e.Message);
-                UI.MessageBox.Show(message, ProdId, MessageBoxButton.OK, MessageBoxImage.Error);
+                UI.MessageBox.Show(message, ProgId, MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            catch (Exception e2)
+            catch (Exception e)
             {
-                string message = string.Format("An error occured.{0}{0}{1}", Environment.NewLine, e2.Message);
-                UI.MessageBox.Show(message, ProdId, MessageBoxButton.OK, MessageBoxImage.Error);
+                string message = string.Format("An error occured.{0}{0}{1}", Environment.NewLine, e.Message);
+                UI.MessageBox.Show(message, ProgId, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -30,7 +30,7 @@ namespace RalreLin.Addin
 
             try
             {
-                addinHive.DeleteSubKeyTree(Addin.ProdId);
+                addinHive.DeleteSubKeyTree(Addin.ProgId);
             }
             finally
             {
@@ -69,7 +69,7 @@ namespace RalreLin.Addin
 
         private static string GetRegistryPath()
         {
-            return AddinKey + Addin.ProdId;
+            return AddinKey + Addin.ProgId;
         }
 
         private static void SetLoadBehaviour(RegistryKey subkey)
