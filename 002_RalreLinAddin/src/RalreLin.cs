@@ -77,14 +77,14 @@ namespace RalreLin.Addin
             // The flag is read while the after-save behaviours are being constructed, so it must
             // be set before this Resolve and cleared before the plain behaviours are resolved.
             Global.InjectDocumentWrapper = true;
-            var beforeSaveBehaviours = _context.Resolve<IEnumerable<AfterSaveBehaviour>>().Cast<Behaviour>().ToList();
+            var allBehaviours = _context.Resolve<IEnumerable<AfterSaveBehaviour>>().Cast<Behaviour>().ToList();
 
             Global.InjectDocumentWrapper = false;
-            beforeSaveBehaviours.AddRange(_context.Resolve<IEnumerable<Behaviour>>());
+            allBehaviours.AddRange(_context.Resolve<IEnumerable<Behaviour>>());
 
             // Lower Priority runs first. Ties are broken by full type name, so the run order stays
             // the same from one start to the next.
-            var behaviours = beforeSaveBehaviours.OrderBy(b => b.Priority).ThenBy(b => b.GetType().FullName);
+            var behaviours = allBehaviours.OrderBy(b => b.Priority).ThenBy(b => b.GetType().FullName);
 
             foreach (var behaviour in behaviours)
             {
