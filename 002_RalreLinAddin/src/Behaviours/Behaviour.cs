@@ -16,9 +16,9 @@ namespace RalreLin.Addin.Behaviours
         /// <summary>
         /// Logs the event name at Debug level; null logs an empty entry.
         /// </summary>
-        protected void LogExecution(string evnt = null)
+        protected void LogExecution(string eventName = null)
         {
-            Logger.Debug(evnt);
+            Logger.Debug(eventName);
         }
     }
 }
