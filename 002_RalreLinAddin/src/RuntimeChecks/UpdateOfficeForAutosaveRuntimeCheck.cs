@@ -39,10 +39,9 @@ namespace RalreLin.Addin.RuntimeChecks
 
             try
             {
-                Core theInstance = Core.Default;
                 // Asks for the late-bound WordBasic object. If WordBasic lacks IsAutosaveEvent,
                 // the call throws and the error is added.
-                wordBasic = theInstance.Invoker.PropertyGet(_application, "WordBasic", null);
+                wordBasic = Core.Default.Invoker.PropertyGet(_application, "WordBasic", null);
                 wordBasic.GetType().InvokeMember("IsAutosaveEvent", BindingFlags.GetProperty, null, wordBasic, null);
             }
             catch (Exception)
