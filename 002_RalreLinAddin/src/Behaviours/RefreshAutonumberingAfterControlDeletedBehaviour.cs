@@ -28,8 +28,7 @@ namespace RalreLin.Addin.Behaviours
         {
             _document.ContentControlBeforeDelete += new BehaviourEventHandler<Document, ContentControl>((document, control) =>
             {
-                var controlTag = TagData.TryParse(control.Tag, out var tagData);
-                if (!controlTag || tagData.Type != ContentControlType.Autonumbering)
+                if (!TagData.TryParse(control.Tag, out var tagData) || tagData.Type != ContentControlType.Autonumbering)
                 {
                     return;
                 }
