@@ -73,8 +73,7 @@ namespace RalreLin.Addin.Behaviours
                     LogExecution("ContentControlBeforeDelete");
                     // Controls without a parsable tag, or whose tag type is not Links, belong to
                     // other behaviours and are left alone.
-                    var controlTag = TagData.TryParse(control.Tag, out var tagData);
-                    if (!controlTag || tagData.Type != ContentControlType.Links)
+                    if (!TagData.TryParse(control.Tag, out var tagData) || tagData.Type != ContentControlType.Links)
                     {
                         return;
                     }
@@ -182,26 +181,22 @@ namespace RalreLin.Addin.Behaviours
 
         private List<DocumentLink> GetLinkBySignatureTagUid(string uid)
         {
-            var result = _document.CurrentDocument.Links.Where((link) =>
+            return _document.CurrentDocument.Links.Where((link) =>
             {
                 // A tag that fails to parse is not checked here, so the uid lookup relies on every
                 // link control carrying a valid tag.
                 TagData.TryParse(link.Signature.ContentControl.Tag, out var data);
                 return data[Keys.TagDataKeys.Uid] == uid;
             }).ToList();
-
-            return result;
         }
 
         private List<DocumentLink> GetLinkByTagUid(string uid)
         {
-            var result = _document.CurrentDocument.Links.Where((link) =>
+            return _document.CurrentDocument.Links.Where((link) =>
             {
                 TagData.TryParse(link.ContentControl.Tag, out var data);
                 return data[Keys.TagDataKeys.Uid] == uid;
             }).ToList();
-
-            return result;
         }
 
         private void RemoveLinkForEditorialUnit(ContentControl control, TagData tagData)
@@ -269,7 +264,7 @@ namespace RalreLin.Addin.Behaviours
                 HideTaskPaneIfNoLinks(_document.CurrentDocument.Document);
             }
 
-            var linksToRemove = new StringBuilder();
+            var warningText = new StringBuilder();
 
             // Links are grouped by signature string, e.g. three links to one signature give one
             // heading followed by all three links.
@@ -287,29 +282,29 @@ namespace RalreLin.Addin.Behaviours
                 distinctLinks[signature].Add(removedLink);
             }
 
-            linksToRemove.AppendLine(Properties.Resources.RemoveDocumentLinkAfterContentControlDeletedBehavior_RemovedLinkWaring);
+            warningText.AppendLine(Properties.Resources.RemoveDocumentLinkAfterContentControlDeletedBehavior_RemovedLinkWaring);
             foreach (var path in distinctLinks.Keys)
             {
                 // A group containing any annexation link is reported as one document reference,
                 // not as a list of links.
                 if (distinctLinks[path].Any(link => link.Type == DocumentLinkType.Annexation))
                 {
-                    linksToRemove.AppendFormat(Properties.Resources.RemoveDocumentLinkAfterContentControlDeletedBehavior_RemovedDocumentReference,
+                    warningText.AppendFormat(Properties.Resources.RemoveDocumentLinkAfterContentControlDeletedBehavior_RemovedDocumentReference,
                         linksSignatures[path] + " (" + path + ")");
                 }
                 else
                 {
-                    linksToRemove.AppendLine(linksSignatures[path] + " (" + path + "):");
-                    linksToRemove.AppendLine(string.Join(", ", distinctLinks[path]));
+                    warningText.AppendLine(linksSignatures[path] + " (" + path + "):");
+                    warningText.AppendLine(string.Join(", ", distinctLinks[path]));
                 }
 
-                linksToRemove.AppendLine();
+                warningText.AppendLine();
             }
 
             var message = new ShowMessageBoxMessage
             {
                 Icon = MessageBoxImage.Asterisk,
-                Message = linksToRemove.ToString()
+                Message = warningText.ToString()
             };
 
             // State is reset before the message is sent, so a message box that blocks or re-enters
@@ -330,11 +325,9 @@ namespace RalreLin.Addin.Behaviours
                 {
                     // The control collection is copied first because removing invalid links may
                     // change the selection's controls while they are enumerated.
-                    var list = controls.ToList();
-                    foreach (var control in list)
+                    foreach (var control in controls.ToList())
                     {
-                        var controlTag = TagData.TryParse(control.Tag, out var tagData);
-                        if (!controlTag || tagData.Type != ContentControlType.Links)
+                        if (!TagData.TryParse(control.Tag, out var tagData) || tagData.Type != ContentControlType.Links)
                         {
                             continue;
                         }
