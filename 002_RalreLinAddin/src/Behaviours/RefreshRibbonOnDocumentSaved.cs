@@ -23,11 +23,11 @@ namespace RalreLin.Addin.Behaviours
                 (d, s, firstSave) =>
                 {
                     LogExecution(nameof(_document.DocumentSaved));
-                    ShowMessage();
+                    SendRefreshRibbonMessage();
                 }, Logger, _document, true).Handler;
         }
 
-        private void ShowMessage()
+        private void SendRefreshRibbonMessage()
         {
             Messenger.Default.Send(new RefreshRibbonMessage());
         }

@@ -25,29 +25,29 @@ namespace RalreLin.Addin.Behaviours
             _document.DocumentCreated += new BehaviourEventHandler<Document>((d) =>
             {
                 LogExecution("DocumentCreated");
-                ShowMessage();
+                SendRefreshRibbonMessage();
             }, Logger, _document, true).Handler;
 
             _document.DocumentOpened += new BehaviourEventHandler<Document>((d) =>
             {
                 LogExecution("DocumentOpened");
-                ShowMessage();
+                SendRefreshRibbonMessage();
             }, Logger, _document, true).Handler;
 
             _document.DocumentChanged += new BehaviourEventHandler<Document>((d) =>
             {
                 LogExecution("DocumentChanged");
-                ShowMessage();
+                SendRefreshRibbonMessage();
             }, Logger, _document, true).Handler;
 
             _document.DocumentClosed += new BehaviourEventHandler<Document>((d) =>
             {
                 LogExecution("DocumentClosed");
-                ShowMessage();
+                SendRefreshRibbonMessage();
             }, Logger, _document, true).Handler;
         }
 
-        private void ShowMessage()
+        private void SendRefreshRibbonMessage()
         {
             Messenger.Default.Send(new RefreshRibbonMessage());
         }
