@@ -59,7 +59,7 @@ namespace RalreLin.UI.Ribbon
 
         public AppGroup(IComponentContext componentContext, IAuthenticationContext authenticationContext, ILexApiService lexApiService,
                         INotificationCenter notificationCenter, IStatisticsService statisticsService, ISendDocumentByEmailLogic sendByEmail,
-                        IRalreLinWindow leWindow)
+                        IRalreLinWindow window)
         {
             _componentContext = componentContext;
             _authenticationContext = authenticationContext;
@@ -70,7 +70,7 @@ namespace RalreLin.UI.Ribbon
             _notificationCenter.NotificationsChanged += RaisePropertyChanged;
             _statisticsService = statisticsService;
             _sendByEmail = sendByEmail;
-            _window = leWindow;
+            _window = window;
 
             _authenticationContext.Refresh();
 
@@ -450,14 +450,14 @@ namespace RalreLin.UI.Ribbon
             {
                 try
                 {
-                    var logDirctoryPath = Logger.GetPath();
+                    var logDirectoryPath = Logger.GetPath();
                     var sendTime = DateTime.Now;
-                    var fileName = string.Format(Resources.AppGroup_RaportEmailMessage, 
+                    var mailBody = string.Format(Resources.AppGroup_RaportEmailMessage, 
                                                  sendTime.ToString("dd.MM.yyyy"), 
                                                  sendTime.ToString("HH:mm:ss"),
                                                  Global.Version,
                                                  _authenticationContext.Login,
-                                                 logDirctoryPath);
+                                                 logDirectoryPath);
                     // The cursor belongs to the UI thread, so it is set and reset through its
                     // dispatcher; the reset runs even when the send throws.
                     _dispatcher.Invoke(() => Mouse.OverrideCursor = Cursors.Wait);
@@ -466,8 +466,8 @@ namespace RalreLin.UI.Ribbon
                     {
                         sendingResult = _sendByEmail.SendZipFileFromDirectory(
                             Resources.SendingEmail_Raport_Subject,
-                            fileName,
-                            logDirctoryPath,
+                            mailBody,
+                            logDirectoryPath,
                             Resources.AboutView_HelpDeskEmail,
                             _companyName);
                     }

@@ -194,8 +194,8 @@ namespace RalreLin.UI.Ribbon
         {
             // Any missing document or link list counts as zero, so the label can be built before a
             // document is open.
-            var links = _document?.CurrentDocument?.Links?.Count() ?? 0;
-            return string.Format(Resources.LinksGroup_ShowLinksLabel, links);
+            var linkCount = _document?.CurrentDocument?.Links?.Count() ?? 0;
+            return string.Format(Resources.LinksGroup_ShowLinksLabel, linkCount);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace RalreLin.UI.Ribbon
             {
                 using (_longActionFactory.Create(0, Resources.DocumentDateViewModel_UpdatingLinks))
                 {
-                    var fallStylizeLinks = false;
+                    var linksUpdated = false;
                     using (new SuspendedEventsScope(_document))
                     {
                         try
@@ -237,7 +237,7 @@ namespace RalreLin.UI.Ribbon
                             // Link data is refreshed as of the document's date, or today when the
                             // document has no date.
                             _linksLogic.UpdateLinksData(_dateLogic.GetDocumentDate() ?? DateTime.Now);
-                            fallStylizeLinks = true;
+                            linksUpdated = true;
                         }
                         catch (Exception exc)
                         {
@@ -245,7 +245,7 @@ namespace RalreLin.UI.Ribbon
                         }
                     }
                     // Styling runs only when the update threw.
-                    if (!fallStylizeLinks)
+                    if (!linksUpdated)
                     {
                         _linksStyleLogic.StylizeLinks();
                     }

@@ -53,8 +53,7 @@ namespace RalreLin.UI.Ribbon
                     var view = _context.Resolve<LinguisticErrorsView>();
                     try
                     {
-                        var result = view.ShowDialog();
-                        if (result == true)
+                        if (view.ShowDialog() == true)
                         {
                             scope.Complete();
                         }

@@ -43,14 +43,14 @@ namespace RalreLin.UI.Ribbon
             public AppGroup App { get; private set; }
             public TestRibbonGroup Test { get; private set; }
 
-            public WordRibbon(IComponentContext componentContext, ILexApiService lexApiService, IAuthenticationContext authenticationContext, IRalreLinWindow leWindow, IRalreLinDocument leDocument,
+            public WordRibbon(IComponentContext componentContext, ILexApiService lexApiService, IAuthenticationContext authenticationContext, IRalreLinWindow ralreLinWindow, IRalreLinDocument ralreLinDocument,
                               RibbonIcons icons, DocumentGroup document, EditorialUnitsGroup editorialUnits, LinksGroup links, OthersGroup others, SipLexGroup sipLex, DocumentDateGroup docDate, AppGroup app, TestRibbonGroup test)
             {
                 _componentContext = componentContext;
                 _authenticationContext = authenticationContext;
                 _lexApiService = lexApiService;
-                _window = leWindow;
-                _document = leDocument;
+                _window = ralreLinWindow;
+                _document = ralreLinDocument;
                 Icons = icons;
                 Document = document;
                 EditorialUnits = editorialUnits;
@@ -194,7 +194,7 @@ namespace RalreLin.UI.Ribbon
 
             private void Refresh(object sender, PropertyChangedEventArgs args)
             {
-                RaisePropertyChanged((string)null);
+                RaisePropertyChanged(null);
             }
 
             public event PropertyChangedEventHandler PropertyChanged;
@@ -202,10 +202,10 @@ namespace RalreLin.UI.Ribbon
             {
                   // Only a member access body yields a name. For example, () => Icons gives
                   // "Icons". Any other body raises nothing.
-                  var mem = property.Body as MemberExpression;
-                  if (mem != null)
+                  var memberExpression = property.Body as MemberExpression;
+                  if (memberExpression != null)
                   {
-                        RaisePropertyChanged(mem.Member.Name);
+                        RaisePropertyChanged(memberExpression.Member.Name);
                   }
             }
             protected virtual void RaisePropertyChanged(string propertyName)
