@@ -50,17 +50,17 @@ namespace RalreLin.UI.TaskPanes
                 .GetTypes()
                 .Where(t => t.IsSubclassOf(typeof(TaskPaneHost)));
 
-            var ret = new List<Tuple<Type, string>>();
+            var typesWithTitles = new List<Tuple<Type, string>>();
             foreach (var type in taskPaneTypes)
             {
                 var titleProperty = type.GetProperty("Title");
                 // GetValue with a null target only works for a static property, so a host's Title
                 // must stay static.
                 var title = titleProperty != null ? (string) titleProperty.GetValue(null, null) : type.Name;
-                ret.Add(Tuple.Create(type, title));
+                typesWithTitles.Add(Tuple.Create(type, title));
             }
 
-            return ret;
+            return typesWithTitles;
         }
 
         /// <summary>
@@ -98,21 +98,21 @@ namespace RalreLin.UI.TaskPanes
                 // RalreLin.UI.TaskPanes.UpdateInfo.UpdateInfoTaskPane gives
                 // "RalreLin.UpdateInfoTaskPane", so it must match the ProgId attribute on the
                 // host class.
-                var ctp = taskPaneFactory.CreateCTP(progId, taskPaneInfo.Title) as OfficeApi.CustomTaskPane;
+                var customTaskPane = taskPaneFactory.CreateCTP(progId, taskPaneInfo.Title) as OfficeApi.CustomTaskPane;
 
                 // Runs before taskPaneInfo.Pane is set, so the new entry, whose Pane is still
                 // null, is excluded from the source lookup.
-                AttachSameViewModelToAllDocumentPanes(ctp, window, taskPanes);
+                AttachSameViewModelToAllDocumentPanes(customTaskPane, window, taskPanes);
 
-                taskPaneInfo.Pane = ctp;
+                taskPaneInfo.Pane = customTaskPane;
                 taskPaneInfo.AssignEvents();
                 // Panes are created hidden and the width is set once here; TaskPanesManager.Show
                 // makes them visible.
                 taskPaneInfo.IsLoaded = true;
                 // install width
-                ctp.Width = taskPaneInfo.Width;
+                customTaskPane.Width = taskPaneInfo.Width;
                 // Hide
-                ctp.Visible = false;
+                customTaskPane.Visible = false;
             }
             TaskPanesManager.Logger.Debug("TaskPanesFactory.CreateCTP: > end.");
         }

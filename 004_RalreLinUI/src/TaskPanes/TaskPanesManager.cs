@@ -126,8 +126,8 @@ namespace RalreLin.UI.TaskPanes
         {
             // True when the caller passed a window. Only a window fetched from the application
             // here is disposed in finally; a caller's window is left to the caller.
-            var isWindowNull = window != null;
-            if (!isWindowNull)
+            var windowPassed = window != null;
+            if (!windowPassed)
             {
                 window = _wordApplication.Window;
             }
@@ -135,11 +135,11 @@ namespace RalreLin.UI.TaskPanes
             try
             {
                 var windows = window.Document.Windows;
-                foreach (WordApi.Window w in windows)
+                foreach (WordApi.Window documentWindow in windows)
                 {
                     T viewModel;
                     TaskPaneInfo taskPaneInfo;
-                    GetData(out viewModel, out taskPaneInfo, w);
+                    GetData(out viewModel, out taskPaneInfo, documentWindow);
 
                     taskPaneInfo.Visible = false;
                     viewModel.IsVisibleChanged();
@@ -151,7 +151,7 @@ namespace RalreLin.UI.TaskPanes
             }
             finally
             {
-                if (!isWindowNull)
+                if (!windowPassed)
                 {
                     window.Dispose();
                 }
@@ -272,8 +272,8 @@ namespace RalreLin.UI.TaskPanes
         /// </summary>
         private void GetData<T>(out T viewModel, out TaskPaneInfo taskPaneInfo, WordApi.Window window) where T : ITaskPaneViewModelBase
         {
-            var isWindowNull = window != null;
-            if (!isWindowNull)
+            var windowPassed = window != null;
+            if (!windowPassed)
             {
                 window = _wordApplication.Window;
             }
@@ -283,9 +283,9 @@ namespace RalreLin.UI.TaskPanes
 
             try
             {
-                foreach (var tp in _addin.AddinTaskPanes.Where(p => (WordApi.Window)p.Pane.Window == window))
+                foreach (var taskPane in _addin.AddinTaskPanes.Where(p => (WordApi.Window)p.Pane.Window == window))
                 {
-                    var taskPaneHost = tp.Pane.ContentControl as TaskPaneHost;
+                    var taskPaneHost = taskPane.Pane.ContentControl as TaskPaneHost;
                     if (taskPaneHost == null)
                     {
                         continue;
@@ -298,7 +298,7 @@ namespace RalreLin.UI.TaskPanes
                     }
 
                     viewModel = ((T) userControl.DataContext);
-                    taskPaneInfo = tp;
+                    taskPaneInfo = taskPane;
                     break;
                 }
             }
@@ -308,7 +308,7 @@ namespace RalreLin.UI.TaskPanes
             }
             finally
             {
-                if (!isWindowNull)
+                if (!windowPassed)
                 {
                     window.Dispose();
                 }
@@ -325,8 +325,8 @@ namespace RalreLin.UI.TaskPanes
         /// </summary>
         private void GetHost<T>(out TaskPaneHost taskPaneHost, WordApi.Window window) where T : ITaskPaneViewModelBase
         {
-            var isWindowNull = window != null;
-            if (!isWindowNull)
+            var windowPassed = window != null;
+            if (!windowPassed)
             {
                 window = _wordApplication.Window;
             }
@@ -335,9 +335,9 @@ namespace RalreLin.UI.TaskPanes
 
             try
             {
-                foreach (var tp in _addin.AddinTaskPanes.Where(p => (WordApi.Window)p.Pane.Window == window))
+                foreach (var taskPane in _addin.AddinTaskPanes.Where(p => (WordApi.Window)p.Pane.Window == window))
                 {
-                    var host = tp.Pane.ContentControl as TaskPaneHost;
+                    var host = taskPane.Pane.ContentControl as TaskPaneHost;
                     if (host == null)
                     {
                         continue;
@@ -359,7 +359,7 @@ namespace RalreLin.UI.TaskPanes
             }
             finally
             {
-                if (!isWindowNull)
+                if (!windowPassed)
                 {
                     window.Dispose();
                 }
@@ -409,7 +409,7 @@ namespace RalreLin.UI.TaskPanes
         /// attribute, width is applied unless docked top or bottom, and height unless docked left
         /// or right.
         /// </summary>
-        private void ApplyAppearanceAttributes(Type type, TaskPaneInfo tpi)
+        private void ApplyAppearanceAttributes(Type type, TaskPaneInfo taskPaneInfo)
         {
             try
             {
@@ -420,21 +420,21 @@ namespace RalreLin.UI.TaskPanes
 
                 if (paneAttr == null)
                 {
-                    tpi.DockPosition = NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionRight;
-                    tpi.DockPositionRestrict = NetOffice.OfficeApi.Enums.MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNone;
-                    tpi.Width = 400; // default value
+                    taskPaneInfo.DockPosition = NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionRight;
+                    taskPaneInfo.DockPositionRestrict = NetOffice.OfficeApi.Enums.MsoCTPDockPositionRestrict.msoCTPDockPositionRestrictNone;
+                    taskPaneInfo.Width = 400; // default value
                 }
                 else
                 {
-                    tpi.DockPosition = paneAttr.Position;
-                    tpi.DockPositionRestrict = paneAttr.PositionRestrict;
+                    taskPaneInfo.DockPosition = paneAttr.Position;
+                    taskPaneInfo.DockPositionRestrict = paneAttr.PositionRestrict;
 
                     // apply width only if defined and if are on left, right or floating position; if top/bottom, width isn't applied
                     if (paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionTop
                         && paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionBottom
                         || paneAttr.Position == NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionFloating)
                     {
-                        tpi.Width = paneAttr.Width;
+                        taskPaneInfo.Width = paneAttr.Width;
                     }
 
                     // apply height only if defined and if are on top, bottom or floating position; if left or right, height isn't applied
@@ -442,7 +442,7 @@ namespace RalreLin.UI.TaskPanes
                         && paneAttr.Position != NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionLeft
                         || paneAttr.Position == NetOffice.OfficeApi.Enums.MsoCTPDockPosition.msoCTPDockPositionFloating)
                     {
-                        tpi.Height = paneAttr.Height;
+                        taskPaneInfo.Height = paneAttr.Height;
                     }
                 }
             }

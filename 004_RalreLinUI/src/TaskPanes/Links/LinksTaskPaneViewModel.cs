@@ -183,21 +183,21 @@ namespace RalreLin.UI.TaskPanes.Links
             {
                 Links.Clear();
                 IncorrectLinks.Clear();
-                var cl = _ralreLinDocument.CurrentDocument.Links.Where(l => !l.Incorrect);
+                var correctLinks = _ralreLinDocument.CurrentDocument.Links.Where(l => !l.Incorrect);
 
-                foreach (var l in cl)
+                foreach (var link in correctLinks)
                 {
                     // The visible list starts with the first 5 unacknowledged changes.
                     // ShowMoreChanges and CollapseChanges grow it from, and shrink it back to,
                     // this size. A null Changes list gives empty collections.
-                    l.UnacknowledgedChangesToShow = new ObservableCollection<Change>((l.Changes ?? new List<Change>()).Where(c => !c.Acknowledged).Take(5));
-                    l.UnacknowledgedChanges = new ObservableCollection<Change>((l.Changes ?? new List<Change>()).Where(c => !c.Acknowledged));
-                    Links.Add(l);
+                    link.UnacknowledgedChangesToShow = new ObservableCollection<Change>((link.Changes ?? new List<Change>()).Where(c => !c.Acknowledged).Take(5));
+                    link.UnacknowledgedChanges = new ObservableCollection<Change>((link.Changes ?? new List<Change>()).Where(c => !c.Acknowledged));
+                    Links.Add(link);
                 }
 
-                var incorrectCl = _ralreLinDocument.CurrentDocument.Links.Where(l => l.Incorrect);
-                foreach (var l in incorrectCl)
-                    IncorrectLinks.Add(l);
+                var incorrectDocumentLinks = _ralreLinDocument.CurrentDocument.Links.Where(l => l.Incorrect);
+                foreach (var link in incorrectDocumentLinks)
+                    IncorrectLinks.Add(link);
 
                 // With no links at all the pane is hidden. The early return also skips the
                 // property notifications at the end of the method.
@@ -633,8 +633,7 @@ namespace RalreLin.UI.TaskPanes.Links
                 // raw link Url is opened instead, so the user can still reach the source.
                 try
                 {
-                    var url = BuildSelectedLinkUrl();
-                    System.Diagnostics.Process.Start(url);
+                    System.Diagnostics.Process.Start(BuildSelectedLinkUrl());
                 }
                 catch (Exception ex)
                 {
@@ -663,9 +662,9 @@ namespace RalreLin.UI.TaskPanes.Links
             Execute(() =>
             {
                 _statisticsService.ActionMade("PanelPowiazan", Resources.LinksTaskPaneView_RemoveLink);
-                var removeLink = _selectedLink;
+                var linkToRemove = _selectedLink;
                 ChangeSelectedLink(null);
-                RemoveLink(removeLink);
+                RemoveLink(linkToRemove);
                 RaisePropertyChanged(() => LinksTabHeader);
                 RaisePropertyChanged(() => IncorrectLinksTabHeader);
             });

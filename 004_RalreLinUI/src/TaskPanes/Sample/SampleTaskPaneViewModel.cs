@@ -100,9 +100,9 @@ namespace RalreLin.UI.TaskPanes.Sample
             using (var stringWriter = new StringWriter())
             {
                 // Events are written newest first.
-                foreach (var ev in appender.GetEvents().Reverse())
+                foreach (var loggingEvent in appender.GetEvents().Reverse())
                 {
-                    appender.Layout.Format(stringWriter, ev);
+                    appender.Layout.Format(stringWriter, loggingEvent);
                     stringWriter.WriteLine();
                 }
 
