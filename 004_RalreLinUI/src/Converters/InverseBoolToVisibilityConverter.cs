@@ -49,9 +49,9 @@ namespace RalreLin.UI.Converters
                     {
                         sourceVisibilityMode = (Visibility)Enum.Parse(typeof(Visibility), parameter.ToString(), true);
                     }
-                    catch (FormatException FormatExcep)
+                    catch (FormatException formatException)
                     {
-                        throw new FormatException("Invalid Visibility specified as the ConverterParameter.  Use Visible or Collapsed.", FormatExcep);
+                        throw new FormatException("Invalid Visibility specified as the ConverterParameter.  Use Visible or Collapsed.", formatException);
                     }
                 }
             }

@@ -84,7 +84,7 @@ namespace RalreLin.UI.Helpers
             }
         }
 
-        public static void HandleUiException(object obj, Exception exception)
+        public static void HandleUiException(object source, Exception exception)
         {
             // Reflection-invoked handlers wrap the real exception; only one level is unwrapped.
             if (exception is TargetInvocationException)
@@ -92,14 +92,14 @@ namespace RalreLin.UI.Helpers
                 exception = exception.InnerException;
             }
 
-            if (exception is InvalidWordOperationException invEx)
+            if (exception is InvalidWordOperationException invalidWordOperationException)
             {
-                HandleInvalidWordOperationException(invEx);
+                HandleInvalidWordOperationException(invalidWordOperationException);
             }
             else
             {
-                // Logs under the type of the object passed in, so obj must not be null here.
-                HandleException(exception, Logger.GetLoggerInstance(obj.GetType()));
+                // Logs under the type of the object passed in, so source must not be null here.
+                HandleException(exception, Logger.GetLoggerInstance(source.GetType()));
             }
         }
     }

@@ -41,10 +41,10 @@ namespace RalreLin.UI.Utils
         {
             // Fonts are scaled by 96 / screen DPI, so at 144 DPI the 9 pt title font becomes 6 pt
             // and the text keeps the same pixel size as at 96 DPI.
-            float dpix = GetDpiFactor();
+            float dpiFactor = GetDpiFactor();
             int titleHeight = TitleHeight;
-            using Font strongFont = new Font(StrongFont.FontFamily, StrongFont.Size * dpix, StrongFont.Style);
-            using Font font = new Font(DefaultFont.FontFamily, DefaultFont.Size * dpix, DefaultFont.Style);
+            using Font strongFont = new Font(StrongFont.FontFamily, StrongFont.Size * dpiFactor, StrongFont.Style);
+            using Font font = new Font(DefaultFont.FontFamily, DefaultFont.Size * dpiFactor, DefaultFont.Style);
 
             var bitmap = new Bitmap(width, height);
             // For a 200x100 bitmap the title strip covers y 80 to 100 and the text area covers y 0
@@ -79,9 +79,9 @@ namespace RalreLin.UI.Utils
         /// </summary>
         private static float GetDpiFactor()
         {
-            using (Graphics ctx = Graphics.FromHwnd(IntPtr.Zero))
+            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
             {
-                return 96f / ctx.DpiX;
+                return 96f / graphics.DpiX;
             }
         }
     }
