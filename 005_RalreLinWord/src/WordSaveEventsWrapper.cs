@@ -173,7 +173,7 @@ namespace RalreLin.Word
         {
             // Version 15 and later expose IsInAutosave. Older versions go through late-bound
             // WordBasic.
-            if (_application.Version >= 15)
+            if (_application.Version >= (float)WordVersion.Word2013)
             {
                 return _document != null && _document.IsInAutosave;
             }

@@ -273,7 +273,7 @@ namespace RalreLin.Word.Logic
             contentControl.Range.Text = unit.GenerateUnit(1);
             contentControl.LockContents = false;
             // Appearance is set only on Word version 15 and later.
-            if (_wordApplication.Version >= 15)
+            if (_wordApplication.Version >= (float)WordVersion.Word2013)
             {
                 contentControl.Appearance = WdContentControlAppearance.wdContentControlHidden;
             }
@@ -303,7 +303,7 @@ namespace RalreLin.Word.Logic
 
                 // The extra move happens only on version 12, and only when the paragraph already
                 // held text.
-                if (moveCursor && (int)_wordApplication.Version == 12)
+                if (moveCursor && (int)_wordApplication.Version == (int)WordVersion.Word2007)
                 {
                     selection.Move();
                 }

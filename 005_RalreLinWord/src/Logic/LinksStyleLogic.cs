@@ -135,7 +135,7 @@ namespace RalreLin.Word.Logic
             link.ContentControl.Stylize(style);
 
             // The bounding box is hidden only when the application reports version 15 or later.
-            if (_application.Version >= 15)
+            if (_application.Version >= (float)WordVersion.Word2013)
             {
                 link.ContentControl.HideBoundingBox();
             }

@@ -214,7 +214,7 @@ namespace RalreLin.Word.Logic.Links
             }
 
             //Wymagane żeby wyłączyć wyświetlanie ramki
-            if (_wordApplication.Version >= 15)
+            if (_wordApplication.Version >= (float)WordVersion.Word2013)
             {
                 sdtProperties.HideBoundingBox();
             }
