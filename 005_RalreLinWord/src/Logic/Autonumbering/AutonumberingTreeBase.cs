@@ -323,7 +323,7 @@ namespace RalreLin.Word.Logic.Autonumbering
         /// </summary>
         protected bool IsNewAutonumberingElement(AutonumberingElement autonumberingElement)
         {
-            return autonumberingElement.Uid.ToString() == "-1";
+            return autonumberingElement.Uid.ToString() == AutonumberingLogic.NewUnitUid;
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace RalreLin.Word.Logic.Autonumbering
                 SetCurrentValues(autonumberingElement);
                 // A new unit is placed like an in-sequence element, then rejected if the previous
                 // unit already declared a different child type.
-                if (autonumberingElement.Uid.ToString() == "-1")
+                if (autonumberingElement.Uid.ToString() == AutonumberingLogic.NewUnitUid)
                 {
                     UpdateNumberIfNextUidIsCorrect();
                     if (CanNotBeChild(PreviousAutonumberingElement, autonumberingElement))

@@ -140,8 +140,8 @@ namespace RalreLin.Word.Logic.Links
         {
             // Without a marker the range starts at -1 and every position counts as selected. With
             // a single marker both ends are equal and only that exact position passes.
-            int startFindLinksInSelection = _documentContent.IndexOf("<findLinksInSelection>", StringComparison.Ordinal);
-            int endFindLinksInSelection = _documentContent.LastIndexOf("<findLinksInSelection>", StringComparison.Ordinal);
+            int startFindLinksInSelection = _documentContent.IndexOf(LinksLogic.MarkSelectionSymbol, StringComparison.Ordinal);
+            int endFindLinksInSelection = _documentContent.LastIndexOf(LinksLogic.MarkSelectionSymbol, StringComparison.Ordinal);
             _selectionRange = new Tuple<int, int>(startFindLinksInSelection, endFindLinksInSelection);
         }
 
