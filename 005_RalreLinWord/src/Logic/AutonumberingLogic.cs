@@ -29,7 +29,7 @@ namespace RalreLin.Word.Logic
         #region Fields
 
         private readonly IApplication _wordApplication;
-        private readonly IWordProcessingDocumentFactory _wordProcessingDocument;
+        private readonly IWordProcessingDocumentFactory _wordProcessingDocumentFactory;
         private readonly IAutonumberingTree _autonumberingTree;
         private readonly IEditorialUnitFormatter _editorialUnitFormatter;
         private readonly ContentControls _contentControls;
@@ -53,10 +53,10 @@ namespace RalreLin.Word.Logic
 
         #region Constructors
 
-        public AutonumberingLogic(IApplication wordApplication, IWordProcessingDocumentFactory wordProcessingDocument, IAutonumberingTree autonumberingTree, IEditorialUnitFormatter editorialUnitFormatter)
+        public AutonumberingLogic(IApplication wordApplication, IWordProcessingDocumentFactory wordProcessingDocumentFactory, IAutonumberingTree autonumberingTree, IEditorialUnitFormatter editorialUnitFormatter)
         {
             _wordApplication = wordApplication;
-            _wordProcessingDocument = wordProcessingDocument;
+            _wordProcessingDocumentFactory = wordProcessingDocumentFactory;
 
             _deletedAutonumberingControlTags = new List<string>();
 
@@ -82,7 +82,7 @@ namespace RalreLin.Word.Logic
             {
                 int startCursorPositionInCharacters = selection.Range.Start;
                 using (var document = _wordApplication.Document)
-                using (var wordProcessingDocumentWrapper = this._wordProcessingDocument.CreateDocument(document, false))
+                using (var wordProcessingDocumentWrapper = this._wordProcessingDocumentFactory.CreateDocument(document, false))
                 {
                     if (insertedContentControl != null)
                     {
@@ -94,8 +94,8 @@ namespace RalreLin.Word.Logic
                             _editorialUnitFormatter.SetStyle(sdtElement, contentStyle);
                         }
                     }
-                    var documentNode = this.CreateNumberingStructure(wordProcessingDocumentWrapper, afterInsert);
-                    UpdateAutonumberedControls(documentNode);
+                    var numberingStructure = this.CreateNumberingStructure(wordProcessingDocumentWrapper, afterInsert);
+                    UpdateAutonumberedControls(numberingStructure);
                 }
                 selection.SetRange(startCursorPositionInCharacters, startCursorPositionInCharacters);
             }
@@ -106,19 +106,19 @@ namespace RalreLin.Word.Logic
         /// </summary>
         public List<AutonumberingTreeNode> CreateNumberingStructure(WordProcessingDocumentWrapper document, bool updateAfterInsert = false)
         {
-            var autonumbering =
+            var autonumberingControls =
                 _contentControls.GetContentControlsFromBody(document, ContentControlType.Autonumbering).ToList();
-            List<AutonumberingTreeNode> documentTreeNode;
+            List<AutonumberingTreeNode> numberingStructure;
             if (updateAfterInsert)
             {
-                documentTreeNode = _autonumberingTree.CreateEditorialUnitsList(AutonumberingTreeAlgorithmType.Insert, autonumbering);
+                numberingStructure = _autonumberingTree.CreateEditorialUnitsList(AutonumberingTreeAlgorithmType.Insert, autonumberingControls);
             }
             else
             {
-                documentTreeNode = _autonumberingTree.CreateEditorialUnitsList(AutonumberingTreeAlgorithmType.Delete, autonumbering);
+                numberingStructure = _autonumberingTree.CreateEditorialUnitsList(AutonumberingTreeAlgorithmType.Delete, autonumberingControls);
             }
 
-            return documentTreeNode;
+            return numberingStructure;
         }
 
         public void UpdateAutonumberedControls(List<AutonumberingTreeNode> items)
@@ -287,7 +287,7 @@ namespace RalreLin.Word.Logic
             // An unparsable tag yields null, and then no style is applied to the inserted control.
             if (!TagData.TryParse(tagValue, out TagData tagData))
                 return null;
-            var editorialUnit = _editorialUnits.GetUnit((string)tagData[TagDataKeys.Id]);
+            var editorialUnit = _editorialUnits.GetUnit(tagData[TagDataKeys.Id]);
 
             return editorialUnit.Style;
         }
@@ -360,8 +360,8 @@ namespace RalreLin.Word.Logic
         /// </summary>
         private bool ChangeCursorPosition(Selection selection)
         {
-            var firstOrDefault = selection.Paragraphs.FirstOrDefault();
-            if (firstOrDefault == null)
+            var firstParagraph = selection.Paragraphs.FirstOrDefault();
+            if (firstParagraph == null)
             {
                 return false;
             }

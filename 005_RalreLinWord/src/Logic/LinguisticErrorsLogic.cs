@@ -58,9 +58,9 @@ namespace RalreLin.Word.Logic
             var dictionary = GetFilteredErrorsDictionary();
 
             var documentContentBuilder = new DocumentContentBuilder();
-            using (var worker = _application.Document)
+            using (var wordDocument = _application.Document)
             {
-                using (var document = _wordProcessingDocumentFactory.CreateDocument(worker, false))
+                using (var document = _wordProcessingDocumentFactory.CreateDocument(wordDocument, false))
                 {
                     var textElements = new List<DocumentText>();
                     documentContentBuilder.GetDocumentContent(document, out var documentContent,
@@ -79,9 +79,9 @@ namespace RalreLin.Word.Logic
 
         public void UpdateDocument(List<LinguisticError> linguisticErrors, List<LinguisticError> ignoredLinguisticErrors)
         {
-            using (var worker = _application.Document)
+            using (var wordDocument = _application.Document)
             {
-                using (_wordProcessingDocumentFactory.CreateDocument(worker, false))
+                using (_wordProcessingDocumentFactory.CreateDocument(wordDocument, false))
                 {
                     // Corrections and ignores go together from the last error to the first, so
                     // neither moves the text of an error still to come in the same paragraph.
@@ -103,9 +103,9 @@ namespace RalreLin.Word.Logic
 
         public void IgnoreLinguisticError(LinguisticErrorsDictionaryWord wordToIgnore)
         {
-            using (var worker = _application.Document)
+            using (var wordDocument = _application.Document)
             {
-                var wrapper = _xmlWrappers.CreateErrorsXmlWrapper(worker);
+                var wrapper = _xmlWrappers.CreateErrorsXmlWrapper(wordDocument);
                 var part = wrapper.GetPart(out var errors);
 
                 // The always-ignored list holds each incorrect value once; the comparison is exact
@@ -319,11 +319,11 @@ namespace RalreLin.Word.Logic
 
         private List<LinguisticErrorsDictionaryWord> GetFilteredErrorsDictionary()
         {
-            using (var worker = _application.Document)
+            using (var wordDocument = _application.Document)
             {
                 var dictionary = new LinguisticErrorsDictionary().GetSortedDictionary();
 
-                var wrapper = _xmlWrappers.CreateErrorsXmlWrapper(worker);
+                var wrapper = _xmlWrappers.CreateErrorsXmlWrapper(wordDocument);
                 wrapper.GetPart(out var ignoredErrors);
                 // Always-ignored entries are removed from the dictionary by exact incorrect value.
                 return dictionary.Where(error => ignoredErrors.All(e => e.IncorrectValue != error.IncorrectValue))
@@ -333,9 +333,9 @@ namespace RalreLin.Word.Logic
 
         private void CheckIgnoredOnceErrors()
         {
-            using (var worker = _application.Document)
+            using (var wordDocument = _application.Document)
             {
-                using (var document = _wordProcessingDocumentFactory.CreateDocument(worker, false))
+                using (var document = _wordProcessingDocumentFactory.CreateDocument(wordDocument, false))
                 {
                     var mainPart = document.WordProcessingDocument.MainDocumentPart;
                     var body = mainPart.Document.Body;
@@ -343,7 +343,7 @@ namespace RalreLin.Word.Logic
                         .Descendants<BookmarkStart>()
                         .Where(b => b.Name.Value.StartsWith(LinguisticErrorBookmarkName))
                         .ToList();
-                    var wrapper = _xmlWrappers.CreateOnceIgnoredErrorsXmlWrapper(worker);
+                    var wrapper = _xmlWrappers.CreateOnceIgnoredErrorsXmlWrapper(wordDocument);
                     var bookmarksToRemove = new List<BookmarkStart>();
                     var bookmarksToLeave = new List<BookmarkStart>();
                     var part = wrapper.GetPart(out var ignoredErrors);
@@ -497,22 +497,22 @@ namespace RalreLin.Word.Logic
             // When the error starts at the very beginning of the first element, SplitText returns
             // the same tuple, so that element appears at both index 0 and 1. Skip(1) below still
             // yields the right span.
-            var secondText = SplitText(firstText, errorStartPos - firstText.Item2);
+            var errorStartText = SplitText(firstText, errorStartPos - firstText.Item2);
 
-            textElements.Insert(1, secondText);
+            textElements.Insert(1, errorStartText);
 
-            var thirdText = textElements.Last();
+            var lastText = textElements.Last();
 
             // The end split is relative to the last element's own offset. For "bad yy" at 3 with
             // the error ending at 6, "bad" stays and " yy" becomes a new element at 6.
-            var fourthText = SplitText(thirdText, errorEndPos - thirdText.Item2);
+            var tailText = SplitText(lastText, errorEndPos - lastText.Item2);
 
             var texts = new List<Tuple<Text, int>>();
 
             texts.AddRange(textElements.Skip(1));
             // The tail is appended to the caller's list after the result is taken, so it is
             // recorded but not replaced.
-            textElements.Add(fourthText);
+            textElements.Add(tailText);
             return texts;
         }
 
@@ -530,7 +530,7 @@ namespace RalreLin.Word.Logic
             // last text; those after the error stay.
             var followingSiblings = firstText.ElementsAfter().Where(e => e.IsBefore(lastText)).ToList();
 
-            var parentText = firstText.Parent;
+            var firstTextParent = firstText.Parent;
             foreach (var textEntry in textElementsToChange)
             {
                 var currentText = textEntry.Item1;
@@ -543,7 +543,7 @@ namespace RalreLin.Word.Logic
 
                 currentText.Remove();
                 // A run is removed once its text is gone, but never the first text's own run.
-                if (currentParent != parentText && currentParent.Parent != null)
+                if (currentParent != firstTextParent && currentParent.Parent != null)
                 {
                     currentParent.Remove();
                 }

@@ -53,9 +53,9 @@ namespace RalreLin.Word.Logic
         private readonly ILinksRemovalLogic _linksRemovalLogic;
         private readonly IDateLogic _dateLogic;
         private readonly IHyperlinkLogic _hyperlinkLogic;
-        private readonly IMetadataBuilder _metadataLogic;
+        private readonly IMetadataBuilder _metadataBuilder;
         private readonly ILinksStyleLogic _linksStyleLogic;
-        private System.Timers.Timer _myTimer;
+        private System.Timers.Timer _timer;
         private bool _documentLoaded;
 
         public LinksLogic(ILinksXmlStorage linksXmlStorage, IRalreLinDocument ralreLinDocument,
@@ -63,7 +63,7 @@ namespace RalreLin.Word.Logic
             IContentControlBuilder contentControlBuilder, IApplication application,
             ILinkToContentControlMapper linkToContentControlMapper,
             IDateLogic dateLogic, ILexApiService lexApiService, ILinksRemovalLogic linksRemovalLogic,
-            IHyperlinkLogic hyperlinkLogic, IMetadataBuilder metadataLogic, ILinksStyleLogic linksStyleLogic)
+            IHyperlinkLogic hyperlinkLogic, IMetadataBuilder metadataBuilder, ILinksStyleLogic linksStyleLogic)
         {
             _linksXmlStorage = linksXmlStorage;
             _ralreLinDocument = ralreLinDocument;
@@ -77,7 +77,7 @@ namespace RalreLin.Word.Logic
             _lexApiService = lexApiService;
             _linksRemovalLogic = linksRemovalLogic;
             _hyperlinkLogic = hyperlinkLogic;
-            _metadataLogic = metadataLogic;
+            _metadataBuilder = metadataBuilder;
             _linksStyleLogic = linksStyleLogic;
 
             _signaturesFinder.ProgressInfoChanged += RaiseProgressInfoChanged;
@@ -111,7 +111,7 @@ namespace RalreLin.Word.Logic
         [EnableUndo]
         public void InsertLinkMetadata(Link link)
         {
-            _metadataLogic.InsertLinkMetadata(link);
+            _metadataBuilder.InsertLinkMetadata(link);
         }
 
         [LogTime]
@@ -344,12 +344,12 @@ namespace RalreLin.Word.Logic
                     // The new control is added over the shortened range before the old one is
                     // deleted. It then takes over the old control's tag and is restyled for the
                     // link.
-                    ContentControl current = currentRange.ContentControls.Add(link.ContentControl.Type, _ralreLinDocument.CurrentDocument.Document.Range(currentRange.Start, currentRange.End - numberOfCharactersToRemove));
-                    current.Appearance = WdContentControlAppearance.wdContentControlHidden;
-                    current.Tag = link.ContentControl.Tag;
+                    ContentControl newContentControl = currentRange.ContentControls.Add(link.ContentControl.Type, _ralreLinDocument.CurrentDocument.Document.Range(currentRange.Start, currentRange.End - numberOfCharactersToRemove));
+                    newContentControl.Appearance = WdContentControlAppearance.wdContentControlHidden;
+                    newContentControl.Tag = link.ContentControl.Tag;
                     link.ContentControl.RemoveStyle();
                     link.ContentControl.SafeDelete();
-                    link.ContentControl = current;
+                    link.ContentControl = newContentControl;
                     link.ContentControl.Stylize(_linksStyleLogic.GetStyleForLink(link));
                 }
             }
@@ -388,7 +388,7 @@ namespace RalreLin.Word.Logic
             _documentLoaded = false;
             StartAsyncTimedWork();
             Dictionary<Link, List<DocumentLink>> result;
-            using (SingleWordProcessingDocumentScope _ = new SingleWordProcessingDocumentScope(_application))
+            using (SingleWordProcessingDocumentScope scope = new SingleWordProcessingDocumentScope(_application))
             {
                 FindSignatures(range, isSelectionRange);
                 List<LinkPart> signatures = _signaturesFinder.LinksParts;
@@ -398,7 +398,7 @@ namespace RalreLin.Word.Logic
                 RaiseProgressInfoChanged(Resources.LinksLogic_FindLinks_FindingLinks);
                 FindLinksForSignatures(range, signatures);
 
-                // This is the last point where cancellation is honoured. On this path _.Complete()
+                // This is the last point where cancellation is honoured. On this path scope.Complete()
                 // is not called.
                 if (Cancelled())
                 {
@@ -427,7 +427,7 @@ namespace RalreLin.Word.Logic
 
                 RaiseProgressInfoChanged(Resources.LinksLogic_FindLinks_CreatingLinksInDocument);
                 RaiseCancellationDisabled();
-                _.Complete();
+                scope.Complete();
             }
             RaiseProgressChanged(65);
             return result;
@@ -693,23 +693,23 @@ namespace RalreLin.Word.Logic
         /// </summary>
         private void StartAsyncTimedWork()
         {
-            _myTimer = new Timer(5 * 1000);
-            _myTimer.Enabled = true;
-            _myTimer.Elapsed += myTimer_Tick;
-            _myTimer.Start();
+            _timer = new Timer(5 * 1000);
+            _timer.Enabled = true;
+            _timer.Elapsed += Timer_Elapsed;
+            _timer.Start();
         }
 
         /// <summary>
         /// Runs on a thread-pool thread. The lock and Stop make sure the warning is raised at most
         /// once per timer.
         /// </summary>
-        private void myTimer_Tick(object sender, ElapsedEventArgs e)
+        private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             lock (_locker)
             {
-                if (_myTimer.Enabled)
+                if (_timer.Enabled)
                 {
-                    _myTimer.Stop();
+                    _timer.Stop();
                     if (!_documentLoaded)
                     {
                         RaiseBigDocumentWarning();

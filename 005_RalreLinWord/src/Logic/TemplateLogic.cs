@@ -171,13 +171,13 @@ namespace RalreLin.Word.Logic
 
                 // The matches are copied before any removal, because removing elements would
                 // change the sequence the lazy query is still walking.
-                var se = controlsInDocument.ToArray();
-                for (int i = 0; i < se.Count(); i++)
+                var matchingControls = controlsInDocument.ToArray();
+                for (int i = 0; i < matchingControls.Count(); i++)
                 {
                     // The text is inserted right after the control, and the control is then
                     // removed, so the text takes its place.
-                    InsertTextAfterContentControl(se[i], currentControl.Text);
-                    se[i].Remove();
+                    InsertTextAfterContentControl(matchingControls[i], currentControl.Text);
+                    matchingControls[i].Remove();
                 }
             }
         }

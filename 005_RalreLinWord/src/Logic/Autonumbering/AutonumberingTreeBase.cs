@@ -83,7 +83,7 @@ namespace RalreLin.Word.Logic.Autonumbering
         /// Writes the current Id into the tag of the last node one level up, so that node records
         /// which unit type its children are. Level 1 has no parent.
         /// </summary>
-        protected void SetParameterInParentTag(string tagDataKeys)
+        protected void SetParameterInParentTag(string tagDataKey)
         {
             if (CurrentAutonumberingElement.Level - 2 < 0)
                 return;
@@ -96,7 +96,7 @@ namespace RalreLin.Word.Logic.Autonumbering
             if (!TagData.TryParse(ContentControls.GetTag(parent.ContentControlElement), out var tagData))
                 return;
 
-            tagData[tagDataKeys] = CurrentAutonumberingElement.Id;
+            tagData[tagDataKey] = CurrentAutonumberingElement.Id;
             ContentControls.SetContentControlTag(parent.ContentControlElement, tagData.ToString());
         }
 
@@ -225,9 +225,9 @@ namespace RalreLin.Word.Logic.Autonumbering
                 // The current node was just added, so Count - 2 is its preceding sibling. With
                 // fewer than two nodes there is nothing to clear.
                 if (children.Count - 2 < 0) return;
-                var parent = children[children.Count - 2];
+                var previousSibling = children[children.Count - 2];
 
-                RemoveDataKeyFromTag(parent?.ContentControlElement, TagDataKeys.ChildrenId);
+                RemoveDataKeyFromTag(previousSibling?.ContentControlElement, TagDataKeys.ChildrenId);
             }
         }
 
@@ -313,9 +313,9 @@ namespace RalreLin.Word.Logic.Autonumbering
             }
         }
 
-        protected bool CanNotBeChild(AutonumberingElement currentChildren, AutonumberingElement autonumberingElement)
+        protected bool CanNotBeChild(AutonumberingElement previousElement, AutonumberingElement autonumberingElement)
         {
-            return currentChildren.ChildrenId != null && currentChildren.ChildrenId != autonumberingElement.Id;
+            return previousElement.ChildrenId != null && previousElement.ChildrenId != autonumberingElement.Id;
         }
 
         /// <summary>
@@ -375,13 +375,13 @@ namespace RalreLin.Word.Logic.Autonumbering
         /// </summary>
         protected void CreateAutonumberingElementsList(IEnumerable<SdtElement> sdtElements)
         {
-            var sdtElements2 = sdtElements as SdtElement[] ?? sdtElements.ToArray();
+            var sdtElementArray = sdtElements as SdtElement[] ?? sdtElements.ToArray();
 
             AutonumberingElements = new List<AutonumberingElement>();
 
-            for (var i = 0; i < sdtElements2.Length; i++)
+            for (var i = 0; i < sdtElementArray.Length; i++)
             {
-                var sdtElement = sdtElements2[i];
+                var sdtElement = sdtElementArray[i];
 
                 var autonumberingElement = CreateAutonumberingElement(sdtElement);
 

@@ -122,32 +122,32 @@ namespace RalreLin.Word.Logic.LinguisticErrors
 
         private void DivideRun(Text textElement, int indexOfIncorrectValue, string errorPhrase)
         {
-            var correctRun = new Run();
-            // correctRun receives the error phrase and errorRun the text after it; no after-run is
-            // added when that text is empty and nothing follows it in the run.
-            var errorRun = new Run();
+            var ignoredRun = new Run();
+            // ignoredRun receives the error phrase and runAfterIgnored the text after it; no
+            // after-run is added when that text is empty and nothing follows it in the run.
+            var runAfterIgnored = new Run();
             var parentRunCurrentTextElement = textElement.Parent;
             var errorText = new Text(textElement.Text.Substring(indexOfIncorrectValue, errorPhrase.Length));
             var correctText = new Text(textElement.Text.Substring(indexOfIncorrectValue + errorPhrase.Length))
                 { Space = XmlPreserveSpace };
             
-            CreateRunsHierarchy(correctRun, errorRun, parentRunCurrentTextElement, errorText, correctText);
+            CreateRunsHierarchy(ignoredRun, runAfterIgnored, parentRunCurrentTextElement, errorText, correctText);
 
             // What follows the text in its run moves into the after-run, so the order stays.
             foreach (var sibling in textElement.ElementsAfter().ToList())
             {
                 sibling.Remove();
-                errorRun.AppendChild(sibling);
+                runAfterIgnored.AppendChild(sibling);
             }
 
-            if (errorRun.Parent == null && errorRun.HasChildren)
+            if (runAfterIgnored.Parent == null && runAfterIgnored.HasChildren)
             {
-                correctRun.InsertAfterSelf(errorRun);
+                ignoredRun.InsertAfterSelf(runAfterIgnored);
             }
 
-            AddIgnoredBookmarks(correctRun, correctRun, errorPhrase);
+            AddIgnoredBookmarks(ignoredRun, ignoredRun, errorPhrase);
 
-            textElement.CopyRunProperties(new[] { correctRun, errorRun });
+            textElement.CopyRunProperties(new[] { ignoredRun, runAfterIgnored });
 
             // Runs last because it may remove the text or its whole run; by then the new runs are
             // already placed after that run and have copied its properties.

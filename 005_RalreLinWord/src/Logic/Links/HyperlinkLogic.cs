@@ -134,14 +134,14 @@ namespace RalreLin.Word.Logic.Links
         {
             // The window covers the space plus the display text, e.g. start 42 with 13 characters
             // ends at 56. A window past the story end returns null.
-            var range = rangeStart + 1 + Resources.HyperlinkLogic_HyperlinkTextToDisplay.Length;
+            var rangeEnd = rangeStart + 1 + Resources.HyperlinkLogic_HyperlinkTextToDisplay.Length;
 
-            if (range > doc.Range().StoryLength)
+            if (rangeEnd > doc.Range().StoryLength)
             {
                 return null;
             }
 
-            Range linkHyperlinkRange = doc.Range(rangeStart, range);
+            Range linkHyperlinkRange = doc.Range(rangeStart, rangeEnd);
             return linkHyperlinkRange.Hyperlinks.FirstOrDefault(x => x.TextToDisplay == Resources.HyperlinkLogic_HyperlinkTextToDisplay && (x.ScreenTip == link.Unit.UrlToEditorialUnit(link.Url) || x.ScreenTip == link.Url + "/"));
         }
 
@@ -152,14 +152,14 @@ namespace RalreLin.Word.Logic.Links
         {
             var linkEndRangeStart = GetLinkRangeEnd(doc, link);
 
-            var range = linkEndRangeStart + 1 + Resources.HyperlinkLogic_HyperlinkTextToDisplay.Length;
+            var rangeEnd = linkEndRangeStart + 1 + Resources.HyperlinkLogic_HyperlinkTextToDisplay.Length;
 
-            if (range > doc.Range().StoryLength)
+            if (rangeEnd > doc.Range().StoryLength)
             {
                 return null;
             }
 
-            Range linkHyperlinkRange = doc.Range(linkEndRangeStart, range);
+            Range linkHyperlinkRange = doc.Range(linkEndRangeStart, rangeEnd);
             return linkHyperlinkRange.Hyperlinks.FirstOrDefault(x => x.TextToDisplay == Resources.HyperlinkLogic_HyperlinkTextToDisplay);
         }
     }
