@@ -126,8 +126,8 @@ namespace RalreLin.Word.Extensions
         public static void HideBoundingBox(this OfficeOpenXml.SdtProperties sdtPropperties)
         {
             // Appends the w15 appearance element with the value Hidden.
-            var val = new DocumentFormat.OpenXml.Office2013.Word.Appearance() { Val = DocumentFormat.OpenXml.Office2013.Word.SdtAppearance.Hidden };
-            sdtPropperties.Append(val);
+            var appearance = new DocumentFormat.OpenXml.Office2013.Word.Appearance() { Val = DocumentFormat.OpenXml.Office2013.Word.SdtAppearance.Hidden };
+            sdtPropperties.Append(appearance);
         }
 
         public static void HideBoundingBox(this NetOffice.WordApi.ContentControl contentControl)

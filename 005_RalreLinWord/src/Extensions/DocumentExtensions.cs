@@ -55,13 +55,13 @@ namespace RalreLin.Word.Extensions
         /// </summary>
         private static bool CompareCounts<T>(Range range1, Range range2)
         {
-            T type1 = (T)range1.GetType().GetProperty(typeof(T).Name).GetValue(range1, null);
-            T type2 = (T)range2.GetType().GetProperty(typeof(T).Name).GetValue(range2, null);
+            T collection1 = (T)range1.GetType().GetProperty(typeof(T).Name).GetValue(range1, null);
+            T collection2 = (T)range2.GetType().GetProperty(typeof(T).Name).GetValue(range2, null);
 
-            int type1Count = (int)(type1.GetType().GetProperty("Count").GetValue(type1, null));
-            int type2Count = (int)(type2.GetType().GetProperty("Count").GetValue(type2, null));
+            int count1 = (int)(collection1.GetType().GetProperty("Count").GetValue(collection1, null));
+            int count2 = (int)(collection2.GetType().GetProperty("Count").GetValue(collection2, null));
 
-            return type1Count == type2Count;
+            return count1 == count2;
         }
 
         private static bool CompareCountAllElements(Range range1, Range range2)

@@ -83,21 +83,21 @@ namespace RalreLin.Word.Extensions
         {
             OpenXmlElement actualParent = element;
 
-            bool isInInElementOfType = false;
-            while (actualParent.GetType() != typeof(Body) && !isInInElementOfType)
+            bool isInElementOfType = false;
+            while (actualParent.GetType() != typeof(Body) && !isInElementOfType)
             {
                 foreach (Type type in types)
                 {
                     if (actualParent.GetType() == type || (type == typeof(Hyperlink) && element.GetOriginalStyleName(document) == HyperlinkStyleName))
                     {
-                        isInInElementOfType = true;
+                        isInElementOfType = true;
                         break;
                     }
                 }
                 actualParent = actualParent.Parent;
             }
 
-            return isInInElementOfType;
+            return isInElementOfType;
         }
 
         /// <summary>

@@ -138,11 +138,11 @@ namespace RalreLin.Word.Utils
             // such as inside a table cell or another control.
             DocumentPartType primaryLocation = DocumentPartType.Body;
 
-            var parent = control.Ancestors().LastOrDefault();
+            var root = control.Ancestors().LastOrDefault();
 
-            if (parent is Header)
+            if (root is Header)
                 primaryLocation = DocumentPartType.Header;
-            else if (parent is Footer)
+            else if (root is Footer)
                 primaryLocation = DocumentPartType.Footer;
 
             return primaryLocation;
@@ -243,20 +243,20 @@ namespace RalreLin.Word.Utils
         private IEnumerable<SdtElement> GetContentControlsFromHeaders(WordProcessingDocumentWrapper document)
         {
             var ret = new List<SdtElement>();
-            var doc = document.WordProcessingDocument.MainDocumentPart;
-            var documentObj = doc.Document;
+            var mainPart = document.WordProcessingDocument.MainDocumentPart;
+            var mainDocument = mainPart.Document;
 
-            if (!documentObj.Descendants<HeaderReference>().Any())
+            if (!mainDocument.Descendants<HeaderReference>().Any())
                 return null;
 
             // Each reference is read separately, so a part referenced by several sections
             // contributes its controls once per reference.
-            foreach (var header in documentObj.Descendants<HeaderReference>())
+            foreach (var headerReference in mainDocument.Descendants<HeaderReference>())
             {
-                var id = header.Id.Value;
-                var objHeader = (HeaderPart)doc.GetPartById(id);
+                var id = headerReference.Id.Value;
+                var headerPart = (HeaderPart)mainPart.GetPartById(id);
 
-                ret.AddRange(objHeader.Header.Descendants<SdtElement>());
+                ret.AddRange(headerPart.Header.Descendants<SdtElement>());
             }
 
             return ret;
@@ -265,18 +265,18 @@ namespace RalreLin.Word.Utils
         private IEnumerable<SdtElement> GetContentControlsFromFooters(WordProcessingDocumentWrapper document)
         {
             var ret = new List<SdtElement>();
-            var doc = document.WordProcessingDocument.MainDocumentPart;
-            var documentObj = doc.Document;
+            var mainPart = document.WordProcessingDocument.MainDocumentPart;
+            var mainDocument = mainPart.Document;
 
-            if (!documentObj.Descendants<FooterReference>().Any())
+            if (!mainDocument.Descendants<FooterReference>().Any())
                 return null;
 
-            foreach (var headerFooter in documentObj.Descendants<FooterReference>())
+            foreach (var footerReference in mainDocument.Descendants<FooterReference>())
             {
-                var id = headerFooter.Id.Value;
-                var objFooter = (FooterPart)doc.GetPartById(id);
+                var id = footerReference.Id.Value;
+                var footerPart = (FooterPart)mainPart.GetPartById(id);
 
-                ret.AddRange(objFooter.Footer.Descendants<SdtElement>());
+                ret.AddRange(footerPart.Footer.Descendants<SdtElement>());
             }
 
             return ret;

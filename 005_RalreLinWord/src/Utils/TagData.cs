@@ -111,8 +111,8 @@ namespace RalreLin.Word.Utils
 
         private void ExtractBasicInfo(string tag)
         {
-            var tagRegex = TagRegex.Match(tag);
-            var groups = tagRegex.Groups;
+            var match = TagRegex.Match(tag);
+            var groups = match.Groups;
 
             if (groups.Count != 3)
                 throw new ArgumentException("Invalid tag.", nameof(tag));
@@ -135,19 +135,19 @@ namespace RalreLin.Word.Utils
 
         private void ExtractData(string tagData)
         {
-            var dataRegexes = DataRegex.Matches(tagData);
+            var matches = DataRegex.Matches(tagData);
 
             // A body with no key=value pairs is kept whole under the D key.
-            if (dataRegexes.Count == 0)
+            if (matches.Count == 0)
                 _data.Add(TagDataKeys.Data, tagData);
 
-            for (var i = 0; i < dataRegexes.Count; i++)
+            for (var i = 0; i < matches.Count; i++)
             {
-                var match = dataRegexes[i];
-                var group = match.Groups;
+                var match = matches[i];
+                var groups = match.Groups;
                 // For a repeated key, the first value wins.
-                if (!_data.ContainsKey(group["key"].Value))
-                    _data.Add(group["key"].Value, group["value"].Value);
+                if (!_data.ContainsKey(groups["key"].Value))
+                    _data.Add(groups["key"].Value, groups["value"].Value);
             }
         }
 

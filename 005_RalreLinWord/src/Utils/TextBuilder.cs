@@ -105,9 +105,9 @@ namespace RalreLin.Word.Utils
                     var runs = smartTag.Descendants<OpenXmlUnknownElement>().Where(e => e.LocalName == "r").ToList();
                     foreach (var run in runs)
                     {
-                        var outerXml = new Run(run.OuterXml);
+                        var newRun = new Run(run.OuterXml);
                         var previousSibling = smartTag.PreviousSibling();
-                        smartTag.Parent.InsertAfter(outerXml, previousSibling);
+                        smartTag.Parent.InsertAfter(newRun, previousSibling);
                     }
                     smartTag.Remove();
                 }
@@ -120,8 +120,8 @@ namespace RalreLin.Word.Utils
 
             // Handle superscript.
             var run = element.Parent as Run;
-            var runStyle = run.RunProperties?.VerticalTextAlignment;
-            var isSuperscript = runStyle != null && (string)runStyle.Val == "superscript";
+            var verticalAlignment = run.RunProperties?.VerticalTextAlignment;
+            var isSuperscript = verticalAlignment != null && (string)verticalAlignment.Val == "superscript";
             if (isSuperscript)
                 text += "<{X";
 

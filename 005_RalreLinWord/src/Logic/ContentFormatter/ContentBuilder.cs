@@ -207,19 +207,19 @@ namespace RalreLin.Word.Logic.ContentFormatter
 
             _currentTableCell = _currentTableRow.AppendChild(new TableCell());
 
-            var mcPr = _currentTableCell.AppendChild(new TableCellProperties(new TableCellWidth { Type = TableWidthUnitValues.Pct, Width = "0" }));
+            var tcPr = _currentTableCell.AppendChild(new TableCellProperties(new TableCellWidth { Type = TableWidthUnitValues.Pct, Width = "0" }));
 
             // A colspan of 1 or less adds no span.
             if (colspan > 1)
-                mcPr.AppendChild(new GridSpan { Val = colspan });
+                tcPr.AppendChild(new GridSpan { Val = colspan });
 
 
             // The first cell of a vertical merge restarts it and the cells below continue it.
             // Without verticalMarge, firstInMerge is ignored.
             if (verticalMarge && !firstInMerge)
-                mcPr.AppendChild(new VerticalMerge { Val = MergedCellValues.Continue });
+                tcPr.AppendChild(new VerticalMerge { Val = MergedCellValues.Continue });
             else if (verticalMarge & firstInMerge)
-                mcPr.AppendChild(new VerticalMerge { Val = MergedCellValues.Restart });
+                tcPr.AppendChild(new VerticalMerge { Val = MergedCellValues.Restart });
 
 
 
