@@ -39,21 +39,16 @@ namespace RalreLin.Word.Extensions
                 // Text contributes nothing.
                 if (element is Break || element is TabChar)
                 {
-                    var content = element is Break ? "\n" : "\t";
-
-                    sb.Append(content);
+                    sb.Append(element is Break ? "\n" : "\t");
                 }
                 else if (element is Text)
                 {
-                    var text = element.InnerText;
-                    sb.Append(text);
+                    sb.Append(element.InnerText);
                 }
             }
 
             // Trim also strips leading or trailing newlines and tabs produced from breaks.
-            var textInBookmark = sb.ToString().Trim();
-
-            return textInBookmark;
+            return sb.ToString().Trim();
         }
     }
 }

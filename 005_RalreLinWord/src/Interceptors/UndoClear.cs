@@ -41,7 +41,7 @@ namespace RalreLin.Word.Interceptors
                 var clearAttribute = invocation.TargetType.GetAttribute<UndoClearAttribute>();
                 // MethodInvocationTarget is the method on the target type, so EnableUndo has to be
                 // placed on the implementation.
-                var enableUndoAttribute = (invocation.MethodInvocationTarget).GetAttribute<EnableUndoAttribute>();
+                var enableUndoAttribute = invocation.MethodInvocationTarget.GetAttribute<EnableUndoAttribute>();
 
                 if (clearAttribute != null && enableUndoAttribute == null)
                 {

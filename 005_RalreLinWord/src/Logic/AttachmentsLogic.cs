@@ -67,8 +67,7 @@ namespace RalreLin.Word.Logic
 
         public bool DocumentContainsAttachments()
         {
-            var attachmentTexts = GetHyperLinks();
-            return attachmentTexts.Any();
+            return GetHyperLinks().Any();
         }
 
         public int GetNextHyperlinkNumber()
@@ -234,10 +233,10 @@ namespace RalreLin.Word.Logic
         {
             // Links come from three sources: runs inside w:hyperlink, runs styled "Hyperlink", and
             // results of HYPERLINK fields. Distinct drops a run found by more than one source.
-            var body = System.Linq.Enumerable.ToList(document.Body.Descendants<Run>());
+            var bodyRuns = document.Body.Descendants<Run>().ToList();
             var runs = new List<Run>();
             //take hyperlinks
-            var internalHyperlinks = body.FindAll(x => x.Parent is DocumentFormat.OpenXml.Wordprocessing.Hyperlink);
+            var internalHyperlinks = bodyRuns.FindAll(x => x.Parent is DocumentFormat.OpenXml.Wordprocessing.Hyperlink);
             runs.AddRange(internalHyperlinks);
             //take styled hyperlinks
             var xmlStyles = new XmlStyles(document);
@@ -257,8 +256,7 @@ namespace RalreLin.Word.Logic
                 }
             }
 
-            var hyperlinks = runs.Distinct();
-            return hyperlinks;
+            return runs.Distinct();
         }
 
         /// <summary>
@@ -292,9 +290,7 @@ namespace RalreLin.Word.Logic
             }
 
             var relativeUri = documentUri.MakeRelativeUri(attachmentUri);
-            string relativePath = Uri.UnescapeDataString(relativeUri.ToString());
-
-            return relativePath;
+            return Uri.UnescapeDataString(relativeUri.ToString());
         }
         #endregion
 

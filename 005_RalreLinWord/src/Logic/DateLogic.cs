@@ -89,8 +89,7 @@ namespace RalreLin.Word.Logic
                 var variable = document.Variables.SingleOrDefault(v => v.Name == VariableKeys.LinkChangesUpdateDate);
                 // If the variable is missing or empty, today's date is returned. Otherwise the
                 // text is parsed with the current culture.
-                var currentDate = variable == null || string.IsNullOrEmpty(variable.Value) ? DateTime.Now.Date : DateTime.Parse(variable.Value);
-                return currentDate;
+                return variable == null || string.IsNullOrEmpty(variable.Value) ? DateTime.Now.Date : DateTime.Parse(variable.Value);
             }
         }
 

@@ -210,8 +210,7 @@ namespace RalreLin.Word.Logic
 
             // Distinct drops the duplicates that arise when both the editorial unit control and
             // the signature control of one link lie in the range.
-            var result = RemoveLinks(linksToRemove.Distinct());
-            return result;
+            return RemoveLinks(linksToRemove.Distinct());
         }
 
         /// <summary>

@@ -85,9 +85,7 @@ namespace RalreLin.Word.Utils
 
             // All text pieces are joined with no separator, so paragraph and run breaks leave no
             // space in the result.
-            var text = string.Join(string.Empty, sdtElement.Descendants<Text>().Select(x => x.InnerText));
-
-            return text;
+            return string.Join(string.Empty, sdtElement.Descendants<Text>().Select(x => x.InnerText));
         }
 
         /// <summary>
@@ -221,11 +219,8 @@ namespace RalreLin.Word.Utils
                 sdtContent = contentControl.Descendants<SdtContentBlock>().First();
             }
 
-            ParagraphProperties paragraphProperties =
-                contentControl.Descendants<ParagraphProperties>().FirstOrDefault() ??
+            return contentControl.Descendants<ParagraphProperties>().FirstOrDefault() ??
                 sdtContent.InsertAt(new ParagraphProperties(), 0);
-
-            return paragraphProperties;
         }
 
         public RunProperties GetContentControlRunProperties(SdtElement contentControl)
@@ -233,11 +228,8 @@ namespace RalreLin.Word.Utils
             // Throws when the control has no run. Run properties must be the first child of the
             // run, hence index 0.
             var contentControlRun = contentControl.Descendants<Run>().First();
-            RunProperties runProperties =
-                contentControlRun.Descendants<RunProperties>().FirstOrDefault() ??
+            return contentControlRun.Descendants<RunProperties>().FirstOrDefault() ??
                 contentControlRun.InsertAt(new RunProperties(), 0);
-
-            return runProperties;
         }
 
         private IEnumerable<SdtElement> GetContentControlsFromHeaders(WordProcessingDocumentWrapper document)

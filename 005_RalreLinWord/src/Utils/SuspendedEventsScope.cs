@@ -31,8 +31,7 @@ namespace RalreLin.Word.Utils
                 _trackedDocument.TrackRevisions = false;
             }
 
-            int refCount = _refsCount;
-            if (refCount == 0)
+            if (_refsCount == 0)
             {
                 _document.SuspendEvents();
             }

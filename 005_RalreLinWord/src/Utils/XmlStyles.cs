@@ -31,11 +31,9 @@ namespace RalreLin.Word.Utils
 
 			var runs = _document.Body.Descendants<Run>();
 
-			var runsFiltered = runs
+			return runs
 				.Where(x => x.RunProperties?.RunStyle != null
 							&& x.RunProperties.RunStyle.Val.InnerText.Equals(styleId));
-
-			return runsFiltered;
 		}
 	}
 }

@@ -230,8 +230,7 @@ namespace RalreLin.Word.Logic.ContentFormatter
         internal void RemoveFirstParagraph()
         {
             // Removes whatever element comes first in the body, so the body must not be empty.
-            var par = _body.FirstChild;
-            par.Remove();
+            _body.FirstChild.Remove();
         }
 
         public void EndTableCell()
