@@ -410,21 +410,21 @@ namespace RalreLin.Word
         /// </summary>
         private void FindSaveDialogComboBoxes(IntPtr hWnd, List<IntPtr> comboBoxHandles)
         {
-            var ptr = NativeMethods.GetWindow(hWnd, NativeMethods.GetWindowRelationship.GW_CHILD);
-            while (ptr != IntPtr.Zero)
+            var childHandle = NativeMethods.GetWindow(hWnd, NativeMethods.GetWindowRelationship.GW_CHILD);
+            while (childHandle != IntPtr.Zero)
             {
                 var className = new StringBuilder(256);
-                NativeMethods.GetClassName(ptr, className, 256);
+                NativeMethods.GetClassName(childHandle, className, 256);
                 if (className.ToString() == ComboBoxClassName)
                 {
-                    comboBoxHandles.Add(ptr);
+                    comboBoxHandles.Add(childHandle);
                 }
                 else
                 {
-                    FindSaveDialogComboBoxes(ptr, comboBoxHandles);
+                    FindSaveDialogComboBoxes(childHandle, comboBoxHandles);
                 }
 
-                ptr = NativeMethods.GetWindow(ptr, NativeMethods.GetWindowRelationship.GW_HWNDNEXT);
+                childHandle = NativeMethods.GetWindow(childHandle, NativeMethods.GetWindowRelationship.GW_HWNDNEXT);
             }
         }
 

@@ -54,7 +54,7 @@ namespace RalreLin.Word.Logic.Links
                 sdtRun.InsertAfterSelf(textAfterRun);
             }
 
-            BluifyRuns(sdtRun, linkPart.Type);
+            StylizeRuns(sdtRun, linkPart.Type);
 
             if (runs.First() is not Hyperlink)
             {
@@ -110,7 +110,7 @@ namespace RalreLin.Word.Logic.Links
             }
         }
 
-        private void BluifyRuns(SdtRun sdtRun, LinkPartType linkType)
+        private void StylizeRuns(SdtRun sdtRun, LinkPartType linkType)
         {
             if (linkType != LinkPartType.EditorialUnit && linkType != LinkPartType.DocumentReference)
             {
