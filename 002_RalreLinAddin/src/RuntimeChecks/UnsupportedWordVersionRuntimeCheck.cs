@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using RalreLin.UI.Properties;
+using RalreLin.Word;
 
 namespace RalreLin.Addin.RuntimeChecks
 {
@@ -24,9 +25,9 @@ namespace RalreLin.Addin.RuntimeChecks
 
             // Parsing uses the invariant culture, so a version such as "16.0" reads as 16 under
             // any locale. A version below 12, or one that cannot be parsed, is reported.
-            if (!float.TryParse(_application.Version, NumberStyles.Any, CultureInfo.InvariantCulture, out wordVersion) || wordVersion < 12)
+            if (!float.TryParse(_application.Version, NumberStyles.Any, CultureInfo.InvariantCulture, out wordVersion) || wordVersion < (int)WordVersion.Word2007)
             {
-                errors.Add(new RuntimeError(RuntimeErrorCode.UnsupportedWordVersion, string.Format(Resources.RuntimeError_UnsupportedWordVersion, 12)));
+                errors.Add(new RuntimeError(RuntimeErrorCode.UnsupportedWordVersion, string.Format(Resources.RuntimeError_UnsupportedWordVersion, (int)WordVersion.Word2007)));
             }
 
             return errors;
